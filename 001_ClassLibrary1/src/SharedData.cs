@@ -1,0 +1,9 @@
+namespace ClassLibrary1
+{
+    using System.Data;
+
+    internal static class SharedData
+    {
+        internal static DataTable Table = new DataTable();
+    }
+}

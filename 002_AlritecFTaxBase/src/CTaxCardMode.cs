@@ -1,0 +1,12 @@
+#region Using Directives
+#endregion
+
+namespace Alritec.FTaxBase
+{
+	public enum CTaxCardMode
+	{
+		tcmNone,
+		tcmSimulate,
+		tcmHave
+	}
+}

@@ -1,0 +1,9 @@
+namespace Alritec.FTaxBase
+{
+	public class TaxRateType
+	{
+		public string TaxItemName;
+
+		public double Rate;
+	}
+}
