@@ -24,5 +24,17 @@ namespace Alritec.FTaxBase
 		public double PurchasePositiveTax;
 
 		public double ActualSalesTax;
+
+		public double XXZSJE;
+
+		public double XXZSSE;
+
+		public double XXFSJE;
+
+		public double XXFSSE;
+
+		public double SJXSJE;
+
+		public double SJXXSE;
 	}
 }

@@ -7,6 +7,7 @@ namespace Alritec.FTaxBase
 	{
 		tcmNone,
 		tcmSimulate,
-		tcmHave
+		tcmHave,
+		tcmMaintain
 	}
 }

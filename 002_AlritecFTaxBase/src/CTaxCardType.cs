@@ -12,6 +12,10 @@ namespace Alritec.FTaxBase
 		tctBizCommerce,
 		tctCommonInv,
 		tctMultiInv,
-		tctSpecial
+		tctSpecial,
+		tctUserTax = tctAgentInv,
+		tctVATTaxEncrypt = tctSpecial,
+		TAX_CARD_TYPE_OFFLINE = tctSpecial,
+		TAX_CARD_TYPE_DISK = tctSpecial
 	}
 }

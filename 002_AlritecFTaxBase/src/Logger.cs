@@ -20,9 +20,8 @@ namespace Alritec.FTaxBase
 			LogPath = null;
 			try
 			{
-				// If the Logs folder is missing, creation fails silently and every later write is
-				// dropped.
 				LogPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "66.log");
+				Directory.CreateDirectory(Path.GetDirectoryName(LogPath));
 				if (!File.Exists(LogPath))
 				{
 					File.Create(LogPath).Dispose();

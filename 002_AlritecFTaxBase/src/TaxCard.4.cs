@@ -213,8 +213,8 @@ namespace Alritec.FTaxBase
 					// 255 in byte 2 or 3 means no entry; _retCode becomes -1 and nothing is added.
 					if (array[2] != 255 && array[3] != 255)
 					{
-						clearCardInfo.InvKind = (int)array[2];
-						clearCardInfo.InvPeriod = (int)array[3];
+						clearCardInfo.InvKind = (ushort)array[2];
+						clearCardInfo.InvPeriod = (ushort)array[3];
 						// Byte 4 times 16 plus the high nibble of byte 5 gives a 12-bit number,
 						// and the low nibble gives two digits. Example: 0x7E, 0x3A gives 2019 and
 						// 10, so "201910".

@@ -15,7 +15,7 @@ namespace Alritec.FTaxBase
 			// Small-scale taxpayers whose authorisation flag is "0" cannot issue original
 			// invoices. The call stops here with code 1999 and an empty result, and nothing is
 			// sent to the card.
-			if (QYLX.ISXGM && _sqInfo.string_4 == "0" && invoiceType == InvoiceType.Original)
+			if (QYLX.ISXGM && _sqInfo.string_4 == "0" && invoiceType == InvoiceType.special)
 			{
 				_retCode = 1999;
 				return result;

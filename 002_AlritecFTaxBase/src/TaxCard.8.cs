@@ -895,7 +895,7 @@ namespace Alritec.FTaxBase
             {
                 foreach (PZSQType type in this._sqInfo.PZSQType)
                 {
-                    if (type.invType == InvoiceType.zerotax)
+                    if (type.invType == InvoiceType.special)
                     {
                         this._sqxxlist.ISZYFP = true;
                     }
