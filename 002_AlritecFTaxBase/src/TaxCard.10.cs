@@ -50,37 +50,35 @@ namespace Alritec.FTaxBase
 		}
 
 		/// <summary>
-		/// Adds one rate line of an invoice to a bucket: a voided invoice to the void totals, a
-		/// positive one to the sales totals, a negative one (with its sign) to the purchase totals.
-		/// Actual sales are the positive and negative invoices together.
+		/// Adds one rate line of an invoice to a bucket, counted as the invoice numbers are: a
+		/// positive invoice in the sales totals, a negative one (with its sign) in the purchase
+		/// totals, and a voided one in the void total of its side as well. Actual sales are the
+		/// invoices that stand, positive and negative together.
 		/// </summary>
 		private void AccumulateAmounts(InvDetail inv, AmountTax bucket, double amount, double tax)
 		{
 			if (amount >= 0.0)
 			{
+				bucket.SalesPositiveAmount += amount;
+				bucket.SalesPositiveTax += tax;
 				if (inv.CancelFlag)
 				{
 					bucket.SalesVoidAmount += amount;
 					bucket.SalesVoidTax += tax;
 				}
-				else
-				{
-					bucket.SalesPositiveAmount += amount;
-					bucket.SalesPositiveTax += tax;
-				}
-			}
-			else if (inv.CancelFlag)
-			{
-				bucket.PurchaseVoidAmount += amount;
-				bucket.PurchaseVoidTax += tax;
 			}
 			else
 			{
 				bucket.PurchasePositiveAmount += amount;
 				bucket.PurchasePositiveTax += tax;
+				if (inv.CancelFlag)
+				{
+					bucket.PurchaseVoidAmount += amount;
+					bucket.PurchaseVoidTax += tax;
+				}
 			}
-			bucket.ActualSalesAmount = bucket.SalesPositiveAmount + bucket.PurchasePositiveAmount;
-			bucket.ActualSalesTax = bucket.SalesPositiveTax + bucket.PurchasePositiveTax;
+			bucket.ActualSalesAmount = bucket.SalesPositiveAmount - bucket.SalesVoidAmount + bucket.PurchasePositiveAmount - bucket.PurchaseVoidAmount;
+			bucket.ActualSalesTax = bucket.SalesPositiveTax - bucket.SalesVoidTax + bucket.PurchasePositiveTax - bucket.PurchaseVoidTax;
 		}
 
 		/// <summary>

@@ -82,10 +82,10 @@ namespace Alritec.FTaxBase
                         str = new string('0', 15);
                     }
                     invDetail2.BuyTaxCode = str;
-                    // When both top bits of byte 43 are set, the invoice code is packed and
-                    // BuildInvoiceCode decodes bytes 39–48. Otherwise bytes 38–47 are read as
-                    // plain text, so the packed form starts one byte later.
-                    if ((responseBuffer[0x26 + num2] & 0xc0) != 0xc0)
+                    // When both top bits of byte 39, the first byte of the packed form, are set,
+                    // the invoice code is packed and BuildInvoiceCode decodes bytes 39–48.
+                    // Otherwise bytes 38–47 are read as plain text.
+                    if ((responseBuffer[0x22 + num2] & 0xc0) != 0xc0)
                     {
                         invDetail2.TypeCode = System.Text.Encoding.Default.GetString(responseBuffer, 0x21 + num2, 10);
                     }
@@ -339,8 +339,9 @@ namespace Alritec.FTaxBase
 			if (_retCode == 0)
 			{
 				value = BitConverter.ToUInt32(buf, 0);//前四个字节放库存张数
-				// The count is also kept in IndexOffset.
-				IndexOffset = value;
+				// The storage index of the block's first invoice follows the count and is kept in
+				// IndexOffset, so that invoice j of the block is read at IndexOffset + j.
+				IndexOffset = BitConverter.ToUInt32(buf, 4);
 				TaxCardLogger.Debug("GetStockInvCount返回值：" + System.BitConverter.ToString(buf, 0, 4));
 			}
 			return (int)value;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Xml.Linq;
 
 namespace TaxCardStandIn
 {
@@ -28,10 +29,130 @@ namespace TaxCardStandIn
 					return Waste(card, t, frame, reply);
 				case "4":
 					return Query(card, t, frame, reply);
+				case "7":
+					return MonthSummary(card, int.Parse(t[1]), reply);
 				case "8":
-					return MonthTotals(card, int.Parse(t[1]), reply);
+					return int.Parse(t[1]) > int.Parse(card.Clock.ToString("yyyyMM")) ? 83 : MonthTotals(card, int.Parse(t[1]), reply);
+				case "11":
+					return Report(card, int.Parse(t[1]), reply);
+				case "29":
+					return t[1] == "1" ? CanWrite(card, int.Parse(t[3]), int.Parse(t[4]), reply) : 0x2B6E;
 			}
 			return 0x2B6E;
+		}
+
+		/// <summary>The "21" commands of the invoice store: offline invoices and report flags.</summary>
+		internal static int Function21(TaxCardDevice card, string[] t, byte[] frame, byte[] reply)
+		{
+			switch (t[1])
+			{
+				case "n":
+					CardInvoice offline = card.Invoices.FirstOrDefault(i => !i.Uploaded);
+					BitConverter.GetBytes((ushort)17).CopyTo(reply, 0);
+					if (offline == null)
+					{
+						reply[2] = reply[3] = reply[4] = reply[5] = 0xFF;
+						return 0;
+					}
+					BigEndian(offline.Index, reply, 2);
+					BitConverter.GetBytes(offline.Number).CopyTo(reply, 6);
+					WriteCode(offline.Code, reply, 10);
+					PackTime(offline.Date, reply, 15);
+					return 0;
+				case "u":
+					return 0;
+				case "w":
+					int type = frame[1000];
+					XElement auth = card.Profile.Elements("auth").FirstOrDefault(a => (int)a.Attribute("type") == type);
+					Array.Copy(BitConverter.GetBytes(auth == null ? 0 : Cents((string)auth.Attribute("offlineLimit"))), 0, reply, 2, 6);
+					Array.Copy(BitConverter.GetBytes(card.Invoices.Where(i => i.Type == type && !i.Uploaded).Sum(i => i.Amount)), 0, reply, 8, 6);
+					return 0;
+				case "y":
+					if (card.Reported == 0)
+					{
+						reply[2] = reply[3] = 0xFF;
+						return 0;
+					}
+					reply[3] = 1;
+					reply[4] = (byte)(card.Reported / 100 >> 4);
+					reply[5] = (byte)(((card.Reported / 100 & 15) << 4) | card.Reported % 100);
+					return 0;
+				case "9":
+					BitConverter.GetBytes((ushort)2).CopyTo(reply, 0);
+					reply[2] = (byte)(card.Reported % 100);
+					reply[3] = (byte)(card.Reported == 0 ? 0 : 1);
+					return 0;
+			}
+			return 0x2B6E;
+		}
+
+		/// <summary>"29 1 0 type count": [4] the invoices left of the kind, [8] 0 when count fit.</summary>
+		private static int CanWrite(TaxCardDevice card, int type, int count, byte[] reply)
+		{
+			uint left = (uint)card.Stocks.Where(s => s.Type == type).Sum(s => s.End + 1 - s.Next);
+			BitConverter.GetBytes(left).CopyTo(reply, 4);
+			reply[8] = (byte)(count <= left ? 0 : 1);
+			return 0;
+		}
+
+		/// <summary>
+		/// "11 yyyymm": reports the month; answers the next report date, the reported time and the
+		/// period flags.
+		/// </summary>
+		private static int Report(TaxCardDevice card, int yearMonth, byte[] reply)
+		{
+			if (yearMonth > int.Parse(card.Clock.ToString("yyyyMM")))
+			{
+				return 83;
+			}
+			card.Reported = yearMonth;
+			DateTime next = new DateTime(yearMonth / 100, yearMonth % 100, 15).AddMonths(1);
+			int[] date = { next.Year / 100, next.Year % 100, next.Month, next.Day };
+			for (int i = 0; i < 4; i++)
+			{
+				reply[2 + i * 2] = (byte)((date[i] / 10 << 4) | date[i] % 10);
+			}
+			TaxCardDevice.Bcd(card.Clock.ToString("yyyyMMddHHmm"), reply, 16);
+			reply[346] = 1;
+			reply[347] = 1;
+			reply[348] = 1;
+			return 0;
+		}
+
+		/// <summary>
+		/// "7 yyyymm": for each invoice kind a 177-byte record: kind, then for positive voided,
+		/// positive, negative voided and negative invoices their count, amount and tax.
+		/// </summary>
+		private static int MonthSummary(TaxCardDevice card, int yearMonth, byte[] reply)
+		{
+			List<CardInvoice> month = OfMonth(card, yearMonth / 100, yearMonth % 100);
+			for (int r = 0; r < 8; r++)
+			{
+				int o = r * 177;
+				if (r >= card.Stocks.Count)
+				{
+					reply[o] = 0xFF;
+					continue;
+				}
+				int type = card.Stocks[r].Type;
+				reply[o] = (byte)type;
+				List<CardInvoice> kind = month.Where(i => i.Type == type).ToList();
+				List<CardInvoice>[] groups =
+				{
+					kind.Where(i => i.Amount >= 0 && i.Status < 0x50).ToList(),
+					kind.Where(i => i.Amount >= 0).ToList(),
+					kind.Where(i => i.Amount < 0 && i.Status < 0x50).ToList(),
+					kind.Where(i => i.Amount < 0).ToList()
+				};
+				for (int g = 0; g < 4; g++)
+				{
+					int p = o + 1 + g * 44;
+					BitConverter.GetBytes((uint)groups[g].Count).CopyTo(reply, p);
+					Encoding.ASCII.GetBytes((Math.Abs(groups[g].Sum(i => i.Amount)) / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).CopyTo(reply, p + 4);
+					Encoding.ASCII.GetBytes((Math.Abs(groups[g].Sum(i => i.Tax)) / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).CopyTo(reply, p + 24);
+				}
+			}
+			return 0;
 		}
 
 		private static Stock StockOf(TaxCardDevice card, int type)
@@ -320,6 +441,28 @@ namespace TaxCardStandIn
 				}
 				return WriteInvoice(Find(card, t[1], t[2]), reply);
 			}
+			if (t.Length == 5 && t[4] == "1")
+			{
+				return WriteInvoice(card.Invoices.FirstOrDefault(i => !i.Uploaded), reply);
+			}
+			if (t.Length == 6 && int.TryParse(t[1], out year) && year < 1000)
+			{
+				if (t[3] != "0" && t[3] != "1")
+				{
+					return List(card, t, frame, reply);
+				}
+				uint from = t[3] == "0" ? 0 : uint.Parse(t[4]), to = t[3] == "0" ? uint.MaxValue : uint.Parse(t[5]);
+				uint left = 0;
+				foreach (Stock stock in card.Stocks.Where(st => st.Type == int.Parse(t[2])))
+				{
+					for (uint n = Math.Max(stock.Next, from); n <= stock.End && n <= to; n++)
+					{
+						left++;
+					}
+				}
+				BitConverter.GetBytes(left).CopyTo(reply, 0);
+				return 0;
+			}
 			if (t.Length == 6 && int.TryParse(t[1], out year) && year > 1000)
 			{
 				List<CardInvoice> month = OfMonth(card, year, int.Parse(t[2]));
@@ -335,6 +478,40 @@ namespace TaxCardStandIn
 				return 0;
 			}
 			return 0x2B6E;
+		}
+
+		/// <summary>
+		/// "4 cardType kind condition last limited": the invoices of a kind (all kinds for a
+		/// negative kind), the last only when last is 1, from a code and number when limited is 1;
+		/// a count and 24-byte records: number, code (16 bytes), index.
+		/// </summary>
+		private static int List(TaxCardDevice card, string[] t, byte[] frame, byte[] reply)
+		{
+			int type = int.Parse(t[2]);
+			IEnumerable<CardInvoice> list = card.Invoices.Where(i => type < 0 || i.Type == type);
+			if (t[5] == "1")
+			{
+				byte[] code = new byte[4];
+				Array.Copy(frame, 1000, code, 0, 4);
+				Array.Reverse(code);
+				uint from = BitConverter.ToUInt32(frame, 1004);
+				string codeText = BitConverter.ToUInt32(code, 0).ToString();
+				list = list.Where(i => long.Parse(i.Code) == long.Parse(codeText) && i.Number >= from);
+			}
+			List<CardInvoice> found = list.ToList();
+			if (t[4] == "1")
+			{
+				found = found.Skip(Math.Max(0, found.Count - 1)).ToList();
+			}
+			BitConverter.GetBytes((uint)found.Count).CopyTo(reply, 0);
+			for (int n = 0; n < found.Count; n++)
+			{
+				int o = 4 + n * 24;
+				BitConverter.GetBytes(found[n].Number).CopyTo(reply, o);
+				Gbk.GetBytes(found[n].Code).CopyTo(reply, o + 4);
+				BigEndian(found[n].Index, reply, o + 20);
+			}
+			return 0;
 		}
 
 		/// <summary>

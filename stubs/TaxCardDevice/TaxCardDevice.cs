@@ -59,6 +59,9 @@ namespace TaxCardStandIn
 
 		private int driveState;
 
+		/// <summary>The month (yyyyMM) of the last tax report, 0 before any.</summary>
+		internal int Reported;
+
 		private TaxCardDevice(XElement profile)
 		{
 			Profile = profile;
@@ -136,6 +139,8 @@ namespace TaxCardStandIn
 				case "30":
 					WriteCardData(reply);
 					return 0;
+				case "16":
+					return State(reply);
 				case "21":
 					return Function21(t, frame, reply, staging);
 			}
@@ -202,7 +207,7 @@ namespace TaxCardStandIn
 					WriteTime(start.AddMonths(1).AddMinutes(-1), reply, 8);
 					return 0;
 			}
-			return 0x2B6E;
+			return InvoiceStore.Function21(this, t, frame, reply);
 		}
 
 		private static byte[] Staged(IntPtr staging, int length)
@@ -318,15 +323,7 @@ namespace TaxCardStandIn
 			{
 				data[4098 + i] = Convert.ToByte(Text("region").Substring(i * 2, 2), 16);
 			}
-			int typeRecord = 0;
-			foreach (XElement a in Profile.Elements("auth").Where(a => new[] { 11, 12, 41, 42, 51 }.Contains((int)a.Attribute("type"))))
-			{
-				int o = 4101 + typeRecord++ * 26;
-				data[o] = (byte)(int)a.Attribute("type");
-				Bcd(clock.AddMonths(-1).ToString("yyyyMM") + "150000", data, o + 8);
-				Bcd(new DateTime(clock.Year, clock.Month, 1).AddMonths(1).ToString("yyyyMM") + "15", data, o + 14);
-				Bcd(new DateTime(clock.Year, clock.Month, 1).AddMonths(2).ToString("yyyyMM") + "15", data, o + 18);
-			}
+			WriteTypeRecords(data, 4101);
 			data[4338] = (byte)int.Parse(Text("taxpayerKind"));
 			Encoding.ASCII.GetBytes(Text("industry").PadRight(10, '0').Substring(0, 10)).CopyTo(data, 4339);
 			data[4349] = (byte)'0';
@@ -346,6 +343,32 @@ namespace TaxCardStandIn
 			BitConverter.GetBytes(ushort.Parse(Text("effectDate").Substring(0, 4))).CopyTo(data, end + 31);
 			data[end + 33] = byte.Parse(Text("effectDate").Substring(4, 2));
 			Encoding.ASCII.GetBytes(Text("beginDate")).CopyTo(data, end + 34);
+		}
+
+		/// <summary>The report dates of the kinds 11, 12, 41, 42 and 51: 26-byte records.</summary>
+		private void WriteTypeRecords(byte[] data, int offset)
+		{
+			DateTime month = new DateTime(Clock.Year, Clock.Month, 1);
+			int typeRecord = 0;
+			foreach (XElement a in Profile.Elements("auth").Where(a => new[] { 11, 12, 41, 42, 51 }.Contains((int)a.Attribute("type"))))
+			{
+				int o = offset + typeRecord++ * 26;
+				data[o] = (byte)(int)a.Attribute("type");
+				Bcd(month.AddMonths(-1).ToString("yyyyMM") + "150000", data, o + 8);
+				Bcd(month.AddMonths(1).ToString("yyyyMM") + "15", data, o + 14);
+				Bcd(month.AddMonths(2).ToString("yyyyMM") + "15", data, o + 18);
+			}
+		}
+
+		/// <summary>"16": the card's state.</summary>
+		private int State(byte[] data)
+		{
+			data[0] = (byte)(Stocks.All(s => s.Next > s.End) ? 1 : 0);
+			data[3] = (byte)(Machine == 0 ? 1 : 0);
+			data[4] = (byte)Machine;
+			data[1000] = (byte)(Machine >> 8);
+			WriteTypeRecords(data, 39);
+			return 0;
 		}
 
 		/// <summary>Signs data with the card's certificate key.</summary>
