@@ -38,7 +38,7 @@ namespace ClassLibrary1
             {
                 if (invoiceType != 0 && invoiceType != 1 && invoiceType != 2)
                 {
-                    Alritec.FTaxBase.cClass18.smethod_1("开票类型不正确");
+                    Alritec.FTaxBase.Logger.LogAlways("开票类型不正确");
                     errMsg = "开票类型不正确";
                     return errMsg;
                 }
@@ -70,7 +70,7 @@ namespace ClassLibrary1
             }
             catch (Exception)
             {
-                Alritec.FTaxBase.cClass18.smethod_1("开票类型不正确");
+                Alritec.FTaxBase.Logger.LogAlways("开票类型不正确");
                 errMsg = "开票类型错误";
             }
             return errMsg;
@@ -308,13 +308,13 @@ namespace ClassLibrary1
                 {
                     throw new Exception(string.Format("销货单位名称前后不能有空格"));
                 }
-                // Length limits here and on the rows are measured by StringTool.byteLength, not
+                // Length limits here and on the rows are measured by InvoiceUtil.GetByteLength, not
                 // string.Length.
-                if (!string.IsNullOrEmpty(buyAddressTelephone) && StringTool.byteLength(buyAddressTelephone) > 100)
+                if (!string.IsNullOrEmpty(buyAddressTelephone) && InvoiceUtil.GetByteLength(buyAddressTelephone) > 100)
                 {
                     throw new Exception(string.Format($"购货单位地址、电话长度不能超过100个字符"));
                 }
-                if (!string.IsNullOrEmpty(buyBankAccount) && StringTool.byteLength(buyBankAccount) > 100)
+                if (!string.IsNullOrEmpty(buyBankAccount) && InvoiceUtil.GetByteLength(buyBankAccount) > 100)
                 {
                     throw new Exception(string.Format($"购货单位银行、账号长度不能超过100个字符"));
                 }
@@ -393,11 +393,11 @@ namespace ClassLibrary1
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：商品分类名称不能为空", i));
                     }
-                    if (StringTool.byteLength(item.productName) > 72)
+                    if (InvoiceUtil.GetByteLength(item.productName) > 72)
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：商品名称长度不能超过72个字符", i));
                     }
-                    if (!string.IsNullOrEmpty(item.model) && StringTool.byteLength(item.model) > 36)
+                    if (!string.IsNullOrEmpty(item.model) && InvoiceUtil.GetByteLength(item.model) > 36)
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：规格型号长度不能超过36个字符", i));
                     }
@@ -405,7 +405,7 @@ namespace ClassLibrary1
                     {
                         throw new Exception(string.Format("规格型号前后不能有空格"));
                     }
-                    if (!string.IsNullOrEmpty(item.unit) && StringTool.byteLength(item.unit) > 32)
+                    if (!string.IsNullOrEmpty(item.unit) && InvoiceUtil.GetByteLength(item.unit) > 32)
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：单位长度不能超过32个字符", i));
                     }
@@ -413,33 +413,33 @@ namespace ClassLibrary1
                     {
                         throw new Exception(string.Format("单位前后不能有空格"));
                     }
-                    if (!string.IsNullOrEmpty(item.price) && StringTool.signCheck(item.price))
+                    if (!string.IsNullOrEmpty(item.price) && InvoiceUtil.IsNotNumber(item.price))
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：单价只能是数字", i));
                     }
-                    if (!string.IsNullOrEmpty(item.priceExTax) && StringTool.signCheck(item.priceExTax))
+                    if (!string.IsNullOrEmpty(item.priceExTax) && InvoiceUtil.IsNotNumber(item.priceExTax))
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：单价只能是数字", i));
                     }
-                    if (!string.IsNullOrEmpty(item.sum) && StringTool.signCheck(item.sum))
+                    if (!string.IsNullOrEmpty(item.sum) && InvoiceUtil.IsNotNumber(item.sum))
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：金额只能是数字", i));
                     }
-                    if (!string.IsNullOrEmpty(item.sumExTax) && StringTool.signCheck(item.sumExTax))
+                    if (!string.IsNullOrEmpty(item.sumExTax) && InvoiceUtil.IsNotNumber(item.sumExTax))
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：金额只能是数字", i));
                     }
                     // taxRate is required. Both signCheck and taxRateCheck mean failure when they
                     // return true.
-                    if (string.IsNullOrEmpty(item.taxRate) || StringTool.taxRateCheck(item.taxRate))
+                    if (string.IsNullOrEmpty(item.taxRate) || InvoiceUtil.IsInvalidTaxRate(item.taxRate))
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：税率错误", i));
                     }
-                    if (!string.IsNullOrEmpty(item.taxAmount) && StringTool.signCheck(item.taxAmount))
+                    if (!string.IsNullOrEmpty(item.taxAmount) && InvoiceUtil.IsNotNumber(item.taxAmount))
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：税额只能是数字", i));
                     }
-                    if (!string.IsNullOrEmpty(item.amount) && StringTool.signCheck(item.amount))
+                    if (!string.IsNullOrEmpty(item.amount) && InvoiceUtil.IsNotNumber(item.amount))
                     {
                         throw new Exception(string.Format("第{0}行商品信息错误：数量只能是数字", i));
                     }
@@ -517,7 +517,7 @@ namespace ClassLibrary1
             {
                 if (invoiceType != 0 && invoiceType != 1 && invoiceType != 2)
                 {
-                    Alritec.FTaxBase.cClass18.smethod_1("开票类型不正确");
+                    Alritec.FTaxBase.Logger.LogAlways("开票类型不正确");
                     errMsg = "开票类型不正确";
                     return errMsg;
                 }
@@ -536,7 +536,7 @@ namespace ClassLibrary1
             }
             catch (Exception)
             {
-                Alritec.FTaxBase.cClass18.smethod_1("开票类型不正确");
+                Alritec.FTaxBase.Logger.LogAlways("开票类型不正确");
                 errMsg = "开票类型错误";
             }
             return errMsg;

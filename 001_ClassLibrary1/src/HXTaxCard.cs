@@ -58,7 +58,7 @@ namespace ClassLibrary1
                 redo.message = redo.message + "|未插入税盘";
                 returnstr = JsonTool.deser<ReturnFatherJson>(redo);
             }
-            cClass18.smethod_0("【返回结果】" + returnstr);
+            Logger.Log("【返回结果】" + returnstr);
             string t = returnstr;
             returnstr = null;
             return t;
@@ -68,7 +68,7 @@ namespace ClassLibrary1
         /// </summary>
         private string returnstr = null;
         private static String errorlog(String errorstr) {
-            cClass18.smethod_1(errorstr);
+            Logger.LogAlways(errorstr);
             return errorstr;
         }
         private void createErrorJson(String errMsg, int status) {
@@ -166,63 +166,63 @@ namespace ClassLibrary1
         }
         public override string IxCheckGeneralData(String jsonInvoiceStr,String method)
         {
-            cClass18.smethod_0("调用发票信息检查接口输入的值为-------" + jsonInvoiceStr);
+            Logger.Log("调用发票信息检查接口输入的值为-------" + jsonInvoiceStr);
             string s = "";
             FatherJson json = new FatherJson();
             try {
                 json = JsonTool.ser<FatherJson>(jsonInvoiceStr);
                 if (!s.Equals(""))
                 {
-                    cClass18.smethod_1(s);
+                    Logger.LogAlways(s);
                     return s;
                 }
             }
             catch (Exception e1) {
-                cClass18.smethod_1("错误的json字符串");
+                Logger.LogAlways("错误的json字符串");
                 s = "错误的json字符串";
                 return s;
             }
             s = json.dataCheck();
             if (!s.Equals(""))
             {
-                cClass18.smethod_1(s);
+                Logger.LogAlways(s);
                 return s;
             }
             if (method.IndexOf("invoice/hedge") >= 0)
             {
-                cClass18.smethod_1("通用检查通过进入红冲检查");
+                Logger.LogAlways("通用检查通过进入红冲检查");
                 s =json.redCheck();
             }
             if (method.IndexOf("invoice/fill") >= 0)
             {
-                cClass18.smethod_1("通用检查通过进入开具检查");
+                Logger.LogAlways("通用检查通过进入开具检查");
                 s = json.blueCheck();
             }
             if (method.IndexOf("invoice/cancel") >= 0)
             {
-                cClass18.smethod_1("通用检查通过进入作废检查");
+                Logger.LogAlways("通用检查通过进入作废检查");
                 SpoilJson spoil_json = JsonTool .ser<SpoilJson>(jsonInvoiceStr);
                 s = spoil_json.spoilCheck();
             }
             if (!s.Equals(""))
             {
-                cClass18.smethod_1(s);
+                Logger.LogAlways(s);
                 return s;
             }
             else
             {
-                cClass18.smethod_1("调用发票信息检查接口未发现错误");
+                Logger.LogAlways("调用发票信息检查接口未发现错误");
                 return "";
             }
         }
 
         public override string IxCheckDiskData(String jsonInvoiceStr)
         {
-            cClass18.smethod_1("调用税盘信息检查接口输入的值为-------" + jsonInvoiceStr);
+            Logger.LogAlways("调用税盘信息检查接口输入的值为-------" + jsonInvoiceStr);
             String s1 = "";
-            TaxCard taxCard = TaxCardFactory.CreateTaxCard();
+            TaxCard taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
             if (!InitData.checkTaxCardMethod()) {
-                cClass18.smethod_1("税盘打开错误");
+                Logger.LogAlways("税盘打开错误");
                 s1 = "EigenValue税盘打开错误";
                 return s1;
             }
@@ -232,13 +232,13 @@ namespace ClassLibrary1
                 json = JsonTool.ser<DiskJson>(jsonInvoiceStr);
                 if (!s1.Equals(""))
                 {
-                    cClass18.smethod_1(s1);
+                    Logger.LogAlways(s1);
                     return s1;
                 }
             }
             catch (Exception e1)
             {
-                cClass18.smethod_1("错误的json字符串");
+                Logger.LogAlways("错误的json字符串");
                 s1 = "EigenValue错误的json字符串";
                 return s1;
             }
@@ -261,7 +261,7 @@ namespace ClassLibrary1
             }
             if (!s1.Equals(""))
             {
-                cClass18.smethod_1(s1);
+                Logger.LogAlways(s1);
                 return s1;
             }
             if (json.invoiceType == 2 && !taxCard.QYLX.ISPTFPDZ)
@@ -270,7 +270,7 @@ namespace ClassLibrary1
             }
             else if (json.invoiceType == 2)
             {
-                PZSQType pzsq = taxCard.SQInfo[InvoiceType.InvoiceType_SpecialDzp];
+                PZSQType pzsq = taxCard.SQInfo[InvoiceType.Electronic];
                 if (pzsq.InvAmountLimit < double.Parse(json.sumPrice))
                 {
                     s1 = "EigenValue超出发票最大限额，最大限额为" + pzsq.InvAmountLimit;
@@ -282,7 +282,7 @@ namespace ClassLibrary1
             }
             else if (json.invoiceType == 0)
             {
-                PZSQType pzsq = taxCard.SQInfo[InvoiceType.InvoiceType_CommonInvoice];
+                PZSQType pzsq = taxCard.SQInfo[InvoiceType.common];
                 if (pzsq.InvAmountLimit < double.Parse(json.sumPrice))
                 {
                     s1 = "EigenValue超出发票最大限额，最大限额为" + pzsq.InvAmountLimit;
@@ -294,7 +294,7 @@ namespace ClassLibrary1
             }
             else if (json.invoiceType == 1)
             {
-                PZSQType pzsq = taxCard.SQInfo[InvoiceType.InvoiceType_SpecialInvoice];
+                PZSQType pzsq = taxCard.SQInfo[InvoiceType.special];
                 if (pzsq.InvAmountLimit < double.Parse(json.sumPrice))
                 {
                     s1 = "EigenValue超出发票最大限额，最大限额为" + pzsq.InvAmountLimit;
@@ -302,12 +302,12 @@ namespace ClassLibrary1
             }
             if (!s1.Equals(""))
             {
-                cClass18.smethod_1(s1);
+                Logger.LogAlways(s1);
                 return s1;
             }
             else
             {
-                cClass18.smethod_1("调用税盘信息检查接口未发现错误");
+                Logger.LogAlways("调用税盘信息检查接口未发现错误");
                 return "";
             }
         }
@@ -320,21 +320,21 @@ namespace ClassLibrary1
         {
             if (RedFlag == 1)
             {
-                cClass18.smethod_0("调用红冲接口输入的值为-------" + jsonInvoiceStr);
+                Logger.Log("调用红冲接口输入的值为-------" + jsonInvoiceStr);
             }
             else
             {
-                cClass18.smethod_0("调用开票接口输入的值为-------" + jsonInvoiceStr);
+                Logger.Log("调用开票接口输入的值为-------" + jsonInvoiceStr);
             }
             String errorInfo = "";
             TaxCard taxCard;
             //检查是否为测试模式
             if (!InitData.isTestMode)
             {
-                taxCard = TaxCardFactory.CreateTaxCard();
+                taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
                 if (!InitData.checkTaxCardMethod())
                 {
-                    cClass18.smethod_1("税盘打开错误");
+                    Logger.LogAlways("税盘打开错误");
                     errorInfo = "税盘打开错误";
                     createErrorJson(errorInfo, 2);
                     return 1;
@@ -344,7 +344,7 @@ namespace ClassLibrary1
             //分析发票卷参数
             InvoiceRollIndex rollIndex;
             rollIndex = JsonTool.ser<InvoiceRollIndex>(jsonInvoiceStr);//解析收到的json串
-            cClass18.smethod_1("序列化输入发票卷参数成功");
+            Logger.LogAlways("序列化输入发票卷参数成功");
 
             int haveRoll = 1;
             if (rollIndex.invoiceType == 0)
@@ -360,7 +360,7 @@ namespace ClassLibrary1
                             {
                                 if (!String.IsNullOrWhiteSpace(rollId))
                                 {
-                                    cClass18.smethod_1("读取输入发票卷信息" + rollId);
+                                    Logger.LogAlways("读取输入发票卷信息" + rollId);
                                     if (0 == invoiceRollManager.setCurrentInvoiceRoll(rollId))
                                     {
                                         haveRoll = 0;
@@ -372,14 +372,14 @@ namespace ClassLibrary1
                             if (haveRoll == 1)
                             {
                                 errorInfo = invoiceRollManager.errMsg;
-                                cClass18.smethod_1(errorInfo);
+                                Logger.LogAlways(errorInfo);
                                 createErrorJson(errorInfo, 0);
                                 return -21;
                             }
                         }
                         else
                         {
-                            cClass18.smethod_1("发票卷列表为空");
+                            Logger.LogAlways("发票卷列表为空");
                             errorInfo = "发票卷列表为空";
                             createErrorJson(errorInfo, 0);
                             return -21;
@@ -387,7 +387,7 @@ namespace ClassLibrary1
                     }
                     else
                     {
-                        cClass18.smethod_1("发票卷列表为空");
+                        Logger.LogAlways("发票卷列表为空");
                         errorInfo = "发票卷列表为空";
                         createErrorJson(errorInfo, 0);
                         return -21;
@@ -395,7 +395,7 @@ namespace ClassLibrary1
                 }
                 catch (Exception rolle)
                 {
-                    cClass18.smethod_1("读取发票卷错误" + rolle.Message);
+                    Logger.LogAlways("读取发票卷错误" + rolle.Message);
                     errorInfo = "读取发票卷错误";
                     createErrorJson(errorInfo, 0);
                     return -21;
@@ -403,12 +403,12 @@ namespace ClassLibrary1
             }
             else
             {
-                cClass18.smethod_1("发票类型为" + rollIndex.invoiceType.ToString() + "无需设置发票卷");
+                Logger.LogAlways("发票类型为" + rollIndex.invoiceType.ToString() + "无需设置发票卷");
             }
             //发票开具注册文件检查
             if (!RegisterManager.PreMakeInvoice())
             {
-                cClass18.smethod_1("开票注册文件验证失败！");
+                Logger.LogAlways("开票注册文件验证失败！");
                 errorInfo = "开票注册文件验证失败！";
                 createErrorJson(errorInfo, 2);
                 return 2;
@@ -419,7 +419,7 @@ namespace ClassLibrary1
             try
             {
                 jsonInvoiceXmlStr = JsonTool.KJjsonToXml(jsonInvoiceStr, RedFlag.ToString());
-                cClass18.smethod_0("开具xml------" + jsonInvoiceXmlStr);
+                Logger.Log("开具xml------" + jsonInvoiceXmlStr);
                 if (String.IsNullOrEmpty(jsonInvoiceXmlStr))
                 {
                     throw new Exception();
@@ -427,7 +427,7 @@ namespace ClassLibrary1
             }
             catch (Exception e)
             {
-                cClass18.smethod_1("错误的json字符串");
+                Logger.LogAlways("错误的json字符串");
                 errorInfo = "错误的json字符串";
                 createErrorJson(errorInfo, 2);
                 return 3;
@@ -477,7 +477,7 @@ namespace ClassLibrary1
             if (uploadflag == true) {
                 TempDownLoad.xmldocdata5 = null;
                 uploadflag = false;
-                cClass18.smethod_1("上传中止");
+                Logger.LogAlways("上传中止");
                 createErrorJson("上传中止", 3);
                 return true;
             }
@@ -508,7 +508,7 @@ namespace ClassLibrary1
             }
 
 
-            cClass18.smethod_1("调用发票信息上传接口输入的值为-------" + jsonStr1 + jsonStr2);
+            Logger.LogAlways("调用发票信息上传接口输入的值为-------" + jsonStr1 + jsonStr2);
             string errorInfo = "";
             //每次进入后均把sid置为空
             cHttpsSender.sid = null;
@@ -518,10 +518,10 @@ namespace ClassLibrary1
             //检查是否为测试模式
             if (!InitData.isTestMode)
             {
-                taxCard = TaxCardFactory.CreateTaxCard();//初始化
+                taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);//初始化
                 //判断是否有盘
                 if (!InitData.checkTaxCardMethod()) {
-                    cClass18.smethod_1("税盘打开错误");
+                    Logger.LogAlways("税盘打开错误");
                     errorInfo = "税盘打开错误";
                     createErrorJson(errorInfo , 2);
                     return 1;
@@ -543,14 +543,14 @@ namespace ClassLibrary1
                 ups = json1 + json2;
                 if (!errorInfo.Equals(""))
                 {
-                    cClass18.smethod_1(errorInfo);
+                    Logger.LogAlways(errorInfo);
                     createErrorJson(errorInfo, 2);
                     return 1;
                 }
             }
             catch (Exception e1)
             {
-                cClass18.smethod_1("错误的json字符串");
+                Logger.LogAlways("错误的json字符串");
                 errorInfo = "错误的json字符串";
                 createErrorJson(errorInfo, 2);
                 return 1;
@@ -567,7 +567,7 @@ namespace ClassLibrary1
            errorInfo = ups.dataCheck();
             if (!errorInfo.Equals(""))
             {
-                cClass18.smethod_1(errorInfo);
+                Logger.LogAlways(errorInfo);
                 createErrorJson(errorInfo, 2);
                 return 1;
             }
@@ -584,7 +584,7 @@ namespace ClassLibrary1
             
             if (!errorInfo.Equals(""))
             {
-                cClass18.smethod_1(errorInfo);
+                Logger.LogAlways(errorInfo);
                 createErrorJson(errorInfo, 2);
                 return 1;
             }
@@ -594,7 +594,7 @@ namespace ClassLibrary1
             {
                 if (ups.remarks.IndexOf(NotesUtil.GetRedInvNotes(ups.oldInvoiceCode, ups.oldInvoiceNum)) != 0)
                 {
-                    cClass18.smethod_1("红字发票备注错误");
+                    Logger.LogAlways("红字发票备注错误");
                     errorInfo = "红字发票备注错误";
                     createErrorJson(errorInfo, 2);
                     return 1;
@@ -605,7 +605,7 @@ namespace ClassLibrary1
             errorInfo = ups.Explain(errorInfo);
             if (!errorInfo.Equals(""))
             {
-                cClass18.smethod_1(errorInfo);
+                Logger.LogAlways(errorInfo);
                 createErrorJson(errorInfo, 2);
                 return 1;
             }
@@ -642,7 +642,7 @@ namespace ClassLibrary1
             List<ReceiptDetail> details = new List<ReceiptDetail>(ups.details);
             if (details.Count == 0)
             {
-                cClass18.smethod_1("商品明细不能为空");
+                Logger.LogAlways("商品明细不能为空");
                 errorInfo = "商品明细不能为空";
                 createErrorJson(errorInfo, 2);
                 return 4;
@@ -758,7 +758,7 @@ namespace ClassLibrary1
                 }
             }
             catch (Exception i) { 
-                cClass18.smethod_1("日期时间格式错误");
+                Logger.LogAlways("日期时间格式错误");
                 errorInfo = "日期时间格式错误";
                 createErrorJson(errorInfo, 2);
                 return 1;
@@ -773,7 +773,7 @@ namespace ClassLibrary1
             }
             if (!errorInfo.Equals(""))
             {
-                cClass18.smethod_1(errorInfo);
+                Logger.LogAlways(errorInfo);
                 createErrorJson(errorInfo, 2);
                 return 1;
             }
@@ -796,7 +796,7 @@ namespace ClassLibrary1
             }
             if (!errorInfo.Equals(""))
             {
-                cClass18.smethod_1(errorInfo);
+                Logger.LogAlways(errorInfo);
                 createErrorJson(errorInfo, 2);
                 return 1;
             }
@@ -823,7 +823,7 @@ namespace ClassLibrary1
                     tempcommandstr1 = "0031";
                 }
                 if (tempcommandstr1 == "") {
-                    cClass18.smethod_1("发票类型输入错误");
+                    Logger.LogAlways("发票类型输入错误");
                     errorInfo = "发票类型输入错误";
                     createErrorJson(errorInfo, 2);
                     return 1;
@@ -857,11 +857,11 @@ namespace ClassLibrary1
                 }
                 if (cHttpsSender.SendMsg(tempcommandstr1,sendingxml.InnerXml.ToString() , out errorInfo) != 0)
                 {
-                    cClass18.smethod_1("上传失败，失败原因:" + errorInfo);
+                    Logger.LogAlways("上传失败，失败原因:" + errorInfo);
                     createErrorJson(errorInfo, 2);
                     return 2;
                 }
-                cClass18.smethod_0("上传成功");
+                Logger.Log("上传成功");
                 if (whetherUploadContinue()) {
                     return 2;
                 }
@@ -877,7 +877,7 @@ namespace ClassLibrary1
                     string tempstr = TempDownLoad.createparamd4(taxCard.TaxCode, taxCard.Machine.ToString(), taxCard.GetInvControlNum(), taxCard.CompressCode, cHttpsSender.sid);
                     if (cHttpsSender.SendMsg("0004", tempstr, out errorInfo) != 0)
                     {
-                        cClass18.smethod_1("下载失败，失败原因:" + errorInfo);
+                        Logger.LogAlways("下载失败，失败原因:" + errorInfo);
                         createErrorJson(errorInfo, 2);
                         return 2;
                     }
@@ -892,7 +892,7 @@ namespace ClassLibrary1
                         if (returnValue == 1)
                         {
                             errorInfo = formateciBie.errormsg;
-                            cClass18.smethod_1(errorInfo);
+                            Logger.LogAlways(errorInfo);
                             TempDownLoad.xmldocdata5 = null;
                             createErrorJson(errorInfo, 2);
                             return returnValue;
@@ -913,7 +913,7 @@ namespace ClassLibrary1
                     else {
                         TempDownLoad.xmldocdata5 = null;
                         cHttpsSender.sid = null;
-                        cClass18.smethod_1("未收到税局返回值");
+                        Logger.LogAlways("未收到税局返回值");
                         createErrorJson(errorInfo, 2);
                         return 1;
                     }
@@ -921,7 +921,7 @@ namespace ClassLibrary1
                 }
                 TempDownLoad.xmldocdata5 = null;
                 cHttpsSender.sid = null;
-                cClass18.smethod_1("连接超时");
+                Logger.LogAlways("连接超时");
                 createErrorJson(errorInfo, 2);
                 return 2;
             }
@@ -942,10 +942,10 @@ namespace ClassLibrary1
         {
             string errorInfo = "";
             //预处理        
-            cClass18.smethod_0("调用作废接口输入的值为-------" + jsonInvoiceStr);
+            Logger.Log("调用作废接口输入的值为-------" + jsonInvoiceStr);
             SpoilJson spoil_json = new SpoilJson();
             if (!InitData.checkTaxCardMethod()) {
-                cClass18.smethod_1("税盘打开错误");
+                Logger.LogAlways("税盘打开错误");
                 errorInfo = "税盘打开错误";
                 createErrorJson(errorInfo, 2);
                 return 1;
@@ -955,11 +955,11 @@ namespace ClassLibrary1
             TaxCard taxCard = null;
             if (!InitData.isTestMode)
             {
-                taxCard = TaxCardFactory.CreateTaxCard();
+                taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
             }
             if (!RegisterManager.PreMakeInvoice())
             {
-                cClass18.smethod_1("开票注册文件验证失败！");
+                Logger.LogAlways("开票注册文件验证失败！");
                 errorInfo = "开票注册文件验证失败！";
                 createErrorJson(errorInfo, 2);
                 return 2;
@@ -969,14 +969,14 @@ namespace ClassLibrary1
                 spoil_json = JsonTool.ser<SpoilJson>(jsonInvoiceStr);
                 if (!errorInfo.Equals(""))
                 {
-                    cClass18.smethod_1(errorInfo);
+                    Logger.LogAlways(errorInfo);
                     createErrorJson(errorInfo, 2);
                     return 4;
                 }
             }
             catch (Exception e1)
             {
-                cClass18.smethod_1("错误的json字符串");
+                Logger.LogAlways("错误的json字符串");
                 errorInfo = "错误的json字符串";
                 createErrorJson(errorInfo, 2);
                 return 3;
@@ -990,14 +990,14 @@ namespace ClassLibrary1
             spoil_json.details = Toolclass.因为畸形的需求导致了这个方法名称变成了反人类的名字(spoil_json.details);
             if (!errorInfo.Equals(""))
             {
-                cClass18.smethod_1(errorInfo);
+                Logger.LogAlways(errorInfo);
                 createErrorJson(errorInfo, 2);
                 return 4;
             }
             errorInfo = spoil_json.Explain(errorInfo);
             if (!errorInfo.Equals(""))
             {
-                cClass18.smethod_1(errorInfo);
+                Logger.LogAlways(errorInfo);
                 createErrorJson(errorInfo, 2);
                 return 4;
             }
@@ -1013,14 +1013,14 @@ namespace ClassLibrary1
                 fp.fhr = spoil_json.invoiceChecker;
                 if (String.IsNullOrEmpty(spoil_json.invoiceCode))
                 {
-                    cClass18.smethod_1("发票代码为空");
+                    Logger.LogAlways("发票代码为空");
                     errorInfo = "发票代码为空";
                     createErrorJson(errorInfo, 2);
                     return 4;
                 }
                 if (String.IsNullOrEmpty(spoil_json.invoiceNum))
                 {
-                    cClass18.smethod_1("发票号码为空");
+                    Logger.LogAlways("发票号码为空");
                     errorInfo = "发票号码为空";
                     createErrorJson(errorInfo, 2);
                     return 4;
@@ -1139,7 +1139,7 @@ namespace ClassLibrary1
                 }
                 catch (Exception e1)
                 {
-                    cClass18.smethod_1("日期时间格式错误");
+                    Logger.LogAlways("日期时间格式错误");
                     errorInfo = "日期时间格式错误";
                     createErrorJson(errorInfo, 2);
                     return 4;
@@ -1150,13 +1150,13 @@ namespace ClassLibrary1
                     errorInfo = checkreturndetail(fp, taxCard, CheckType.spoil);
                     if (errorInfo == "已经作废")
                     {
-                        cClass18.smethod_1(errorInfo);
+                        Logger.LogAlways(errorInfo);
                         createErrorJson(errorInfo, 1);
                         return 0;
                     }
                     else if (!errorInfo.Equals(""))
                     {
-                        cClass18.smethod_1(errorInfo);
+                        Logger.LogAlways(errorInfo);
                         createErrorJson(errorInfo, 2);
                         return 5;
                     }
@@ -1199,7 +1199,7 @@ namespace ClassLibrary1
             }
             catch (Exception e)
             {
-                cClass18.smethod_1("未知错误:"+e.Message);
+                Logger.LogAlways("未知错误:"+e.Message);
                 errorInfo = "未知错误";
                 createErrorJson(errorInfo, 2);
                 return 99;

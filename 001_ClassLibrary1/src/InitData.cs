@@ -41,14 +41,14 @@ namespace ClassLibrary1
             // caller's isSQInfoChanged becomes true.
             if (String.IsNullOrEmpty(sqxx))
             {
-                cClass18.smethod_0("企业信息无变化，无需更新！    ");
+                Logger.Log("企业信息无变化，无需更新！    ");
                 return true;
             }
             TaxCard taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_OFFLINE);
 
             try
             {
-                cClass18.smethod_0("企业参数同步前局端信息：" + sqxx);
+                Logger.Log("企业参数同步前局端信息：" + sqxx);
                 // 解析Base64编码的文件内容
                 byte[] dateBytes = Convert.FromBase64String(sqxx);
                 // Malformed Base64 throws FormatException above, which the catch below logs before
@@ -57,25 +57,25 @@ namespace ClassLibrary1
                 {
                     return false;
                 }
-                cClass18.smethod_0("开始企业参数同步");
+                Logger.Log("开始企业参数同步");
                 taxCard.UpdateCompanyInfo(dateBytes, Convert.ToUInt32(dateBytes.Length));
-                cClass18.smethod_0("企业参数同步结束");
+                Logger.Log("企业参数同步结束");
                 // RetCode 0 is the only value treated as a successful write.
                 if (taxCard.RetCode == 0)
                 {
-                    cClass18.smethod_0("更新企业信息成功！    ");
+                    Logger.Log("更新企业信息成功！    ");
                     return true;
                 }
                 else
                 {
-                    cClass18.smethod_1("更新企业信息失败！    ErrorCode="
+                    Logger.LogAlways("更新企业信息失败！    ErrorCode="
                                         + taxCard.RetCode);
                     return false;
                 }
             }
             catch (Exception e)
             {
-                cClass18.smethod_1("更新设备企业信息失败！"+e.ToString());
+                Logger.LogAlways("更新设备企业信息失败！"+e.ToString());
             }
             return false;
         }
@@ -155,7 +155,7 @@ namespace ClassLibrary1
             TaxCard taxCard1 = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_OFFLINE);
             if (xmlDoc == null)
             {
-                cClass18.smethod_1("更新企业参数失败：服务器端没有返回信息！");
+                Logger.LogAlways("更新企业参数失败：服务器端没有返回信息！");
                 return;
             }
             try
@@ -166,13 +166,13 @@ namespace ClassLibrary1
                 // stops processing.
                 if (node == null || node.InnerText != "0000")
                 {
-                    cClass18.smethod_1("更新企业参数失败：" + node1.InnerText);
+                    Logger.LogAlways("更新企业参数失败：" + node1.InnerText);
                     return;
                 }
                 XmlNodeList nodelist1 = xmlDoc.GetElementsByTagName("DATA")[0].ChildNodes;
                 if (nodelist1 == null || nodelist1.Count < 1)
                 {
-                    cClass18.smethod_0("更新企业参数失败：服务端返回节点不全！");
+                    Logger.Log("更新企业参数失败：服务端返回节点不全！");
                 }
                 else
                 {
@@ -204,11 +204,11 @@ namespace ClassLibrary1
                             if (item.InnerText.Trim() == "")
                             {
 
-                                cClass18.smethod_1("不需要同步商品编码表");
+                                Logger.LogAlways("不需要同步商品编码表");
                             }
                             else
                             {
-                                cClass18.smethod_1("需要同步商品编码表");
+                                Logger.LogAlways("需要同步商品编码表");
                             }
                         }
                         else if (string.Equals(item.Name, "NSRXZ", System.StringComparison.CurrentCultureIgnoreCase) && !string.IsNullOrEmpty(item.InnerText))
@@ -230,7 +230,7 @@ namespace ClassLibrary1
                         {
                             //从config.xml中读取企业类型
                             String p = PropertyUtil.GetValue("QYLXSAVE");
-                            cClass18.smethod_0("从config.xml中读取企业类型：" + p);
+                            Logger.Log("从config.xml中读取企业类型：" + p);
                             //将从金税盘中读到的企业信息
                             {
                                 // The flags are appended in a fixed order and compared with the
@@ -262,11 +262,11 @@ namespace ClassLibrary1
                                 {
                                     p2 += "ESCFP";
                                 }
-                                cClass18.smethod_0("金税盘最新企业类型：" + p2);
+                                Logger.Log("金税盘最新企业类型：" + p2);
                                 //比较从金税盘中读到的信息和用户最后设置的信息是否一致
                                 {
                                     TaxCard softVersionTaxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
-                                    cClass18.smethod_0(softVersionTaxCard.SoftVersion);
+                                    Logger.Log(softVersionTaxCard.SoftVersion);
                                     // When the disk reports "FWKP_V2.0_Svr_Client", no write is
                                     // attempted and isSQInfoChanged stays false.
                                     if (softVersionTaxCard == null || softVersionTaxCard.SoftVersion != "FWKP_V2.0_Svr_Client")
@@ -284,7 +284,7 @@ namespace ClassLibrary1
 
                                     if (isSQInfoChanged)
                                     {
-                                        cClass18.smethod_0("进入未调通分支");
+                                        Logger.Log("进入未调通分支");
                                     }
                                 }
                             }
@@ -297,7 +297,7 @@ namespace ClassLibrary1
             }
             catch (System.Exception ex)
             {
-                cClass18.smethod_0("更新企业参数信息异常！" + ex.ToString());
+                Logger.Log("更新企业参数信息异常！" + ex.ToString());
             }
             finally
             {
@@ -311,7 +311,7 @@ namespace ClassLibrary1
         {
             // Returns 0 on success, 11 when the company data cannot be read, and 12 when the
             // upload fails. Only the 12 path sets initError here, because GetSQXX sets it for 11.
-            TaxCard taxCard = TaxCardFactory.CreateTaxCard();
+            TaxCard taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
             String nsrsbh = taxCard.TaxCode;
             String skph = taxCard.Machine.ToString();
             String diskCode = taxCard.GetInvControlNum();
@@ -335,7 +335,7 @@ namespace ClassLibrary1
             int ret = cHttpsSender.SendMsg("0001", msg, out Re);
             if (ret != 0)
             {
-                cClass18.smethod_1("企业信息上传失败，失败原因:" + Re);
+                Logger.LogAlways("企业信息上传失败，失败原因:" + Re);
                 initError = "企业信息上传失败，失败原因:" + Re;
                 return 12;
             }
@@ -365,7 +365,7 @@ namespace ClassLibrary1
             }
             catch (Exception e)
             {
-                cClass18.smethod_1("获取企业信息失败！" + e.ToString());
+                Logger.LogAlways("获取企业信息失败！" + e.ToString());
                 initError = "获取企业信息失败";
                 throw new Exception("获取企业信息失败");
             }
@@ -377,7 +377,7 @@ namespace ClassLibrary1
         {
             try
             {
-                TaxCard taxCard = TaxCardFactory.CreateTaxCard();
+                TaxCard taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
                 // Any exception, for example no device, is reported as not connected.
                 return taxCard.CheckIsSelf();
             }
@@ -390,7 +390,7 @@ namespace ClassLibrary1
         //检测底层是否已经建立了联网通道
         public static Boolean checkTaxCardMethod()
         {
-            TaxCard taxCard = TaxCardFactory.CreateTaxCard();
+            TaxCard taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
             // An already open card is not reopened. Otherwise it is opened with diskKey.
             if (taxCard.IsTaxOpen)
             {
@@ -432,34 +432,34 @@ namespace ClassLibrary1
             {
                 if (CommonTool.setRegKey(nsrsbh, orgcode))
                 {
-                    TaxCard taxCard = TaxCardFactory.CreateTaxCard();
+                    TaxCard taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
                     if (taxCard.TaxCardOpen(diskKey))
                     {
                         diskCode = taxCard.GetInvControlNum();
                         sellName = taxCard.Corporation;
-                        cClass18.smethod_1("softvvv" + taxCard.SoftVersion);
+                        Logger.LogAlways("softvvv" + taxCard.SoftVersion);
                         return 0;
                     }
                     else if (taxCard.RetCode == 903)
                     {
-                        cClass18.smethod_1("错误码1 未插入税盘");
+                        Logger.LogAlways("错误码1 未插入税盘");
                         initError = "未检测到税盘";
                         return 1;
                     }
                     else if (taxCard.RetCode == -1112)
                     {
-                        cClass18.smethod_1("错误码2 密码错误");
+                        Logger.LogAlways("错误码2 密码错误");
                         initError = "证书密码错误";
                         return 2;
                     }
                     else if (taxCard.RetCode != 904)
                     {
-                        cClass18.smethod_1("错误码3 税号错误");
+                        Logger.LogAlways("错误码3 税号错误");
                         initError = "无法取得税号,请检查金税盘驱动是否正确运行";
                         return 3;
                     }
                 }
-                cClass18.smethod_1("错误码4 纳税人识别号错误");
+                Logger.LogAlways("错误码4 纳税人识别号错误");
                 initError = "纳税人识别号错误";
                 return 4;
             }

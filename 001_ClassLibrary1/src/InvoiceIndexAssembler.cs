@@ -17,7 +17,7 @@ namespace ClassLibrary1
                     string[] entries = serialNumbers.Split(new char[] { ';' });
                     if ((entries == null) || (entries.Length < 1))
                     {
-                        cClass18.smethod_1("(发票下载)组装地址索引号异常：受理序列号为空");
+                        Logger.LogAlways("(发票下载)组装地址索引号异常：受理序列号为空");
                         return buffer;
                     }
                     buffer = this.Concat(buffer, new byte[] { Convert.ToByte(entries.Length) });
@@ -26,7 +26,7 @@ namespace ClassLibrary1
                         string[] parts = entries[i].Split(new char[] { ',' });
                         if ((parts != null) && (parts.Length > 0))
                         {
-                            cClass18.smethod_0("组装密文无地址索引号--补0:fpdm:" + parts[0] + "   fphm:" + parts[1]);
+                            Logger.Log("组装密文无地址索引号--补0:fpdm:" + parts[0] + "   fphm:" + parts[1]);
                             string index = "0";
                             byte[] indexBytes = BitConverter.GetBytes(Convert.ToInt32(index));
                             indexBytes = this.Reverse(indexBytes);
@@ -36,12 +36,12 @@ namespace ClassLibrary1
                 }
                 catch (Exception exception)
                 {
-                    cClass18.smethod_1("(发票下载)组装地址索引号异常：" + exception.ToString());
+                    Logger.LogAlways("(发票下载)组装地址索引号异常：" + exception.ToString());
                     buffer = data;
                 }
                 return buffer;
             }
-            cClass18.smethod_1("(发票下载)组装地址索引号异常：受理序列号为空");
+            Logger.LogAlways("(发票下载)组装地址索引号异常：受理序列号为空");
             return buffer;
         }
 
@@ -55,7 +55,7 @@ namespace ClassLibrary1
             }
             catch (Exception exception)
             {
-                cClass18.smethod_1(exception.ToString());
+                Logger.LogAlways(exception.ToString());
             }
             return buffer;
         }

@@ -98,7 +98,7 @@ namespace ClassLibrary1
         {
             if ("0".Equals(value))
             {
-                return Alritec.FTaxBase.InvoiceType.Special;
+                return Alritec.FTaxBase.InvoiceType.special;
             }
             if ("1".Equals(value))
             {
@@ -106,29 +106,29 @@ namespace ClassLibrary1
             }
             if ("2".Equals(value))
             {
-                return Alritec.FTaxBase.InvoiceType.Special_Red;
+                return Alritec.FTaxBase.InvoiceType.common;
             }
             if ("11".Equals(value))
             {
-                return Alritec.FTaxBase.InvoiceType.Common;
+                return Alritec.FTaxBase.InvoiceType.transportation;
             }
             if ("12".Equals(value))
             {
-                return Alritec.FTaxBase.InvoiceType.Elec;
+                return Alritec.FTaxBase.InvoiceType.vehiclesales;
             }
             if ("41".Equals(value))
             {
-                return Alritec.FTaxBase.InvoiceType.Elec_Roll;
+                return Alritec.FTaxBase.InvoiceType.volticket;
             }
             if ("42".Equals(value))
             {
-                return Alritec.FTaxBase.InvoiceType.Elec_Invalid;
+                return Alritec.FTaxBase.InvoiceType.secondhandcar;
             }
             if ("51".Equals(value))
             {
-                return Alritec.FTaxBase.InvoiceType.BlueInvoice;
+                return Alritec.FTaxBase.InvoiceType.Electronic;
             }
-            return Alritec.FTaxBase.InvoiceType.Special;
+            return Alritec.FTaxBase.InvoiceType.special;
         }
 
         public static string SerializeToXml<T>(T item)

@@ -10,7 +10,7 @@ namespace ClassLibrary1
     internal class RedInvoiceCheckService
     {
         private string resultXml = "<?xml version=\"1.0\" encoding=\"utf-8\"?><business comment=\"红字普通发票校验\" id=\"Hzfpjy\"><body yylxdm=\"1\"><output>";
-        private TaxCard taxCard = TaxCardFactory.CreateTaxCard();
+        private TaxCard taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
 
         public string doService(string inputXml)
         {
@@ -50,18 +50,18 @@ namespace ClassLibrary1
                 builder.Append("<LZFPHM>").Append(string.Format("{0:00000000}", number)).Append("</LZFPHM>");
                 builder.Append("<FPZL>").Append((kind == FPLX.FPLX_ZYFP) ? "c" : "p").Append("</FPZL>");
                 builder.Append("</INPUT></FPXT>");
-                cClass18.smethod_0("红字校验xml:" + builder.ToString());
+                Logger.Log("红字校验xml:" + builder.ToString());
                 string output = "";
                 for (int i = 0; i < 3; i++)
                 {
                     output = "";
                     int result = cHttpsSender.SendMsg("0007", builder.ToString(), out response);
-                    cClass18.smethod_0("接口返回：" + result);
+                    Logger.Log("接口返回：" + result);
                     if (result != 0)
                     {
                         throw new Exception("请求红字发票金额校验失败，不能开红字发票，请检查与受理平台通讯情况");
                     }
-                    cClass18.smethod_0("红字：" + response);
+                    Logger.Log("红字：" + response);
                     XmlDocument responseDocument = new XmlDocument();
                     responseDocument.XmlResolver = null;
                     responseDocument.LoadXml(response);
@@ -86,7 +86,7 @@ namespace ClassLibrary1
             }
             catch (Exception exception)
             {
-                cClass18.smethod_1(exception.Message);
+                Logger.LogAlways(exception.Message);
                 this.resultXml = this.resultXml + "<returncode>-1</returncode><returnmsg>红字发票校验异常：" + exception.Message + "</returnmsg>";
             }
             this.resultXml = this.resultXml + "</output></body></business>";
@@ -98,13 +98,13 @@ namespace ClassLibrary1
             string taxCode;
             try
             {
-                string code = TaxCardFactory.CreateTaxCard().TaxCode;
+                string code = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK).TaxCode;
                 taxCode = (code != null) ? code : "";
             }
             catch (Exception exception)
             {
                 Console.WriteLine("读取金税卡销方税号时异常:" + exception.ToString());
-                cClass18.smethod_1("读取金税卡销方税号时异常:" + exception.ToString());
+                Logger.LogAlways("读取金税卡销方税号时异常:" + exception.ToString());
                 taxCode = string.Empty;
             }
             return taxCode;
@@ -115,7 +115,7 @@ namespace ClassLibrary1
             string result;
             try
             {
-                string invControlNum = TaxCardFactory.CreateTaxCard().GetInvControlNum();
+                string invControlNum = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK).GetInvControlNum();
                 if (!string.IsNullOrEmpty(invControlNum))
                 {
                     return invControlNum;
@@ -125,7 +125,7 @@ namespace ClassLibrary1
             catch (Exception exception)
             {
                 Console.WriteLine("读取机器编号时异常:" + exception.ToString());
-                cClass18.smethod_1("读取机器编号时异常:" + exception.ToString());
+                Logger.LogAlways("读取机器编号时异常:" + exception.ToString());
                 result = string.Empty;
             }
             return result;

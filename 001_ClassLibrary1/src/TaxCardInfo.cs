@@ -31,12 +31,20 @@ namespace ClassLibrary1
             private set;
         }
 
+        private static TaxCardInfo instance;
+
+        /// <summary>The card's tax code and machine number, read when first asked for.</summary>
+        public static ITaxCardInfo GetInstance()
+        {
+            return instance ?? (instance = new TaxCardInfo());
+        }
+
         /// <summary>
         /// This is the only constructor and it is private, so instances are made only inside the
         /// class. If the card fails to open, taxCode is "0" and MachineCode is 0.
         /// </summary>
         private TaxCardInfo() {
-            taxCard = TaxCardFactory.CreateTaxCard();
+            taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
             
             if (!taxCard.TaxCardOpen("12345678")) {
 

@@ -14,7 +14,7 @@ namespace ClassLibrary1
             // Errors are swallowed, so callers cannot tell whether the device closed.
             try
             {
-                TaxCard _taxCard = TaxCardFactory.CreateTaxCard();
+                TaxCard _taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
                 _taxCard.CloseDevice();
             }
             catch (Exception e) { 

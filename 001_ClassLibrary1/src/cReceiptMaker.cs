@@ -86,7 +86,7 @@ namespace ClassLibrary1
                 {
                     throw new Exception("fplxdm不能为空");
                 }
-                InvoiceType invoiceType = cClass25.smethod_2(fplxdm);
+                InvoiceType invoiceType = InvoiceUtil.ParseInvoiceType(fplxdm);
                 //开票类
                 string kplx = this.GetNodeText(xmlDocument.SelectSingleNode("/business/body/input/kplx"));
                 if (string.IsNullOrEmpty(kplx))
@@ -113,7 +113,7 @@ namespace ClassLibrary1
                 // on paths reached outside test mode.
                 if (!InitData.isTestMode)
                 {
-                    this.taxCard = TaxCardFactory.CreateTaxCard();
+                    this.taxCard = TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK);
                 }
                 string fpdm_kucun = "";
                 string fphm_kucun = "";
@@ -239,9 +239,9 @@ namespace ClassLibrary1
                 Console.WriteLine("开票初始化");
                 // Each kind checks the buyer ID first, then device authorization for lx, then the
                 // rate rule, and only then builds fpxx.
-                if (invoiceType == InvoiceType.InvoiceTypeOfSpecial)
+                if (invoiceType == InvoiceType.special)
                 {
-                    if (!cClass25.smethod_10(this.GetNodeText(xmlDocument.SelectSingleNode("/business/body/input/ghdwsbh"))))
+                    if (!InvoiceUtil.IsValidTaxCode(this.GetNodeText(xmlDocument.SelectSingleNode("/business/body/input/ghdwsbh"))))
                     {
                         errMsg = "购货单位识别号校验失败";
                         return 11;
@@ -269,9 +269,9 @@ namespace ClassLibrary1
                     }
                     this.fpxx = cClass27.smethod_0(xmlDocument, fpdm_kucun, fphm_kucun, sh, corname, lx, hsbs, FPLX.ZYFP);
                 }
-                else if (invoiceType == InvoiceType.InvoiceTypeOfCommon)
+                else if (invoiceType == InvoiceType.common)
                 {
-                    if (!cClass25.smethod_10(this.GetNodeText(xmlDocument.SelectSingleNode("/business/body/input/ghdwsbh"))))
+                    if (!InvoiceUtil.IsValidTaxCode(this.GetNodeText(xmlDocument.SelectSingleNode("/business/body/input/ghdwsbh"))))
                     {
                         errMsg = "购货单位识别号校验失败";
                         return 11;
@@ -300,9 +300,9 @@ namespace ClassLibrary1
                     }
                     this.fpxx = cClass27.smethod_0(xmlDocument, fpdm_kucun, fphm_kucun, sh, corname, lx, hsbs, FPLX.PTFP);
                 }
-                else if (invoiceType == InvoiceType.InvoiceTypeOfElectronicSpecialCommon)
+                else if (invoiceType == InvoiceType.Electronic)
                 {
-                    if (!cClass25.smethod_10(this.GetNodeText(xmlDocument.SelectSingleNode("/business/body/input/ghdwsbh"))))
+                    if (!InvoiceUtil.IsValidTaxCode(this.GetNodeText(xmlDocument.SelectSingleNode("/business/body/input/ghdwsbh"))))
                     {
                         errMsg = "购货单位识别号校验失败";
                         return 11;
@@ -359,17 +359,17 @@ namespace ClassLibrary1
 							"</fpzl></input></body></business>"
 						});
                         Console.WriteLine("红字发票校验输入：" + checkXml);
-                        string checkResult = new cClass17().doService(checkXml); //红字单据校验
+                        string checkResult = new RedInvoiceCheckService().doService(checkXml); //红字单据校验
                         Console.WriteLine("红字发票校验返回：" + checkResult);
                         XmlDocument checkDocument = new XmlDocument();
                         checkDocument.LoadXml(checkResult);
-                        string returnCode = cClass25.smethod_8(checkDocument.SelectSingleNode("/business/body/output/returncode"));
-                        cClass25.smethod_8(checkDocument.SelectSingleNode("/business/body/output/returnmsg"));
+                        string returnCode = InvoiceUtil.GetNodeText(checkDocument.SelectSingleNode("/business/body/output/returncode"));
+                        InvoiceUtil.GetNodeText(checkDocument.SelectSingleNode("/business/body/output/returnmsg"));
                         if (!"0".Equals(returnCode))
                         {
                             return -404;
                         }
-                        string hzje = cClass25.smethod_8(checkDocument.SelectSingleNode("/business/body/output/hzje"));// 红字可开金额
+                        string hzje = InvoiceUtil.GetNodeText(checkDocument.SelectSingleNode("/business/body/output/hzje"));// 红字可开金额
                         // hzje is the remaining reversible amount, and "-0" skips the limit.
                         // Absolute values are compared, so je -150.00 against hzje -100.00 is
                         // refused. A non-numeric amount makes double.Parse throw (code 4).
@@ -384,7 +384,7 @@ namespace ClassLibrary1
                     {
                         case InvoiceType.InvoiceTypeOfBillServer:
                         case InvoiceType.InvoiceTypeOfBankDraft:
-                        case InvoiceType.InvoiceTypeOfElectronicSpecialCommon:
+                        case InvoiceType.Electronic:
                         case InvoiceType.InvoiceTypeOfTollForCar:
                             this.fpxx.jqbh = this.taxCard.GetInvControlNum();
                             break;
@@ -393,7 +393,7 @@ namespace ClassLibrary1
                     if ("14".Equals(tspz))
                     {
                         this.fpxx.yddk = "0";
-                        this.fpxx.yshwxx = cClass25.smethod_18();
+                        this.fpxx.yshwxx = Convert.ToBase64String(Encoding.GetEncoding("GBK").GetBytes(ProductName.innerVersion));
                         this.fpxx.jmbbh = "V2";
                     }
                     string hzfw = this.GetNodeText(xmlDocument.SelectSingleNode("/business/body/input/hzfw"));
@@ -599,7 +599,7 @@ namespace ClassLibrary1
         }
         private string GetNodeText(XmlNode node)
         {
-            return cClass25.smethod_8(node);
+            return InvoiceUtil.GetNodeText(node);
         }
         /// <summary>
         /// Key and IV are the first 32 and next 16 bytes of the UTF-16 hash string, which needs at

@@ -6,12 +6,16 @@ namespace Alritec.FTaxBase
 	public enum InvoiceType
 	{
 		special = 0,
+		Special_Machine = 1,
 		common = 2,
 		transportation = 11,
 		vehiclesales = 12,
 		volticket = 41,
 		secondhandcar = 42,
 		Electronic = 51,
+		InvoiceTypeOfTollForCar = 252,
+		InvoiceTypeOfBillServer = 253,
+		InvoiceTypeOfBankDraft = 254,
 		bk1 = 255
 	}
 

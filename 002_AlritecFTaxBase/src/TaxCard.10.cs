@@ -135,6 +135,17 @@ namespace Alritec.FTaxBase
 		}
 
 		/// <summary>
+		/// The hash of the card's tax code that the platform checks: upper-case hex MD5 of its GBK text.
+		/// </summary>
+		public string GetHashTaxCode()
+		{
+			using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+			{
+				return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.GetEncoding("GBK").GetBytes(TaxCode))).Replace("-", "");
+			}
+		}
+
+		/// <summary>
 		/// The card's clock as read when it was opened.
 		/// </summary>
 		public DateTime GetCardClock()

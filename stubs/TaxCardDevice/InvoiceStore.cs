@@ -35,6 +35,8 @@ namespace TaxCardStandIn
 					return int.Parse(t[1]) > int.Parse(card.Clock.ToString("yyyyMM")) ? 83 : MonthTotals(card, int.Parse(t[1]), reply);
 				case "11":
 					return Report(card, int.Parse(t[1]), reply);
+				case "13":
+					return t.Length == 2 ? Volumes(card, reply) : 0x2B6E;
 				case "29":
 					return t[1] == "1" ? CanWrite(card, int.Parse(t[3]), int.Parse(t[4]), reply) : 0x2B6E;
 			}
@@ -84,6 +86,30 @@ namespace TaxCardStandIn
 					return 0;
 			}
 			return 0x2B6E;
+		}
+
+		/// <summary>
+		/// "13 0": the invoice volumes in the card, each a 28-byte record from 8 (first number,
+		/// invoices left, code at 14, kind at 19, count at 24), their number at 4.
+		/// </summary>
+		private static int Volumes(TaxCardDevice card, byte[] reply)
+		{
+			List<Stock> volumes = card.Stocks.Where(s => s.Next <= s.End).ToList();
+			reply[0] = (byte)(volumes.Count == 0 ? 1 : 0);
+			BitConverter.GetBytes((uint)volumes.Count).CopyTo(reply, 4);
+			for (int i = 0; i < volumes.Count; i++)
+			{
+				int o = 8 + i * 28;
+				uint left = volumes[i].End + 1 - volumes[i].Next, count = volumes[i].End + 1 - volumes[i].Start;
+				BitConverter.GetBytes(volumes[i].Start).CopyTo(reply, o);
+				BitConverter.GetBytes((ushort)left).CopyTo(reply, o + 4);
+				reply[o + 23] = (byte)(left >> 16);
+				WriteCode(volumes[i].Code, reply, o + 14);
+				reply[o + 19] = (byte)volumes[i].Type;
+				reply[o + 24] = (byte)(count >> 16);
+				BitConverter.GetBytes((ushort)count).CopyTo(reply, o + 25);
+			}
+			return 0;
 		}
 
 		/// <summary>"29 1 0 type count": [4] the invoices left of the kind, [8] 0 when count fit.</summary>

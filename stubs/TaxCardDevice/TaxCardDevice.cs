@@ -37,6 +37,7 @@ namespace TaxCardStandIn
 	{
 		public int Type;
 		public string Code;
+		public uint Start;
 		public uint Next;
 		public uint End;
 	}
@@ -69,7 +70,7 @@ namespace TaxCardStandIn
 			foreach (XElement stock in profile.Elements("stock"))
 			{
 				uint start = (uint)stock.Attribute("start");
-				Stocks.Add(new Stock { Type = (int)stock.Attribute("type"), Code = (string)stock.Attribute("code"), Next = start, End = start + (uint)stock.Attribute("count") - 1 });
+				Stocks.Add(new Stock { Type = (int)stock.Attribute("type"), Code = (string)stock.Attribute("code"), Start = start, Next = start, End = start + (uint)stock.Attribute("count") - 1 });
 			}
 		}
 
