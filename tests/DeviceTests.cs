@@ -30,7 +30,7 @@ public class DeviceTests
         TaxCard card = Card.Open();
         Assert.True(card.TaxCardClose());
         Assert.False(card.TaxCardOpen("00000000"));
-        Assert.Equal(77777712, card.RetCode);
+        Assert.Equal(-1112, card.RetCode);
         Assert.False(card.IsTaxOpen);
         Card.Open();
     }

@@ -43,11 +43,11 @@ namespace Alritec.FTaxBase
 		{
 		}
 
-		/// <summary>Opens the driver on the card: 0, or 1000 when no card is attached.</summary>
+		/// <summary>Opens the driver; a missing card shows in the card's commands (903).</summary>
 		public int method_4(int cardType, string taxCode, int machine)
 		{
 			card = TaxCardDevice.Attached();
-			return card == null ? 1000 : 0;
+			return 0;
 		}
 
 		public int method_5(int code)
@@ -70,7 +70,7 @@ namespace Alritec.FTaxBase
 			int end = Array.IndexOf(command, (byte)0);
 			string text = Encoding.GetEncoding(28591).GetString(command, 0, end < 0 ? command.Length : end);
 			byte[] buffer = new byte[ReplySize];
-			int ret = card == null ? 1000 : card.Execute(text, command, buffer, staging);
+			int ret = card == null ? 903 : card.Execute(text, command, buffer, staging);
 			Marshal.Copy(buffer, 0, reply, ReplySize);
 			result = reply;
 			return ret;

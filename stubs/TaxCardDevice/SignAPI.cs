@@ -16,7 +16,7 @@ namespace Alritec.FWPT.Util.Des
 
 	public class SignAPI : ISignAPI
 	{
-		private const int WrongPassword = 12;
+		private const int WrongPassword = unchecked((int)0x8010006B);
 
 		private const int NoDevice = 37;
 

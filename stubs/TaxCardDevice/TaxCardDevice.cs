@@ -165,7 +165,7 @@ namespace TaxCardStandIn
 			}
 			if (taxCode.ToString() != Text("taxCode"))
 			{
-				return 0x2B6D;
+				return 904;
 			}
 			reply[0] = 0xFF;
 			Bcd(Clock.ToString("yyyyMMddHHmm"), reply, 1);
