@@ -339,6 +339,7 @@ namespace ClassLibrary1
                 initError = "企业信息上传失败，失败原因:" + Re;
                 return 12;
             }
+            UpdateCompanyParameters();
             return 0;
         }
 
