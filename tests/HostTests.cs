@@ -130,6 +130,7 @@ public class HostTests
         Assert.Contains("\"status\":3", ErrorPack.getErrorJson("失败", 3));
         Assert.Equal("1.0", new HXTaxCard().getVersion());
         Toolclass.closeTaxCard();
+        TaxCard.CreateInstance(CTaxCardType.TAX_CARD_TYPE_DISK).TaxCardClose();
         Assert.Equal("12.35", Toolclass.numtrans("12.345", 2));
         Assert.Equal("-12.35", Toolclass.numtrans("-12.345", 2));
         Assert.Equal("20261214103000", Toolclass.dateCompress(Toolclass.dateDeCompress("20261214103000")));
