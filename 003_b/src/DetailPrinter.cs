@@ -304,7 +304,7 @@ partial class DetailPrinter : Printer
 
     public string getErrorMessage()
     {
-        return "";
+        return ErrorMessage;
     }
     float xfix, yfix;
     private double pageSum;

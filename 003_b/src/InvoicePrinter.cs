@@ -384,6 +384,6 @@ partial class InvoicePrinter : Printer
 
     public string getErrorMessage()
     {
-        return "";
+        return ErrorMessage;
     }
 }
