@@ -27,8 +27,8 @@ public class PrintTests
         foreach (string old in Directory.GetFiles(Output, "*.pdf"))
             File.Delete(old);
         string error;
-        Assert.Equal(0, b.PrintEntry.Print(json, out error));
-        Assert.Equal("", error);
+        int result = b.PrintEntry.Print(json, out error);
+        Assert.True(result == 0 && error == "", result + " " + error);
         for (int i = 0; i < 100; ++i)
         {
             string[] pdfs = Directory.GetFiles(Output, "*.pdf");
