@@ -36,11 +36,11 @@ namespace TaxCardStandIn
 				case "11":
 					return Report(card, int.Parse(t[1]), reply);
 				case "13":
-					return t.Length == 2 ? Volumes(card, reply) : 0x2B6E;
+					return t.Length == 2 ? Volumes(card, reply) : VolumeStore.Execute(card, t, frame, reply);
 				case "29":
-					return t[1] == "1" ? CanWrite(card, int.Parse(t[3]), int.Parse(t[4]), reply) : 0x2B6E;
+					return t[1] == "1" ? CanWrite(card, int.Parse(t[3]), int.Parse(t[4]), reply) : t[1] == "2" ? Volumes(card, reply) : VolumeStore.Execute(card, t, frame, reply);
 			}
-			return 0x2B6E;
+			return VolumeStore.Execute(card, t, frame, reply);
 		}
 
 		/// <summary>The "21" commands of the invoice store: offline invoices and report flags.</summary>
@@ -89,7 +89,7 @@ namespace TaxCardStandIn
 		}
 
 		/// <summary>
-		/// "13 0": the invoice volumes in the card, each a 28-byte record from 8 (first number,
+		/// "13 0" and "29 2 0 0 0": the invoice volumes in the card, each a 28-byte record from 8 (first number,
 		/// invoices left, code at 14, kind at 19, count at 24), their number at 4.
 		/// </summary>
 		private static int Volumes(TaxCardDevice card, byte[] reply)

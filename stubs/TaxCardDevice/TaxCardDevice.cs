@@ -40,6 +40,7 @@ namespace TaxCardStandIn
 		public uint Start;
 		public uint Next;
 		public uint End;
+		public string Source;
 	}
 
 	internal class TaxCardDevice
@@ -54,6 +55,23 @@ namespace TaxCardStandIn
 
 		internal readonly List<Stock> Stocks = new List<Stock>();
 
+		/// <summary>Volumes the card can read in, by where they wait: JSP, BSP, NInvoiceFunction, FJ, RETURN.</summary>
+		internal readonly List<Stock> Waiting = new List<Stock>();
+
+		internal byte[] Oil = new byte[0];
+
+		internal byte[] OilReport = new byte[0];
+
+		internal int ResetRequests;
+
+		internal readonly List<VolumeStore.Transfer> Transfers = new List<VolumeStore.Transfer>();
+
+		internal readonly Dictionary<string, byte[]> ResetData = new Dictionary<string, byte[]>();
+
+		private List<CardInvoice> backupInvoices;
+
+		private List<Stock> backupStocks;
+
 		private byte[] companyInfo;
 
 		private TimeSpan clockOffset = TimeSpan.Zero;
@@ -67,10 +85,16 @@ namespace TaxCardStandIn
 		{
 			Profile = profile;
 			companyInfo = Gbk.GetBytes(Text("companyInfo"));
-			foreach (XElement stock in profile.Elements("stock"))
+			foreach (XElement stock in profile.Elements("stock").Concat(profile.Elements("waiting")))
 			{
 				uint start = (uint)stock.Attribute("start");
-				Stocks.Add(new Stock { Type = (int)stock.Attribute("type"), Code = (string)stock.Attribute("code"), Start = start, Next = start, End = start + (uint)stock.Attribute("count") - 1 });
+				Stock volume = new Stock { Type = (int)stock.Attribute("type"), Code = (string)stock.Attribute("code"), Start = start, Next = start, End = start + (uint)stock.Attribute("count") - 1, Source = (string)stock.Attribute("source") };
+				(stock.Name == "stock" ? Stocks : Waiting).Add(volume);
+			}
+			foreach (XElement download in profile.Elements("download"))
+			{
+				uint start = (uint)download.Attribute("start");
+				Transfers.Add(new VolumeStore.Transfer { State = "download", Volume = new Stock { Type = (int)download.Attribute("type"), Code = (string)download.Attribute("code"), Start = start, Next = start, End = start + (uint)download.Attribute("count") - 1 } });
 			}
 		}
 
@@ -200,6 +224,23 @@ namespace TaxCardStandIn
 					return 0;
 				case "8":
 					return 0;
+				case "O":
+				case "P":
+					return VolumeStore.RemoteReset(this, t[1], Staged(staging, int.Parse(t[2])), reply);
+				case "c":
+				case "A":
+					return 0;
+				case "C":
+				case "D":
+				case "N":
+				case "M":
+				case "j":
+				case "k":
+				case "l":
+				case "m":
+				case "J":
+				case "K":
+					return VolumeStore.Function21(this, t[1], Staged(staging, int.Parse(t[2])), reply);
 				case "t":
 					return UploadFlags(Staged(staging, int.Parse(t[2])), BitConverter.ToUInt16(frame, 1000), reply);
 				case "L":
@@ -283,6 +324,7 @@ namespace TaxCardStandIn
 			data[46] = (byte)name.Length;
 			name.CopyTo(data, 47);
 			Bcd(new DateTime(clock.Year, clock.Month, 1).AddMonths(-1).ToString("yyyyMM") + "150000", data, 155);
+			data[161] = (byte)(Text("companyType") == "" ? 0 : int.Parse(Text("companyType")));
 			int[] rates = ((string)Profile.Element("rates")).Split(',').Select(int.Parse).ToArray();
 			RateBlock(rates, data, 177);
 			RateBlock(rates, data, 207);
@@ -369,6 +411,28 @@ namespace TaxCardStandIn
 			data[4] = (byte)Machine;
 			data[1000] = (byte)(Machine >> 8);
 			WriteTypeRecords(data, 39);
+			return 0;
+		}
+
+		/// <summary>"31 0": keeps a copy of the card's invoices and volumes.</summary>
+		internal int Backup()
+		{
+			backupInvoices = new List<CardInvoice>(Invoices);
+			backupStocks = Stocks.Select(s => new Stock { Type = s.Type, Code = s.Code, Start = s.Start, Next = s.Next, End = s.End }).ToList();
+			return 0;
+		}
+
+		/// <summary>"31 1 count": puts the copy back when it holds that many invoices.</summary>
+		internal int Restore(int count)
+		{
+			if (backupInvoices == null || backupInvoices.Count != count)
+			{
+				return 0x2B70;
+			}
+			Invoices.Clear();
+			Invoices.AddRange(backupInvoices);
+			Stocks.Clear();
+			Stocks.AddRange(backupStocks);
 			return 0;
 		}
 
