@@ -68,5 +68,12 @@ public class DeviceTests
         CertInfo cert = new CertInfo();
         Assert.Equal(0, card.GetCertInfo(cert));
         Assert.Equal(card.TaxCode, cert.TaxpayerId);
+        string password = Card.Attr("certPassword");
+        Assert.NotEqual(0, card.SignChangePassword("wrong", "87654321"));
+        Assert.Equal(0, card.SignChangePassword(password, "87654321"));
+        card.TaxCardClose();
+        Assert.False(card.TaxCardOpen(password));
+        Assert.True(card.TaxCardOpen("87654321"));
+        Assert.Equal(0, card.SignChangePassword("87654321", password));
     }
 }

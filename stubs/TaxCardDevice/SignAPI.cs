@@ -30,7 +30,7 @@ namespace Alritec.FWPT.Util.Des
 			{
 				return NoDevice;
 			}
-			if (password != card.Text("certPassword"))
+			if (password != card.CertPassword)
 			{
 				return WrongPassword;
 			}

@@ -84,6 +84,8 @@ namespace TaxCardStandIn
 		private TaxCardDevice(XElement profile)
 		{
 			Profile = profile;
+			certificate = Path.Combine(Path.GetTempPath(), "taxcard-cert-" + System.Diagnostics.Process.GetCurrentProcess().Id + "-" + cards.Count);
+			File.WriteAllText(certificate, Text("certPassword"));
 			companyInfo = Gbk.GetBytes(Text("companyInfo"));
 			foreach (XElement stock in profile.Elements("stock").Concat(profile.Elements("waiting")))
 			{
@@ -114,6 +116,10 @@ namespace TaxCardStandIn
 					card = new TaxCardDevice(XElement.Load(path));
 					cards[path] = card;
 				}
+				if (card != null)
+				{
+					Environment.SetEnvironmentVariable("TAXCARD_CERT_PASSWORD", card.certificate);
+				}
 				return card;
 			}
 		}
@@ -121,6 +127,14 @@ namespace TaxCardStandIn
 		internal string Text(string name)
 		{
 			return (string)Profile.Attribute(name) ?? "";
+		}
+
+		/// <summary>The file of the certificate's password, which CertSecurity's ChangeCertPwd changes.</summary>
+		private readonly string certificate;
+
+		internal string CertPassword
+		{
+			get { return File.ReadAllText(certificate); }
 		}
 
 		internal DateTime Clock
