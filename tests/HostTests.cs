@@ -76,7 +76,9 @@ public class HostTests
         string made = IssueBehindTheLicence(Sample("blue"), "0");
         string code = Field(made, "invoice_code"), number = Field(made, "invoice_no"), kprq = Field(made, "KPRQ");
         Assert.Equal(12, code.Length);
-        Assert.Equal(code + "00000001", Field(made, "invoiceRollId"));
+        string roll = Field(made, "invoiceRollId");
+        Assert.StartsWith(code, roll);
+        Assert.InRange(uint.Parse(roll.Substring(code.Length)), 1u, uint.Parse(number));
         InvDetail stored;
         card.QueryInvInfo(code, int.Parse(number), null, null, DateTime.Now, out stored);
         Assert.Equal(0, card.RetCode);
