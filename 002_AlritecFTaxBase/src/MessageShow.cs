@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 namespace Alritec.FTaxBase
@@ -24,22 +25,32 @@ namespace Alritec.FTaxBase
 			return MessageBox.Show(message, title, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
 		}
 
-		/// <summary>Shows the wait box with this message, or changes its message.</summary>
+		/// <summary>
+		/// Shows the wait box with this message, or changes its message. Where no display can be
+		/// had the wait goes on without the box.
+		/// </summary>
 		public static void MsgWait(string message)
 		{
-			if (waitForm == null || waitForm.IsDisposed)
+			try
 			{
-				waitForm = new Form();
-				waitForm.FormBorderStyle = FormBorderStyle.FixedDialog;
-				waitForm.ControlBox = false;
-				waitForm.StartPosition = FormStartPosition.CenterScreen;
-				waitForm.Width = 320;
-				waitForm.Height = 100;
-				waitForm.Controls.Add(new Label { Dock = DockStyle.Fill, TextAlign = System.Drawing.ContentAlignment.MiddleCenter });
+				if (waitForm == null || waitForm.IsDisposed)
+				{
+					waitForm = new Form();
+					waitForm.FormBorderStyle = FormBorderStyle.FixedDialog;
+					waitForm.ControlBox = false;
+					waitForm.StartPosition = FormStartPosition.CenterScreen;
+					waitForm.Width = 320;
+					waitForm.Height = 100;
+					waitForm.Controls.Add(new Label { Dock = DockStyle.Fill, TextAlign = System.Drawing.ContentAlignment.MiddleCenter });
+				}
+				waitForm.Controls[0].Text = message;
+				waitForm.Show();
+				Application.DoEvents();
 			}
-			waitForm.Controls[0].Text = message;
-			waitForm.Show();
-			Application.DoEvents();
+			catch (TypeInitializationException)
+			{
+				waitForm = null;
+			}
 		}
 
 		/// <summary>Closes the wait box.</summary>
