@@ -63,7 +63,7 @@ public class HostTests
         return maker.returnjsonstr;
     }
 
-    static string Field(string json, string name)
+    internal static string Field(string json, string name)
     {
         int start = json.IndexOf("\"" + name + "\":\"") + name.Length + 4;
         return json.Substring(start, json.IndexOf('"', start) - start).Replace("\\/", "/");

@@ -29,12 +29,6 @@ public class PlatformTests
         return platform;
     }
 
-    static string Field(string json, string name)
-    {
-        int start = json.IndexOf("\"" + name + "\":\"") + name.Length + 4;
-        return json.Substring(start, json.IndexOf('"', start) - start).Replace("\\/", "/");
-    }
-
     [Fact]
     public void IssuedInvoicesAreUploadedAndReversedWithinWhatIsOpen()
     {
@@ -43,7 +37,7 @@ public class PlatformTests
         try
         {
             string made = HostTests.IssueBehindTheLicence(HostTests.Sample("blue"), "0");
-            string code = Field(made, "invoice_code"), number = Field(made, "invoice_no");
+            string code = HostTests.Field(made, "invoice_code"), number = HostTests.Field(made, "invoice_no");
             HXTaxCard host = new HXTaxCard();
             Assert.Equal(0, host.IxUploadInvoice(HostTests.Sample("blue"), made, "invoice/fill"));
             string result = host.getReturnStr(0);
@@ -74,12 +68,12 @@ public class PlatformTests
         try
         {
             string made = HostTests.IssueBehindTheLicence(HostTests.Sample("blue"), "0");
-            string code = Field(made, "invoice_code"), number = Field(made, "invoice_no");
+            string code = HostTests.Field(made, "invoice_code"), number = HostTests.Field(made, "invoice_no");
             InvDetail stored = card.QueryInvInfo(code, int.Parse(number), null, null, DateTime.Now);
             Alritec.Fwkp.BusinessObject.Fpxx fp = new Alritec.Fwkp.BusinessObject.Fpxx { fpdm = code, fphm = number, fplx = Alritec.Fwkp.BusinessObject.FPLX.DZFP, kprq = stored.Date.ToString(), gfsh = stored.BuyTaxCode, je = "1000.00", se = "130.00", sLv = "0.13" };
             Assert.Equal("0000", new Alritec.Fwkp.CommonLibrary.InvoiceHandler().WasteInvoicePrivate(fp, true));
             string request = HostTests.Sample("void").Replace("011001900111", code).Replace("\"00000001\"", "\"" + number + "\"")
-                .Replace("\"invoiceDate\":\"20261214103000\"", "\"invoiceDate\":\"" + Field(made, "KPRQ") + "\"")
+                .Replace("\"invoiceDate\":\"20261214103000\"", "\"invoiceDate\":\"" + HostTests.Field(made, "KPRQ") + "\"")
                 .Replace("\"verifyCode\":\"\"", "\"verifyCode\":\"" + stored.JYM + "\"").Replace("\"cipherText\":\"\"", "\"cipherText\":\"" + stored.MW.Replace("/", "\\/") + "\"");
             string cancel = "{\"cancelDate\":\"" + Toolclass.dateCompress(fp.zfsj) + "\",\"sign\":\"" + fp.sign.Replace("/", "\\/") + "\"}";
             HXTaxCard host = new HXTaxCard();
@@ -115,7 +109,7 @@ public class PlatformTests
         AcceptancePlatform.Platform platform = Start();
         string made = HostTests.IssueBehindTheLicence(HostTests.Sample("blue"), "0");
         Assert.Equal(0, host.IxUploadInvoice(HostTests.Sample("blue"), made, "invoice/fill"));
-        string red = HostTests.Sample("red").Replace("011001900111", Field(made, "invoice_code")).Replace("00000001", Field(made, "invoice_no"));
+        string red = HostTests.Sample("red").Replace("011001900111", HostTests.Field(made, "invoice_code")).Replace("00000001", HostTests.Field(made, "invoice_no"));
         string redMade = HostTests.IssueBehindTheLicence(red, "1");
         platform.Stop();
         platform = Start();

@@ -187,7 +187,7 @@ namespace TaxCardStandIn
 		}
 
 		/// <summary>An invoice code: 10 digits as BCD, 12 digits packed with the top bits set.</summary>
-		private static void WriteCode(string code, byte[] data, int offset)
+		internal static void WriteCode(string code, byte[] data, int offset)
 		{
 			if (code.Length == 12)
 			{

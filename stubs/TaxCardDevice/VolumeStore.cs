@@ -195,19 +195,6 @@ namespace TaxCardStandIn
 			}
 		}
 
-		private static void WriteCode(string code, byte[] data, int offset)
-		{
-			if (code.Length == 12)
-			{
-				data[offset] = (byte)(0xC0 | int.Parse(code.Substring(5, 2)));
-				BitConverter.GetBytes(uint.Parse(code.Substring(0, 5) + code.Substring(7, 5))).CopyTo(data, offset + 1);
-			}
-			else
-			{
-				TaxCardDevice.Bcd(code, data, offset);
-			}
-		}
-
 		/// <summary>
 		/// Writes a transfer in one of the layouts the card answers with: its kind, first number,
 		/// count, code, machine and voucher at the given offsets, the count as 2 or 4 bytes.
@@ -222,7 +209,7 @@ namespace TaxCardStandIn
 			reply[kind] = (byte)transfer.Volume.Type;
 			BitConverter.GetBytes(transfer.Volume.Next).CopyTo(reply, number);
 			(longCount ? BitConverter.GetBytes(invoices) : BitConverter.GetBytes((ushort)invoices)).CopyTo(reply, count);
-			WriteCode(transfer.Volume.Code, reply, code);
+			InvoiceStore.WriteCode(transfer.Volume.Code, reply, code);
 			BitConverter.GetBytes((ushort)transfer.Machine).CopyTo(reply, machine);
 			transfer.Voucher.CopyTo(reply, voucher);
 			return 0;
