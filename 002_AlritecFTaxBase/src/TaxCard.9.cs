@@ -213,6 +213,8 @@ namespace Alritec.FTaxBase
 		private bool CheckCompanyCard()
 		{
 			bool result = true;
+			// Repair belongs to the card just opened, not to one opened before it.
+			IsRepairSupported = false;
 			if (ECardType == default(ECardType) && StateInfo.CompanyType > 0) {
 				_cardHelper = TaxCardHelper.smethod_0(this);
 				if (!_cardHelper.method_9()) {
