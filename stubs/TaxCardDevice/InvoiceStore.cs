@@ -66,8 +66,8 @@ namespace TaxCardStandIn
 				case "w":
 					int type = frame[1000];
 					XElement auth = card.Profile.Elements("auth").FirstOrDefault(a => (int)a.Attribute("type") == type);
-					Array.Copy(BitConverter.GetBytes(auth == null ? 0 : Cents((string)auth.Attribute("offlineLimit"))), 0, reply, 2, 6);
-					Array.Copy(BitConverter.GetBytes(card.Invoices.Where(i => i.Type == type && !i.Uploaded).Sum(i => i.Amount)), 0, reply, 8, 6);
+					TaxCardDevice.Amount48(auth == null ? 0 : TaxCardDevice.Cents((string)auth.Attribute("offlineLimit")), reply, 2);
+					TaxCardDevice.Amount48(card.Invoices.Where(i => i.Type == type && !i.Uploaded).Sum(i => i.Amount), reply, 8);
 					return 0;
 				case "y":
 					if (card.Reported == 0)
@@ -232,11 +232,6 @@ namespace TaxCardStandIn
 			return new string(code);
 		}
 
-		private static long Cents(string yuan)
-		{
-			return (long)Math.Round(decimal.Parse(yuan, System.Globalization.CultureInfo.InvariantCulture) * 100m);
-		}
-
 		private static int MwLength(int type)
 		{
 			return type == 11 ? 144 : type == 12 ? 190 : 108;
@@ -321,8 +316,8 @@ namespace TaxCardStandIn
 				Rate = double.Parse(t[2], System.Globalization.CultureInfo.InvariantCulture),
 				RedNotice = t[3],
 				Buyer = DecodeBuyer(t[4]),
-				Tax = sign * Cents(t[5]),
-				Amount = sign * Cents(t[6]),
+				Tax = sign * TaxCardDevice.Cents(t[5]),
+				Amount = sign * TaxCardDevice.Cents(t[6]),
 				Date = card.Clock,
 				Detail = detail,
 				Signature = signature,

@@ -18,6 +18,8 @@ namespace Alritec.FTaxBase
 
 		private IntPtr staging;
 
+		private readonly byte[] buffer = new byte[ReplySize];
+
 		private TaxCardDevice card;
 
 		public static RealTaxUtil GetInstance(string taxCode)
@@ -69,7 +71,7 @@ namespace Alritec.FTaxBase
 			}
 			int end = Array.IndexOf(command, (byte)0);
 			string text = Encoding.GetEncoding(28591).GetString(command, 0, end < 0 ? command.Length : end);
-			byte[] buffer = new byte[ReplySize];
+			Array.Clear(buffer, 0, ReplySize);
 			int ret = card == null ? 903 : card.Execute(text, command, buffer, staging);
 			Marshal.Copy(buffer, 0, reply, ReplySize);
 			result = reply;

@@ -187,7 +187,7 @@ namespace TaxCardStandIn
 			{
 				return 0x2B6E;
 			}
-			return InvoiceCommand(t, frame, reply);
+			return InvoiceStore.Execute(this, t, frame, reply);
 		}
 
 		/// <summary>
@@ -256,7 +256,7 @@ namespace TaxCardStandIn
 				case "K":
 					return VolumeStore.Function21(this, t[1], Staged(staging, int.Parse(t[2])), reply);
 				case "t":
-					return UploadFlags(Staged(staging, int.Parse(t[2])), BitConverter.ToUInt16(frame, 1000), reply);
+					return InvoiceStore.UploadFlags(this, Staged(staging, int.Parse(t[2])), BitConverter.ToUInt16(frame, 1000), reply);
 				case "L":
 					DateTime start = new DateTime(Clock.Year, Clock.Month, 1);
 					WriteTime(start, reply, 2);
@@ -299,14 +299,21 @@ namespace TaxCardStandIn
 			}
 		}
 
-		private static void Amount48(long cents, byte[] data, int offset)
+		/// <summary>An amount in cents as the card writes it: 6 bytes, little-endian.</summary>
+		internal static void Amount48(long cents, byte[] data, int offset)
 		{
 			Array.Copy(BitConverter.GetBytes(cents), 0, data, offset, 6);
 		}
 
-		private static long Cents(string yuan)
+		internal static long Cents(string yuan)
 		{
-			return (long)Math.Round(decimal.Parse(yuan) * 100m);
+			return (long)Math.Round(decimal.Parse(yuan, System.Globalization.CultureInfo.InvariantCulture) * 100m);
+		}
+
+		/// <summary>The card's "no invoices left" flag: 1 when every volume is used up.</summary>
+		internal byte Empty
+		{
+			get { return (byte)(Stocks.All(s => s.Next > s.End) ? 1 : 0); }
 		}
 
 		/// <summary>A rate list: its length, each rate in tenths of a percent, their byte sum.</summary>
@@ -333,7 +340,7 @@ namespace TaxCardStandIn
 			Gbk.GetBytes(Text("taxCode").PadRight(16).Substring(0, 16)).CopyTo(data, 2);
 			Bcd(clock.ToString("yyyyMMddHHmmss"), data, 18);
 			Bcd(new DateTime(clock.Year, clock.Month, 1).AddMonths(1).ToString("yyyyMMdd"), data, 32);
-			data[40] = (byte)(Stocks.All(s => s.Next > s.End) ? 1 : 0);
+			data[40] = Empty;
 			byte[] name = Gbk.GetBytes(Text("corporation"));
 			data[46] = (byte)name.Length;
 			name.CopyTo(data, 47);
@@ -420,7 +427,7 @@ namespace TaxCardStandIn
 		/// <summary>"16": the card's state.</summary>
 		private int State(byte[] data)
 		{
-			data[0] = (byte)(Stocks.All(s => s.Next > s.End) ? 1 : 0);
+			data[0] = Empty;
 			data[3] = (byte)(Machine == 0 ? 1 : 0);
 			data[4] = (byte)Machine;
 			data[1000] = (byte)(Machine >> 8);
@@ -457,16 +464,6 @@ namespace TaxCardStandIn
 			{
 				return Convert.ToBase64String(hmac.ComputeHash(Gbk.GetBytes(data)));
 			}
-		}
-
-		private int UploadFlags(byte[] data, int kind, byte[] reply)
-		{
-			return InvoiceStore.UploadFlags(this, data, kind, reply);
-		}
-
-		private int InvoiceCommand(string[] t, byte[] frame, byte[] reply)
-		{
-			return InvoiceStore.Execute(this, t, frame, reply);
 		}
 	}
 }

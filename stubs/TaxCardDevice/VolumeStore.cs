@@ -66,7 +66,7 @@ namespace TaxCardStandIn
 					card.Stocks.Add(volume);
 				}
 			}
-			reply[0] = (byte)(card.Stocks.All(s => s.Next > s.End) ? 1 : 0);
+			reply[0] = card.Empty;
 			if (refused.Count == 0)
 			{
 				return 0;
@@ -97,7 +97,7 @@ namespace TaxCardStandIn
 			Stock volume = volumes[index];
 			card.Stocks.Remove(volume);
 			card.Waiting.Add(new Stock { Type = volume.Type, Code = volume.Code, Start = volume.Next, Next = volume.Next, End = volume.End, Source = Functions[kind] });
-			reply[0] = (byte)(card.Stocks.All(s => s.Next > s.End) ? 1 : 0);
+			reply[0] = card.Empty;
 			return 0;
 		}
 
@@ -259,7 +259,7 @@ namespace TaxCardStandIn
 			Transfer transfer = new Transfer { State = "subreturn", Volume = taken, Machine = card.Machine };
 			card.Transfers.Add(transfer);
 			card.Waiting.Add(new Stock { Type = type, Code = taken.Code, Start = taken.Start, Next = taken.Next, End = taken.End, Source = "RETURN" });
-			reply[0] = (byte)(card.Stocks.All(s => s.Next > s.End) ? 1 : 0);
+			reply[0] = card.Empty;
 			return Write(transfer, reply, 3, 4, 13, false, 8, 15, 17);
 		}
 
