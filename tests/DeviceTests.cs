@@ -20,6 +20,10 @@ public class DeviceTests
         Assert.Equal(100000.0, card.SQInfo[InvoiceType.special].InvAmountLimit);
         Assert.Equal(10000.0, card.SQInfo[InvoiceType.Electronic].InvAmountLimit);
         Assert.Equal(0.13, card.SQInfo[InvoiceType.special].TaxRate[0].Rate);
+        Assert.Equal(0.015, card.SQInfo[InvoiceType.common].TaxRate[1].Rate);
+        Assert.Equal("123456,软件开发,", card.SQInfo.HYSQ);
+        Assert.Equal("11101080000,海淀区税务局", card.SQInfo.ZGJGDMMC);
+        Assert.Equal((string)Card.Profile.Element("registration"), card.SQInfo.DJKHZC);
         Assert.True(card.QYLX.ISZYFP && card.QYLX.ISPTFP && card.QYLX.ISPTFPDZ && card.QYLX.ISYBNSR);
         Assert.False(card.QYLX.ISHY || card.QYLX.ISJDC || card.QYLX.ISXGM);
     }

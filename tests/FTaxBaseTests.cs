@@ -28,6 +28,30 @@ public class FTaxBaseTests
     }
 
     [Fact]
+    public void StockHashTakesEachByteOnceAndPadsTheLastBlock()
+    {
+        byte[] data = Enumerable.Range(0, 188).Select(i => (byte)(i * 13)).ToArray();
+        StockCrypto.Md5Hasher whole = new StockCrypto.Md5Hasher(), parts = new StockCrypto.Md5Hasher(), padded = new StockCrypto.Md5Hasher();
+        byte[] a = new byte[16], b = new byte[16];
+        whole.Update(data, 188);
+        whole.FinishHash(a, 16);
+        parts.Update(data.Take(30).ToArray(), 30);
+        parts.Update(data.Skip(30).ToArray(), 158);
+        parts.FinishHash(b, 16);
+        Assert.Equal(a, b);
+
+        // 60 bytes sit in the last block: the padding byte 1 fills it, and a block of zeros ends
+        // with the bit count.
+        byte[] tail = new byte[68];
+        tail[0] = 1;
+        BitConverter.GetBytes(188u << 3).CopyTo(tail, 64);
+        padded.Update(data, 188);
+        padded.Update(tail, 68);
+        uint[] state = (uint[])typeof(StockCrypto.Md5Hasher).GetField("state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(padded);
+        Assert.Equal(a, state.SelectMany(BitConverter.GetBytes).ToArray());
+    }
+
+    [Fact]
     public void LoggerWritesBesideTheProgram()
     {
         string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "66.log");

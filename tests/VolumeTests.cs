@@ -44,6 +44,10 @@ public class VolumeTests
         Assert.NotEqual(first, second);
         card.UpdateRemoteResetTaxCard(new byte[128], 128);
         Assert.Equal(0, card.RetCode);
+        card.UpdateRemoteResetTaxCard(new byte[64], 64);
+        Assert.Equal(0, card.RetCode);
+        card.UpdateRemoteResetBSP(new byte[64], 64);
+        Assert.Equal(0, card.RetCode);
         Assert.True(card.CheckConfirmBSP());
     }
 
@@ -57,11 +61,13 @@ public class VolumeTests
         OilInventoryItem item = card.SearchOilInventory()[code];
         decimal held = item == null ? 0 : item.Value;
         var download = new System.Collections.Generic.List<OilInventoryItem> { new OilInventoryItem(code, "100") };
-        card.WriteOilInventory("SLLSH" + Guid.NewGuid().ToString("N").Substring(0, 10), 0, download);
+        string sllsh = "SLLSH" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        card.WriteOilInventory(sllsh, 0, download);
         Assert.Equal(0, card.RetCode);
+        Assert.Equal(sllsh, card.SearchOilInventory().SLLSH);
         card.WriteOilInventory("OTHER", 0, download);
         Assert.Equal(12001, card.RetCode);
-        card.WriteOilSLLSH(card.SearchOilInventory().SLLSH, 0, download);
+        card.WriteOilSLLSH(sllsh, 0, download);
         Assert.Equal(held + 100, card.SearchOilInventory()[code].Value);
 
         card.ReturnOilInventoryToBSP(new System.Collections.Generic.List<OilInventoryItem> { new OilInventoryItem(code, "30") });
@@ -69,8 +75,40 @@ public class VolumeTests
         Assert.Equal(held + 70, card.SearchOilInventory()[code].Value);
         card.ReturnOilInventoryToBSP(new System.Collections.Generic.List<OilInventoryItem> { new OilInventoryItem(code, (held + 1000).ToString()) });
         Assert.Equal(0x2eee, card.RetCode);
+        card.ReturnOilInventoryToBSP(new System.Collections.Generic.List<OilInventoryItem> { new OilInventoryItem(code, (-held - 1000).ToString()) });
+        Assert.Equal(0x2eee, card.RetCode);
         Assert.Equal(30m, card.ReadOilInventoryFromBSP().Single().Value);
         Assert.Equal(held + 100, card.SearchOilInventory()[code].Value);
+
+        card.TaxCardClose();
+        Assert.False(card.CheckStock(code, "1"));
+        card.WriteOilSLLSH(sllsh, 0, download);
+        Assert.NotEqual(0, card.RetCode);
+
+        // A refined-oil producer issues after a call that failed.
+        string producer = Path.Combine(Path.GetTempPath(), "oil-producer.xml");
+        File.WriteAllText(producer, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaxCardDevice.xml")).Replace("industry=\"0000000000\"", "industry=\"0000001000\"").Replace("</card>", "<oilDates>20200101@20391231@0@0</oilDates></card>"));
+        try
+        {
+            Environment.SetEnvironmentVariable("TAXCARD_DEVICE", producer);
+            Assert.True(card.TaxCardOpen(Card.Attr("certPassword")));
+            Assert.True(card.QYLX.ISCPYSC && !card.QYLX.ISCPYJX);
+            InvCodeNum current = card.GetCurrentInvCode(InvoiceType.common);
+            string detail = "汽油\n升,1\n汽油V0.13,100.00,13.00;\n", signature;
+            string mw = card.CreateInvCipher("91110108MA01ABCD2X", 100, 0.13, 13, detail, "", null, InvoiceType.common, null, null);
+            card.SignData(current.InvTypeCode + current.InvNum + mw, out signature);
+            card.QueryInvInfo(current.InvTypeCode, 99999999, null, null, DateTime.Now);
+            Assert.Equal(603, card.RetCode);
+            InvoiceResult result = card.Invoice("91110108MA01ABCD2X", 100, 0.13, 13, detail, "", null, InvoiceType.common, System.Text.Encoding.ASCII.GetBytes(signature), mw, "1234567890" + current.InvNum.PadLeft(10, '0'), null,
+                new object[] { "1", new System.Collections.Generic.List<string> { code + ",10,升" } });
+            Assert.Equal(mw, result.InvCipher);
+        }
+        finally
+        {
+            card.TaxCardClose();
+            Environment.SetEnvironmentVariable("TAXCARD_DEVICE", null);
+        }
+        Card.Open();
     }
 
     [Fact]

@@ -72,9 +72,6 @@ namespace Alritec.FTaxBase
 
 		internal static void WriteToFile(string message)
 		{
-			// The size check runs before every write.
-			LogRotator rotator = new LogRotator();
-			rotator.RotateLog();
 			DateTime now = DateTime.Now;
 			string value = now.ToString() + "-----" + message + "\r\n";
 			bool lockTaken = false;
@@ -83,6 +80,9 @@ namespace Alritec.FTaxBase
 				// The lockTaken flag makes the finally block release only a lock actually
 				// acquired.
 				Monitor.Enter(Logger.LockObject, ref lockTaken);
+				// The size check runs before every write, under the same lock.
+				LogRotator rotator = new LogRotator();
+				rotator.RotateLog();
 				using (FileStream fileStream = new FileStream(Logger.LogPath, FileMode.Append))
 				{
 					StreamWriter streamWriter = new StreamWriter(fileStream, Encoding.Default);

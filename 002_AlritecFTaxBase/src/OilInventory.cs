@@ -111,7 +111,7 @@ namespace Alritec.FTaxBase
 			if (!string.IsNullOrWhiteSpace(this.serialNumber))
 			{
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(this.serialNumber);
-				bytes.CopyTo(array, 0);
+				System.Array.Copy(bytes, array, System.Math.Min(bytes.Length, 32));
 				array[32] = (byte)(this.opType + 1);
 			}
 			if (this.stockCache != null)
@@ -172,7 +172,8 @@ namespace Alritec.FTaxBase
 			}
 			if (flag)
 			{
-				this.serialNumber = System.Text.Encoding.UTF8.GetString(data, 0, 32);
+				int length = System.Array.IndexOf(data, (byte)255, 0, 32);
+				this.serialNumber = System.Text.Encoding.UTF8.GetString(data, 0, length < 0 ? 32 : length);
 				this.opType = (int)(data[32] - 1);
 			}
 			TaxCardLogger.Debug("解析库存退回缓存数");

@@ -35,7 +35,7 @@ namespace Alritec.FTaxBase
                             OilInventoryItem item2 = inventory.OilStock[i];
                             if (item.GetOilTypeId() == item2.GetOilTypeId())
                             {
-                                if (item2.Value < item.Value)
+                                if (item2.Value < Math.Abs(item.Value))
                                 {
                                     TaxCardLogger.Debug("库存退回申请失败，库存不足，返回12014>>>");
                                     _retCode = 0x2eee;

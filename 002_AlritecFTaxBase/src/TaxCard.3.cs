@@ -250,8 +250,8 @@ namespace Alritec.FTaxBase
                                         int num20 = 0;
                                         for (int n = 0; n < (int)b6; n++)
                                         {
-                                            uint num21 = BitConverter.ToUInt16(data, 241 + num9 + num20);
-                                            text4 = text4 + (num21 % 16777216u) + PadLeft2(num21.ToString(), 6, '0') + ",";
+                                            uint num21 = BitConverter.ToUInt32(data, 241 + num9 + num20) % 16777216u;
+                                            text4 = text4 + PadLeft2(num21.ToString(), 6, '0') + ",";
                                             byte b7 = data[244 + num9 + num20];
                                             text4 = text4 + Encoding.Default.GetString(data, 245 + num9 + num20, b7) + ",";
                                             num20 = num20 + 4 + b7;
@@ -349,7 +349,7 @@ namespace Alritec.FTaxBase
                                             }
                                             for (int num14 = 0; num14 < 6; num14++)
                                             {
-                                                if (num14 * 9 > num13)
+                                                if (num14 * 9 >= num13)
                                                 {
                                                     break;
                                                 }
@@ -548,7 +548,7 @@ namespace Alritec.FTaxBase
                             {
                                 var taxRate = new TaxRateType();
                                 taxRate.TaxItemName = arrValue[5 + i * 2];
-                                taxRate.Rate = Convert.ToDouble((Convert.ToDouble(arrValue[6 + i * 2]) / 100.00).ToString("F02"));
+                                taxRate.Rate = Convert.ToDouble((Convert.ToDouble(arrValue[6 + i * 2]) / 100.00).ToString("F04"));
                                 pzsq.TaxRate.Add(taxRate);
                                 LogHub.TaxCardLogger.Debug(string.Format("=====票种授权，票种：{0}，税率：{1}", pzsq.invType, taxRate.Rate));
                             }
@@ -570,9 +570,9 @@ namespace Alritec.FTaxBase
                     }
                 }
 
-                this._sqInfo.HYSQ = text6;
-                this._sqInfo.ZGJGDMMC = text4;
-                this._sqInfo.DJKHZC = text5;
+                this._sqInfo.HYSQ = text4;
+                this._sqInfo.ZGJGDMMC = text5;
+                this._sqInfo.DJKHZC = text6;
                 this._sqInfo.string_0 = text7;
                 this._sqInfo.string_5 = text8;
                 this._sqInfo.FXBZ = s3;

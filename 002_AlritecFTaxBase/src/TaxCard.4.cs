@@ -309,8 +309,8 @@ namespace Alritec.FTaxBase
 									// A failed certificate close is reported as "777777" followed
 									// by the code, with the raw code kept in caErrorCode. Example:
 									// 5 becomes 7777775. A code of four or more digits, or a
-									// negative one, makes Convert.ToInt32 throw, and the outer
-									// catch then returns false.
+									// negative one, makes Convert.ToInt32 throw, and the catch
+									// below then keeps the raw code.
 									if (this._retCode != 0)
 									{
 										this.caErrorCode = this._retCode;
@@ -320,10 +320,11 @@ namespace Alritec.FTaxBase
 							}
 							catch
 							{
-								if (this._retCode != 0)
+								int code;
+								if (this._retCode != 0 && int.TryParse("777777" + this._retCode.ToString(), out code))
 								{
 									this.caErrorCode = this._retCode;
-									this._retCode = Convert.ToInt32("777777" + this._retCode.ToString());
+									this._retCode = code;
 								}
 							}
 						}
@@ -534,6 +535,10 @@ namespace Alritec.FTaxBase
 				"0"
 			});
 			this._retCode = this.ReadTaxCardIntoBuffer(buf, this.responseBuffer);
+			if (this._retCode != 0)
+			{
+				return false;
+			}
 			// Any byte in 2..5 that is not 255 means an offline invoice exists. All four at 255
 			// means none.
 			for (int i = 0; i < 4; i++)
@@ -761,7 +766,7 @@ namespace Alritec.FTaxBase
 						}
 						result2.EndNum = BitConverter.ToUInt32(this.responseBuffer, 10).ToString();
 					}
-					if (this.cardType >= CTaxCardType.tctUserTax)
+					if (this._retCode == 0 && this.cardType >= CTaxCardType.tctUserTax)
 					{
 						// Byte 9 sets the limit exponent: 0 means 8, otherwise the byte minus 46.
 						// Example: 51 gives 10^5, "100000".

@@ -48,6 +48,7 @@ namespace Alritec.FTaxBase
 				List<string> list = ((cpyTypeAndFlagAndlist[1] != null) ? (cpyTypeAndFlagAndlist[1] as List<string>) : null);
 				if (text2 == "1")
 				{
+					_retCode = 0;
 					if (!_sqxxlist.ISCPYSC && !_sqxxlist.ISCPYJX)
 					{
 						_retCode = 12005;
@@ -229,18 +230,20 @@ namespace Alritec.FTaxBase
 			case 0:
 			case 539:
 			{
-				// This second stock call overwrites _retCode, so the result built below reflects
-				// its code and not the card's.
+				// The card's code is put back after the second stock call, so the result built
+				// below reflects the card's code and not the stock call's.
 				if (lROPTION == 1)
 				{
+					int cardCode = _retCode;
 					if (sum >= 0.0)
 					{
-						_retCode = ApplyOilStockChange(1, cpyTypeAndFlagAndlist[1] as List<string>, false);
+						ApplyOilStockChange(1, cpyTypeAndFlagAndlist[1] as List<string>, false);
 					}
 					else
 					{
-						_retCode = ApplyOilStockChange(2, cpyTypeAndFlagAndlist[1] as List<string>, false);
+						ApplyOilStockChange(2, cpyTypeAndFlagAndlist[1] as List<string>, false);
 					}
+					_retCode = cardCode;
 				}
 				int index = 0;
 				// GetStingByteArray returns the terminator position; one byte is skipped before
@@ -378,6 +381,7 @@ namespace Alritec.FTaxBase
 				List<string> list = (cpyTypeAndFlagAndlist[1] != null) ? (cpyTypeAndFlagAndlist[1] as List<string>) : null;
 				if (text == "1")
 				{
+					_retCode = 0;
 					if (!_sqxxlist.ISCPYSC && !_sqxxlist.ISCPYJX)
 					{
 						_retCode = 12005;
@@ -455,12 +459,13 @@ namespace Alritec.FTaxBase
 				{
 					if (sum >= 0.0)
 					{
-						_retCode = ApplyOilStockChange(3, cpyTypeAndFlagAndlist[1] as List<string>, false);
+						ApplyOilStockChange(3, cpyTypeAndFlagAndlist[1] as List<string>, false);
 					}
 					else
 					{
-						_retCode = ApplyOilStockChange(4, cpyTypeAndFlagAndlist[1] as List<string>, false);
+						ApplyOilStockChange(4, cpyTypeAndFlagAndlist[1] as List<string>, false);
 					}
+					_retCode = 0;
 				}
 				if (responseBuffer[0] != 255 || responseBuffer[1] != 255 || responseBuffer[2] != 255 || responseBuffer[3] != 255)
 				{

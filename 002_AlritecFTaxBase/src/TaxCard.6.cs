@@ -56,10 +56,10 @@ namespace Alritec.FTaxBase
                     try
                     {
                         int year = 0;
-                        // The year is the decimal text of byte 14 followed by that of byte 15, so
-                        // 20 and 15 read as 2015. An impossible date throws, the exception is
-                        // swallowed, and Date keeps its default.
-                        int.TryParse(string.Format("{0}{1}", responseBuffer[14], responseBuffer[15]), out year);
+                        // The year is the decimal text of byte 14 followed by that of byte 15 in two
+                        // digits, so 20 and 15 read as 2015 and 20 and 5 as 2005. An impossible date
+                        // throws, the exception is swallowed, and Date keeps its default.
+                        int.TryParse(string.Format("{0}{1:00}", responseBuffer[14], responseBuffer[15]), out year);
                         int month = responseBuffer[0x10] & 15;
                         int day = responseBuffer[0x11];
                         TaxCardLogger.Debug(string.Format("开票日期：年{0}{1},月{2},日{3}", new Object[] { responseBuffer[14], responseBuffer[15], responseBuffer[0x10] & 15, responseBuffer[0x11] }));
@@ -119,14 +119,15 @@ namespace Alritec.FTaxBase
                     {
                         // For a negative-amount invoice on a VAT tax card, OldInvNo is rebuilt as
                         // the original invoice code text followed by its number, zero-padded to 8
-                        // digits.
+                        // digits. Type 0 takes six digits of it, those after the first three of the
+                        // number zero-padded to 9 digits.
                         if ((invDetail2.Amount < 0.0) && (_ecardType == ECardType.ECTVATTaxCard))
                         {
                             string str2 = System.Text.Encoding.GetEncoding("GBK").GetString(invDetail2.OldTypeCode).Trim(new char[] { ' ' });
                             string str3 = BitConverter.ToUInt32(responseBuffer, 0x37 + num2).ToString().PadLeft(8, '0');
                             if (invDetail2.InvType == 0)
                             {
-                                str3 = str3.Substring(3, 6);
+                                str3 = str3.PadLeft(9, '0').Substring(3, 6);
                                 invDetail2.OldInvNo = str2 + str3;
                             }
                             else if (invDetail2.InvType == 2)

@@ -736,9 +736,8 @@ namespace Alritec.FTaxBase
             list.Add("O");
             list.Add((lenth + 2).ToString());
             byte[] inbuf = BuildCommandBuffer(0x15, 0, list);
-            // This log line decodes 100 bytes of data, so data must be at least 100 bytes long for
-            // this call.
-            TaxCardLogger.Debug("更新设备数据Inbuf:" + Encoding.GetEncoding("GBK").GetString(data, 0, 100));
+            // This log line decodes at most the first 100 bytes of data.
+            TaxCardLogger.Debug("更新设备数据Inbuf:" + Encoding.GetEncoding("GBK").GetString(data, 0, Math.Min(data.Length, 100)));
             _retCode = ReadTaxCardIntoBuffer(inbuf, outputBuffer);
             if (_retCode == 0)
             {
@@ -796,7 +795,7 @@ namespace Alritec.FTaxBase
             list.Add("P");
             list.Add((lenth + 2).ToString());
             byte[] inbuf = BuildCommandBuffer(0x15, 0, list);
-            TaxCardLogger.Debug("更新设备数据Inbuf:" + Encoding.GetEncoding("GBK").GetString(data, 0, 100));
+            TaxCardLogger.Debug("更新设备数据Inbuf:" + Encoding.GetEncoding("GBK").GetString(data, 0, Math.Min(data.Length, 100)));
             _retCode = ReadTaxCardIntoBuffer(inbuf, outputBuffer);
             if (_retCode == 0)
             {

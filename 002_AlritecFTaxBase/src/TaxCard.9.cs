@@ -281,7 +281,7 @@ namespace Alritec.FTaxBase
 
 			int ret = signAPI.CloseDevice(deviceHandle);
 			if (ret != 0) {
-				_retCode = 0;
+				_retCode = ret;
 				return;
 			}
 

@@ -392,7 +392,7 @@ namespace Alritec.FTaxBase
 
         private int getRepLastYear()
         {
-            int result = 0;
+            int result = this._repDate.Year;
             int num2 = 0;
             if (this._repDate.Day <= 15)
             {
@@ -655,11 +655,12 @@ namespace Alritec.FTaxBase
 
         /// <summary>
         /// Checks whether adding Num to the held amount passes CheckStockCount. A code not held is
-        /// checked as Num alone, and Num must parse as a decimal.
+        /// checked as Num alone, and Num must parse as a decimal. A failed disk read gives false.
         /// </summary>
         public bool CheckStock(string CPYFLBM, string Num)
         {
             OilInventory oilInventory = SearchOilInventory();
+            if (this._retCode != 0) { return false; }
             decimal stockCount = 0;
             if (oilInventory[CPYFLBM] == null)
             {
@@ -795,13 +796,14 @@ namespace Alritec.FTaxBase
         /// Step two confirms the request left by WriteOilInventory. SLLSH and OPType must equal the
         /// pending pair; otherwise 12003 is set, or 12002 if nothing is pending. The pending fields
         /// are cleared first, and then for a download each quantity is added. A return needs no
-        /// change here because step one already deducted it.
+        /// change here because step one already deducted it. A failed disk read leaves its code.
         /// </summary>
         public void WriteOilSLLSH(string SLLSH, int OPType, List<OilInventoryItem> CPYBMSL)
         {
             TaxCardLogger.Debug("库存下载或退回第二步开始>>>受理流水号：" + SLLSH + ",类别：" + OPType.ToString());
             this._retCode = 0;
             OilInventory oilInventory = SearchOilInventory();
+            if (this._retCode != 0) { return; }
             if (String.IsNullOrWhiteSpace(oilInventory.SLLSH))
             {
                 this._retCode = 12002;
@@ -956,6 +958,10 @@ namespace Alritec.FTaxBase
             // belongs to the first in that order. Any early return discards changes already made
             // in memory, because only the final write stores them.
             OilInventory oilInventory = this.SearchOilInventory();
+            if (this._retCode != 0)
+            {
+                return this._retCode;
+            }
             foreach (KeyValuePair<string, decimal> kv in sortedList)
             {
                 if (oilInventory[kv.Key] == null)

@@ -33,7 +33,7 @@ namespace Alritec.FTaxBase
 			iDEA.GetEncryptoKey(bytes);
 			iDEA.MakeDecryptoKey();
 			int result = 0;
-			using (FileStream bufferedStream = File.Open(sourcePath, FileMode.Open)) {
+			using (FileStream bufferedStream = File.Open(sourcePath, FileMode.Open, FileAccess.Read)) {
 				using (FileStream bufferedStream2 = new FileStream(targetPath, FileMode.Create, FileAccess.Write)) {
 					int num = bufferedStream.Read(array, 0, blockSize);
 					while (num > 0) {

@@ -364,7 +364,7 @@ namespace TaxCardStandIn
 				foreach (XElement item in items)
 				{
 					auth.Write(BitConverter.GetBytes((int)item.Attribute("item")), 0, 3);
-					auth.Write(BitConverter.GetBytes((int)item.Attribute("value") * 1000), 0, 3);
+					auth.Write(BitConverter.GetBytes((int)((decimal)item.Attribute("value") * 1000)), 0, 3);
 				}
 			}
 			byte checksum = 0;
@@ -378,6 +378,7 @@ namespace TaxCardStandIn
 			BitConverter.GetBytes((ushort)auth.Length).CopyTo(data, p + 1);
 			auth.ToArray().CopyTo(data, p + 3);
 			p += 3 + (int)auth.Length;
+			p = WriteTags(data, p);
 			data[p] = 0;
 			data[p + 1] = 0;
 			data[p + 2] = 0;
@@ -407,6 +408,48 @@ namespace TaxCardStandIn
 			BitConverter.GetBytes(ushort.Parse(Text("effectDate").Substring(0, 4))).CopyTo(data, end + 31);
 			data[end + 33] = byte.Parse(Text("effectDate").Substring(4, 2));
 			Encoding.ASCII.GetBytes(Text("beginDate")).CopyTo(data, end + 34);
+		}
+
+		/// <summary>
+		/// The card-data tags the profile may add: industry authorisations (7: a count, each code in
+		/// 3 bytes, its name's length and name, then their byte sum), the tax authority (28: a 5-byte
+		/// code and the name), the registration text (29) and the refined-oil dates (36).
+		/// </summary>
+		private int WriteTags(byte[] data, int p)
+		{
+			List<XElement> industries = Profile.Elements("industryAuth").ToList();
+			if (industries.Count > 0)
+			{
+				MemoryStream block = new MemoryStream();
+				block.WriteByte((byte)industries.Count);
+				foreach (XElement industry in industries)
+				{
+					byte[] name = Gbk.GetBytes((string)industry.Attribute("name"));
+					block.Write(BitConverter.GetBytes((int)industry.Attribute("code")), 0, 3);
+					block.WriteByte((byte)name.Length);
+					block.Write(name, 0, name.Length);
+				}
+				block.WriteByte((byte)block.ToArray().Sum(b => (int)b));
+				p = Tag(data, p, 7, block.ToArray());
+			}
+			XElement authority = Profile.Element("authority");
+			if (authority != null)
+			{
+				p = Tag(data, p, 28, BitConverter.GetBytes((long)authority.Attribute("code")).Take(5).Concat(Gbk.GetBytes((string)authority.Attribute("name"))).ToArray());
+			}
+			foreach (XElement text in Profile.Elements("registration").Concat(Profile.Elements("oilDates")))
+			{
+				p = Tag(data, p, text.Name == "registration" ? 29 : 36, Gbk.GetBytes((string)text));
+			}
+			return p;
+		}
+
+		private static int Tag(byte[] data, int p, int id, byte[] payload)
+		{
+			data[p] = (byte)id;
+			BitConverter.GetBytes((ushort)payload.Length).CopyTo(data, p + 1);
+			payload.CopyTo(data, p + 3);
+			return p + 3 + payload.Length;
 		}
 
 		/// <summary>The report dates of the kinds 11, 12, 41, 42 and 51: 26-byte records.</summary>

@@ -198,10 +198,10 @@ namespace StockCrypto
 
 		public void Update(byte[] input, uint length)
 		{
+			int num2 = 0;
 			while (length > 0u)
 			{
 				uint num = this.byteCount & 63u;
-				int num2 = 0;
 				byte[] array = this.ToBytes(this.block);
 				if (length + num >= 64u)
 				{
@@ -211,6 +211,7 @@ namespace StockCrypto
 						array[(int)num3] = input[num2++];
 						num3 += 1u;
 					}
+					this.block = this.ToWords(array);
 					this.Transform();
 					length -= 64u - num;
 					this.byteCount += 64u - num;
@@ -243,11 +244,13 @@ namespace StockCrypto
 					array[(int)num2] = 0;
 					num2 += 1u;
 				}
+				this.block = this.ToWords(array);
 				this.Transform();
 				for (int i = 0; i < 14; i++)
 				{
 					this.block[i] = 0u;
 				}
+				array = this.ToBytes(this.block);
 			}
 			else
 			{
