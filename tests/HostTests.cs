@@ -94,6 +94,14 @@ public class HostTests
         Assert.Equal("0000", new Alritec.Fwkp.CommonLibrary.InvoiceHandler().WasteInvoicePrivate(fp, true));
         Assert.True(DateTime.Parse(fp.zfsj) > DateTime.Now.AddMinutes(-5));
         Assert.Equal("已经作废", host.checkreturndetail(fp, card, HXTaxCard.CheckType.spoil));
+
+        // A request with a serial number is issued once; its retry gets the same reply.
+        string xml = System.Text.RegularExpressions.Regex.Replace(JsonTool.KJjsonToXml(Sample("blue"), "0"), "<fplsh ?/>|<fplsh></fplsh>", "<fplsh>" + Guid.NewGuid().ToString("N") + "</fplsh>");
+        cReceiptMaker first = new cReceiptMaker(), retry = new cReceiptMaker();
+        string error = "";
+        Assert.Equal(0, first.doService(xml, ref error));
+        Assert.Equal(1, retry.doService(xml, ref error));
+        Assert.Equal(first.returnjsonstr, retry.returnjsonstr);
     }
 
     [Fact]
@@ -136,6 +144,9 @@ public class HostTests
         Assert.Equal("12.35", Toolclass.numtrans("12.345", 2));
         Assert.Equal("-12.35", Toolclass.numtrans("-12.345", 2));
         Assert.Equal("20261214103000", Toolclass.dateCompress(Toolclass.dateDeCompress("20261214103000")));
+        Assert.Equal("1", InvoiceUtil.TrimTrailingZeros("1000"));
+        Assert.False(InvoiceUtil.IsValidIdCardNumber("110101800101123"));
+        Assert.Equal(3 + 1 + 8, new InvoiceIndexAssembler().AppendAddressIndexes(new byte[3], "011001900111,00000001;").Length);
     }
 
     [Fact]

@@ -259,6 +259,11 @@ namespace ClassLibrary1
             {
                 s1 = "EigenValue发票类型错误";
             }
+            double sumPrice;
+            if (!double.TryParse(json.sumPrice, out sumPrice))
+            {
+                s1 = "EigenValue金额只能是数字";
+            }
             if (!s1.Equals(""))
             {
                 Logger.LogAlways(s1);
@@ -343,7 +348,17 @@ namespace ClassLibrary1
             }
             //分析发票卷参数
             InvoiceRollIndex rollIndex;
-            rollIndex = JsonTool.ser<InvoiceRollIndex>(jsonInvoiceStr);//解析收到的json串
+            try
+            {
+                rollIndex = JsonTool.ser<InvoiceRollIndex>(jsonInvoiceStr);//解析收到的json串
+            }
+            catch (Exception)
+            {
+                Logger.LogAlways("错误的json字符串");
+                errorInfo = "错误的json字符串";
+                createErrorJson(errorInfo, 2);
+                return 3;
+            }
             Logger.LogAlways("序列化输入发票卷参数成功");
 
             int haveRoll = 1;
@@ -913,7 +928,8 @@ namespace ClassLibrary1
                     else {
                         TempDownLoad.xmldocdata5 = null;
                         cHttpsSender.sid = null;
-                        Logger.LogAlways("未收到税局返回值");
+                        errorInfo = "未收到税局返回值";
+                        Logger.LogAlways(errorInfo);
                         createErrorJson(errorInfo, 2);
                         return 1;
                     }
@@ -1178,7 +1194,7 @@ namespace ClassLibrary1
                     else
                     {
                         jsonInvoiceStr = JsonTool.deser<SpoilJson>(spoil_json);//返回值
-                        createErrorJson(errorInfo,2);
+                        createErrorJson(rv, 2);
                         return 1;
                     }
                 }
@@ -1193,7 +1209,7 @@ namespace ClassLibrary1
                     spoil_json.deExplain();
                     jsonInvoiceStr = JsonTool.deser<SpoilJson>(spoil_json);//返回值
                     string retJson = JsonTool.deser<SpoilReturnJson>(spoilret);
-                    jsonInvoiceStr = Toolclass.jsonCombine(jsonInvoiceStr, retJson);
+                    returnstr = Toolclass.jsonCombine(jsonInvoiceStr, retJson);
                     return 0;
                 }
             }

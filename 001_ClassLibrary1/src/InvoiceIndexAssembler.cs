@@ -26,7 +26,7 @@ namespace ClassLibrary1
                         string[] parts = entries[i].Split(new char[] { ',' });
                         if ((parts != null) && (parts.Length > 0))
                         {
-                            Logger.Log("组装密文无地址索引号--补0:fpdm:" + parts[0] + "   fphm:" + parts[1]);
+                            Logger.Log("组装密文无地址索引号--补0:fpdm:" + parts[0] + "   fphm:" + (parts.Length > 1 ? parts[1] : ""));
                             string index = "0";
                             byte[] indexBytes = BitConverter.GetBytes(Convert.ToInt32(index));
                             indexBytes = this.Reverse(indexBytes);

@@ -164,6 +164,7 @@ namespace ClassLibrary1
             {
                 if (value.Contains(","))
                 {
+                    Convert.ToDouble(value.Replace(",", ""));
                     result = false;
                 }
                 else
@@ -226,7 +227,7 @@ namespace ClassLibrary1
         public static bool IsValidIdCardNumber(string value)
         {
             long number = 0L;
-            if (!long.TryParse(value.Remove(0x11), out number) || (number < Math.Pow(10.0, 16.0)))
+            if (value.Length < 0x12 || !long.TryParse(value.Remove(0x11), out number) || (number < Math.Pow(10.0, 16.0)))
             {
                 return false;
             }
@@ -259,7 +260,7 @@ namespace ClassLibrary1
         public static string TrimTrailingZeros(string value)
         {
             int count = 0;
-            while ((count < value.Length) && "0".Equals(value.Substring(value.Length - 1, 1)))
+            while ((value.Length > 0) && "0".Equals(value.Substring(value.Length - 1, 1)))
             {
                 value = value.Substring(0, value.Length - 1);
                 count++;
@@ -273,11 +274,10 @@ namespace ClassLibrary1
             {
                 return 0;
             }
-            Encoding encoding = new ASCIIEncoding();
             int length = 0;
-            foreach (byte b in encoding.GetBytes(value))
+            foreach (char c in value)
             {
-                if (b == 0x3f)
+                if (c > 0x7f)
                 {
                     length += 2;
                 }

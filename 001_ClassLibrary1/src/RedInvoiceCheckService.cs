@@ -87,7 +87,7 @@ namespace ClassLibrary1
             catch (Exception exception)
             {
                 Logger.LogAlways(exception.Message);
-                this.resultXml = this.resultXml + "<returncode>-1</returncode><returnmsg>红字发票校验异常：" + exception.Message + "</returnmsg>";
+                this.resultXml = this.resultXml + "<returncode>-1</returncode><returnmsg>红字发票校验异常：" + System.Security.SecurityElement.Escape(exception.Message) + "</returnmsg>";
             }
             this.resultXml = this.resultXml + "</output></body></business>";
             return this.resultXml;

@@ -208,7 +208,7 @@ namespace ClassLibrary1
         public static string uintminus(string str1, string str2)
         {
             uint a = uint.Parse(str1), b = uint.Parse(str2);
-            return (a - b).ToString();
+            return ((long)a - b).ToString();
         }
 
         public static string numtrans(string str,int n)

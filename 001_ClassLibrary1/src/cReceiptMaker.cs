@@ -50,8 +50,9 @@ namespace ClassLibrary1
         }
 
         /// <summary>
-        /// Returns 0 on success with JSON in returnjsonstr. It returns 1 when a cached message
-        /// exists, 4 on any exception with errMsg set, 11 or 12 on buyer ID or authorization
+        /// Returns 0 on success with JSON in returnjsonstr, which is cached under the serial number
+        /// fplsh when there is one. It returns 1 when a cached message exists, with that message in
+        /// returnjsonstr, 4 on any exception with errMsg set, 11 or 12 on buyer ID or authorization
         /// failures, 14 when the device rejects the invoice, -21 for empty stock, -1 when stock
         /// lookup fails, -404 when the red-letter check fails, or the device RetCode.
         /// </summary>
@@ -73,10 +74,11 @@ namespace ClassLibrary1
                 if (!string.IsNullOrEmpty(qdbs))
                 {
                     String cachestr = this.ReadCachedMessage(qdbs);
-                    // Only a non-empty cache file short-circuits; an empty file is treated as
-                    // absent and a new invoice is issued.
+                    // Only a non-empty cache file short-circuits, with the cached reply in
+                    // returnjsonstr; an empty file is treated as absent and a new invoice is issued.
                     if (!"".Equals(cachestr))
                     {
+                        this.returnjsonstr = cachestr;
                         return 1;
                     }
                 }
@@ -453,9 +455,8 @@ namespace ClassLibrary1
                     invoice.Gfmc = this.fpxx.gfmc;
                     invoice.Gfdzdh = this.fpxx.gfdzdh;
                     invoice.Gfyhzh = this.fpxx.gfyhzh;
-                    // A null Qdxx sets the flag true and an empty list leaves it false; a
-                    // non-empty list sets it true on the next lines.
-                    invoice.SetQdbz(this.fpxx.Qdxx == null);
+                    // A null Qdxx leaves the flag false and a list sets it true.
+                    invoice.SetQdbz(this.fpxx.Qdxx != null);
                     this.fpxx.gfmc = this.EncryptBuyerName(fpdm_kucun, fphm_kucun, this.fpxx.gfmc);
                     if (this.fpxx.Qdxx != null && this.fpxx.Qdxx.Count > 0)
                     {
@@ -482,6 +483,10 @@ namespace ClassLibrary1
                         returnjson.invoice_no = this.fpxx.fphm;
                         returnjson.invoiceRollId = invoiceRollId;
                         this.returnjsonstr = JsonTool.deser(returnjson);
+                        if (!string.IsNullOrEmpty(qdbs))
+                        {
+                            this.SaveCachedMessage(this.returnjsonstr, qdbs);
+                        }
                         return 0;
                     }
                     else
@@ -585,12 +590,12 @@ namespace ClassLibrary1
         }
         /// <summary>
         /// Resolves folder plus serial and requires the result to stay under the folder,
-        /// case-insensitively. For example, serial "..\x" resolves outside and throws.
+        /// case-insensitively. For example, serial "../x" resolves outside and throws.
         /// </summary>
         private static string GetCacheFilePath(string folder, string serialNumber)
         {
             string baseDir = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string filePath = Path.GetFullPath(folder + "\\" + serialNumber + ".txt");
+            string filePath = Path.GetFullPath(Path.Combine(folder, serialNumber + ".txt"));
             if (!filePath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
             {
                 throw new ArgumentException("fplsh格式错误");
