@@ -31,5 +31,6 @@ public class QRStrTests
     public void CrcIsTheStandardCheckValue()
     {
         Assert.Equal(0xFEE8, QRStr.GetCRCValue(Encoding.ASCII.GetBytes("123456789")));
+        Assert.Throws<System.ArgumentNullException>(() => QRStr.GetCRC(null));
     }
 }

@@ -123,7 +123,7 @@ partial class DetailPrinter : Printer
     int count;
     PrintDocument pd;
     int printpage = 0;
-    Font TitleFont, ContentFont, TableFont;
+    Font TitleFont, ContentFont, TableFont, SmallFont;
     SolidBrush brush;
     Pen pen;
 
@@ -145,13 +145,13 @@ partial class DetailPrinter : Printer
         int length = unit0.Length;
         if (length > 10)
         {
-            // The flag flips for each high byte in the first 10. An odd count means byte 10 is the
-            // first half of a double-byte character, so the cut moves back to 9 to keep the
-            // character whole.
+            // The flag turns false on a lead byte (above 128 at a character's start) and true again
+            // on the byte after it. False after the first 10 means byte 10 is the first half of a
+            // double-byte character, so the cut moves back to 9 to keep the character whole.
             bool flag = true;
             for (int i = 0; i < 10; ++ i)
             {
-                if (unit0[i] > 128)
+                if (!flag || unit0[i] > 128)
                     flag = !flag;
             }
             int cut = flag ? 10 : 9;
@@ -170,14 +170,14 @@ partial class DetailPrinter : Printer
             // The two lines sit 1.5 units apart and are centred on the row that a single line
             // would use.
             point = getPoint(81.3f, x - 0.1f);
-            e.Graphics.DrawString(str1, new Font("SimSun", 6f), brush, point);
+            e.Graphics.DrawString(str1, SmallFont, brush, point);
             point = getPoint(81.3f, x + 1.4f);
-            e.Graphics.DrawString(str2, new Font("SimSun", 6f), brush, point);
+            e.Graphics.DrawString(str2, SmallFont, brush, point);
         }
         else if (length > 6)
         {
             PointF point = getPoint(81.3f, x + 0.55f);
-            e.Graphics.DrawString(content, new Font("SimSun", 6f), brush, point);
+            e.Graphics.DrawString(content, SmallFont, brush, point);
         }
         else
         {
@@ -196,11 +196,11 @@ partial class DetailPrinter : Printer
             bool flag = true;
             for (int i = 0; i < 18; ++i)
             {
-                if (unit0[i] > 128)
+                if (!flag || unit0[i] > 128)
                     flag = !flag;
             }
-            // An odd number of high bytes means the cut would split a double-byte character, so it
-            // backs off one byte.
+            // A false flag means the cut would split a double-byte character, so it backs off one
+            // byte.
             int cut = flag ? 18 : 17;
             byte[] uu1 = new byte[cut];
             byte[] uu2 = new byte[length-cut];
@@ -215,14 +215,14 @@ partial class DetailPrinter : Printer
             string str2 = Encoding.Default.GetString(uu2);
             PointF point;
             point = getPoint(62.6f, x - 0.1f);
-            e.Graphics.DrawString(str1, new Font("SimSun", 6f), brush, point);
+            e.Graphics.DrawString(str1, SmallFont, brush, point);
             point = getPoint(62.6f, x + 1.4f);
-            e.Graphics.DrawString(str2, new Font("SimSun", 6f), brush, point);
+            e.Graphics.DrawString(str2, SmallFont, brush, point);
         }
         else if (length > 13)
         {
             PointF point = getPoint(62.6f, x + 0.55f);
-            e.Graphics.DrawString(content, new Font("SimSun", 6f), brush, point);
+            e.Graphics.DrawString(content, SmallFont, brush, point);
         }
         else
         {
@@ -241,7 +241,7 @@ partial class DetailPrinter : Printer
             bool flag = true;
             for (int i = 0; i < 42; ++i)
             {
-                if (unit0[i] > 128)
+                if (!flag || unit0[i] > 128)
                     flag = !flag;
             }
             // As above, backs off to 41 when byte 42 would be the first half of a character.
@@ -259,14 +259,14 @@ partial class DetailPrinter : Printer
             string str2 = Encoding.Default.GetString(uu2);
             PointF point;
             point = getPoint(21.5f, x - 0.1f);
-            e.Graphics.DrawString(str1, new Font("SimSun", 6f), brush, point);
+            e.Graphics.DrawString(str1, SmallFont, brush, point);
             point = getPoint(21.5f, x + 1.4f);
-            e.Graphics.DrawString(str2, new Font("SimSun", 6f), brush, point);
+            e.Graphics.DrawString(str2, SmallFont, brush, point);
         }
         else if (length > 30)
         {
             PointF point = getPoint(21.5f, x + 0.55f);
-            e.Graphics.DrawString(content, new Font("SimSun", 6f), brush, point);
+            e.Graphics.DrawString(content, SmallFont, brush, point);
         }
         else
         {
@@ -278,16 +278,24 @@ partial class DetailPrinter : Printer
     {
         pd = new PrintDocument();
         // Fonts and brushes are created anew on each call, before Print raises the page events
-        // that use them.
+        // that use them, and released after it.
         TitleFont = new Font("SimSun", 18, FontStyle.Bold);
         ContentFont = new Font("SimSun", 10);
         TableFont = new Font("SimSun", 9);
+        SmallFont = new Font("SimSun", 6f);
         brush = new SolidBrush(Color.Black);
         pen = new Pen(new SolidBrush(Color.Black));
 
         pd.PrintPage += new PrintPageEventHandler(this.OnPrintPage);
 
         pd.Print();
+        pd.Dispose();
+        TitleFont.Dispose();
+        ContentFont.Dispose();
+        TableFont.Dispose();
+        SmallFont.Dispose();
+        brush.Dispose();
+        pen.Dispose();
 
         return 0;
     }

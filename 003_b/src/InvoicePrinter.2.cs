@@ -31,7 +31,8 @@ partial class InvoicePrinter
 
     private void Text(PrintPageEventArgs e, string text, float x, float y, float size = 9, StringFormat format = null)
     {
-        e.Graphics.DrawString(text, new Font("SimSun", size), brush, getPoint(EP * x, EP * y), format ?? StringFormat.GenericDefault);
+        using (Font sized = new Font("SimSun", size))
+            e.Graphics.DrawString(text, sized, brush, getPoint(EP * x, EP * y), format ?? StringFormat.GenericDefault);
     }
 
     /// <summary>The QR kind of the invoice: common paper "04", special "01", electronic "10".</summary>

@@ -13,6 +13,7 @@ partial class InvoicePrinter : Printer
     PrintDocument pd;
     SolidBrush brush;
     Pen pen;
+    Font font;
     StringFormat right;
     String ErrorMessage;
 
@@ -60,9 +61,8 @@ partial class InvoicePrinter : Printer
     }
     /// <summary>
     /// Splits text into chunks of at most num bytes. When a chunk would end on the first half of a
-    /// double-byte character, that byte is carried over to start the next chunk. The remainder is
-    /// always appended, so empty input gives one empty string, and a length that is an exact
-    /// multiple of num ends with an empty string.
+    /// double-byte character, that byte is carried over to start the next chunk. A non-empty
+    /// remainder is appended, and empty input gives one empty string.
     /// </summary>
     private static List<string> getLineList(string str, int num)
     {
@@ -74,7 +74,9 @@ partial class InvoicePrinter : Printer
         for (int i = 0; i < arr.Count; ++i)
         {
             arr2.Add(arr[i]);
-            if (arr[i] > 128)
+            // A byte above 128 at a character's start is a lead byte; the byte after it ends the
+            // character, whatever its value.
+            if (flag < 0 || arr[i] > 128)
                 flag = -flag;
             if (arr2.Count == num)
             {
@@ -99,7 +101,8 @@ partial class InvoicePrinter : Printer
         }
         byte[] t = arr2.ToArray();
         string s = Encoding.Default.GetString(t);
-        strs.Add(s);
+        if (t.Length > 0 || strs.Count == 0)
+            strs.Add(s);
         return strs;
     }
     private static string MoneyToUpper(string LowerMoney)
@@ -299,7 +302,7 @@ partial class InvoicePrinter : Printer
                 // Rows are 4.5 units apart starting at 49, scaled by EP. Example: after a two-row
                 // item, height is 2, so the next item starts at EP * 58.
                 PointF point = getPoint(ep * 10 - 7, ep * (4.5f * (i + height) + 49));
-                e.Graphics.DrawString(content[i], new Font("SimSun", 9), brush, point);
+                e.Graphics.DrawString(content[i], font, brush, point);
             }
             // An empty amount throws here. Otherwise this rewrites dr.amount itself, moving a
             // leading minus to the end, so the detail is changed after printing.
@@ -314,41 +317,41 @@ partial class InvoicePrinter : Printer
             {
                 float ep = EP;
                 PointF point = getPoint(ep * 61, ep * (rp));
-                e.Graphics.DrawString(dr.model, new Font("SimSun", 9), brush, point);
+                e.Graphics.DrawString(dr.model, font, brush, point);
             }
             {
                 float ep = EP;
                 PointF point = getPoint(ep * 87, ep * rp);
-                e.Graphics.DrawString(dr.unit, new Font("SimSun", 9), brush, point);
+                e.Graphics.DrawString(dr.unit, font, brush, point);
             }
             {
                 float ep = EP;
                 PointF point = getPoint(ep * 112, ep * rp);
                 // With Far alignment the point marks the right edge, so the numbers line up on
                 // their last digit.
-                e.Graphics.DrawString(dr.amount, new Font("SimSun", 9), brush, point, right);
+                e.Graphics.DrawString(dr.amount, font, brush, point, right);
             }
             {
                 float ep = EP;
                 PointF point = getPoint(ep * 135, ep * rp);
-                e.Graphics.DrawString(smethod(dr.priceExTax), new Font("SimSun", 9), brush, point, right);
+                e.Graphics.DrawString(smethod(dr.priceExTax), font, brush, point, right);
             }
             {
                 float ep = EP;
                 PointF point = getPoint(ep * 165, ep * rp);
-                e.Graphics.DrawString(smethod(dr.sumExTax), new Font("SimSun", 9), brush, point, right);
+                e.Graphics.DrawString(smethod(dr.sumExTax), font, brush, point, right);
             }
             {
                 float ep = EP;
                 PointF point = getPoint(ep * 168, ep * rp);
                 // The rate is a fraction; "0.13" prints as "13%".
                 double atx = Convert.ToDouble(dr.taxRate) * 100;
-                e.Graphics.DrawString(atx.ToString("0") + "%", new Font("SimSun", 9), brush, point);
+                e.Graphics.DrawString(atx.ToString("0") + "%", font, brush, point);
             }
             {
                 float ep = EP;
                 PointF point = getPoint(ep * 203, ep * rp);
-                e.Graphics.DrawString(smethod(dr.taxAmount), new Font("SimSun", 9), brush, point, right);
+                e.Graphics.DrawString(smethod(dr.taxAmount), font, brush, point, right);
             }
             height += content.Count;
         }
@@ -363,10 +366,16 @@ partial class InvoicePrinter : Printer
 
         brush = new SolidBrush(Color.Blue);
         pen = new Pen(new SolidBrush(Color.Blue));
+        font = new Font("SimSun", 9);
 
         pd.PrintPage += new PrintPageEventHandler(this.OnPrintPage);
 
         pd.Print();
+        pd.Dispose();
+        brush.Dispose();
+        pen.Dispose();
+        font.Dispose();
+        right.Dispose();
 
         return 0;
     }

@@ -65,13 +65,12 @@ class QRStr
         }
         catch (ArgumentNullException)
         {
-            // On failure the exception text is returned in place of the hex code, so it ends up in
-            // the QR content.
-            return "ArgumentNullExceptionException";
+            // A failure goes to the caller rather than into the QR content.
+            throw;
         }
-        catch (System.Exception ex)
+        catch (System.Exception)
         {
-            return ex.ToString();
+            throw;
         }
     }
     /// <summary>

@@ -48,6 +48,7 @@ partial class  Xprinter: Printer
         pd.PrintPage += new PrintPageEventHandler(this.OnPrintPage);
 
         pd.Print();
+        pd.Dispose();
 
         return 0;
     }
