@@ -276,7 +276,7 @@ namespace ClassLibrary1
             else if (json.invoiceType == 2)
             {
                 PZSQType pzsq = taxCard.SQInfo[InvoiceType.Electronic];
-                if (pzsq.InvAmountLimit < double.Parse(json.sumPrice))
+                if (pzsq.InvAmountLimit < sumPrice)
                 {
                     s1 = "EigenValue超出发票最大限额，最大限额为" + pzsq.InvAmountLimit;
                 }
@@ -288,7 +288,7 @@ namespace ClassLibrary1
             else if (json.invoiceType == 0)
             {
                 PZSQType pzsq = taxCard.SQInfo[InvoiceType.common];
-                if (pzsq.InvAmountLimit < double.Parse(json.sumPrice))
+                if (pzsq.InvAmountLimit < sumPrice)
                 {
                     s1 = "EigenValue超出发票最大限额，最大限额为" + pzsq.InvAmountLimit;
                 }
@@ -300,7 +300,7 @@ namespace ClassLibrary1
             else if (json.invoiceType == 1)
             {
                 PZSQType pzsq = taxCard.SQInfo[InvoiceType.special];
-                if (pzsq.InvAmountLimit < double.Parse(json.sumPrice))
+                if (pzsq.InvAmountLimit < sumPrice)
                 {
                     s1 = "EigenValue超出发票最大限额，最大限额为" + pzsq.InvAmountLimit;
                 }

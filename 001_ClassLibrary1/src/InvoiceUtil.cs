@@ -259,11 +259,9 @@ namespace ClassLibrary1
 
         public static string TrimTrailingZeros(string value)
         {
-            int count = 0;
             while ((value.Length > 0) && "0".Equals(value.Substring(value.Length - 1, 1)))
             {
                 value = value.Substring(0, value.Length - 1);
-                count++;
             }
             return value;
         }

@@ -32,46 +32,35 @@ class QRStr
 
     public static string GetCRC(string s)
     {
+        // A failure (no GB18030, no text) goes to the caller rather than into the QR content.
         string w;
-        try
+        int iCRC_Accum = GetCRCValue(Encoding.GetEncoding("GB18030").GetBytes(s));
+        string CRCStr = "";
+        // Writes the value as uppercase hex with no leading zeros. Example: 0x0A3F becomes
+        // "A3F", and 0 becomes an empty string.
+        while (iCRC_Accum > 0)
         {
-            int iCRC_Accum = GetCRCValue(Encoding.GetEncoding("GB18030").GetBytes(s));
-            string CRCStr = "";
-            // Writes the value as uppercase hex with no leading zeros. Example: 0x0A3F becomes
-            // "A3F", and 0 becomes an empty string.
-            while (iCRC_Accum > 0)
-            {
-                int i = iCRC_Accum % 16;
-                if (i < 10)
-                    CRCStr =i + CRCStr ;
-                else if (i == 10)
-                    CRCStr = "A" + CRCStr;
-                else if (i == 11)
-                    CRCStr = "B" + CRCStr;
-                else if (i == 12)
-                    CRCStr = "C" + CRCStr;
-                else if (i == 13)
-                    CRCStr = "D" + CRCStr;
-                else if (i == 14)
-                    CRCStr = "E" + CRCStr;
-                else if (i == 15)
-                    CRCStr = "F" + CRCStr;
-                iCRC_Accum = (int)(iCRC_Accum / 16);
-            }
+            int i = iCRC_Accum % 16;
+            if (i < 10)
+                CRCStr =i + CRCStr ;
+            else if (i == 10)
+                CRCStr = "A" + CRCStr;
+            else if (i == 11)
+                CRCStr = "B" + CRCStr;
+            else if (i == 12)
+                CRCStr = "C" + CRCStr;
+            else if (i == 13)
+                CRCStr = "D" + CRCStr;
+            else if (i == 14)
+                CRCStr = "E" + CRCStr;
+            else if (i == 15)
+                CRCStr = "F" + CRCStr;
+            iCRC_Accum = (int)(iCRC_Accum / 16);
+        }
 
-            w= (CRCStr);
+        w= (CRCStr);
 
-            return w;
-        }
-        catch (ArgumentNullException)
-        {
-            // A failure goes to the caller rather than into the QR content.
-            throw;
-        }
-        catch (System.Exception)
-        {
-            throw;
-        }
+        return w;
     }
     /// <summary>
     /// 生成校验码

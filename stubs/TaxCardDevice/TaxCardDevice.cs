@@ -367,18 +367,7 @@ namespace TaxCardStandIn
 					auth.Write(BitConverter.GetBytes((int)((decimal)item.Attribute("value") * 1000)), 0, 3);
 				}
 			}
-			byte checksum = 0;
-			foreach (byte b in auth.ToArray())
-			{
-				checksum += b;
-			}
-			auth.WriteByte(checksum);
-			int p = 238;
-			data[p] = 6;
-			BitConverter.GetBytes((ushort)auth.Length).CopyTo(data, p + 1);
-			auth.ToArray().CopyTo(data, p + 3);
-			p += 3 + (int)auth.Length;
-			p = WriteTags(data, p);
+			int p = WriteTags(data, Tag(data, 238, 6, Summed(auth)));
 			data[p] = 0;
 			data[p + 1] = 0;
 			data[p + 2] = 0;
@@ -429,8 +418,7 @@ namespace TaxCardStandIn
 					block.WriteByte((byte)name.Length);
 					block.Write(name, 0, name.Length);
 				}
-				block.WriteByte((byte)block.ToArray().Sum(b => (int)b));
-				p = Tag(data, p, 7, block.ToArray());
+				p = Tag(data, p, 7, Summed(block));
 			}
 			XElement authority = Profile.Element("authority");
 			if (authority != null)
@@ -444,6 +432,14 @@ namespace TaxCardStandIn
 			return p;
 		}
 
+		/// <summary>The block followed by the byte sum of its bytes.</summary>
+		private static byte[] Summed(MemoryStream block)
+		{
+			block.WriteByte((byte)block.ToArray().Sum(b => (int)b));
+			return block.ToArray();
+		}
+
+		/// <summary>A tag at p: its id, its payload's length in 2 bytes, the payload; gives the next p.</summary>
 		private static int Tag(byte[] data, int p, int id, byte[] payload)
 		{
 			data[p] = (byte)id;
