@@ -133,16 +133,15 @@ partial class DetailPrinter : Printer
     /// </summary>
     private PointF getPoint(float x, float y)
     {
-        PointF point = new PointF((xfix + x - 10) * 4.5f, (yfix + y) * 4.5f);
-        return point;
+        return new PointF((xfix + x - 10) * 4.5f, (yfix + y) * 4.5f);
     }
-    private void unitFix(PrintPageEventArgs e, string content, float x)
+    private void unitFix(PrintPageEventArgs e, string content, float y)
     {
         // Widths are measured in Encoding.Default bytes, so a Chinese character counts as 2. Up to
         // 6 bytes print in the table font; 7 to 10 print at 6pt, half a row lower; more than 10
         // wrap onto two 6pt lines.
-        byte[] unit0= Encoding.Default.GetBytes(content);
-        int length = unit0.Length;
+        byte[] bytes = Encoding.Default.GetBytes(content);
+        int length = bytes.Length;
         if (length > 10)
         {
             // The flag turns false on a lead byte (above 128 at a character's start) and true again
@@ -151,126 +150,126 @@ partial class DetailPrinter : Printer
             bool flag = true;
             for (int i = 0; i < 10; ++ i)
             {
-                if (!flag || unit0[i] > 128)
+                if (!flag || bytes[i] > 128)
                     flag = !flag;
             }
             int cut = flag ? 10 : 9;
-            byte[] uu1 = new byte[cut];
-            byte[] uu2 = new byte[length - cut];
-            Array.Copy(unit0, uu1, cut);
-            int ic = cut;
-            if(cut<unit0.Length)
-            for (int i = 0; i < unit0.Length - cut; ++ i)
+            byte[] firstBytes = new byte[cut];
+            byte[] secondBytes = new byte[length - cut];
+            Array.Copy(bytes, firstBytes, cut);
+            int next = cut;
+            if(cut<bytes.Length)
+            for (int i = 0; i < bytes.Length - cut; ++ i)
             {
-                uu2[i] = unit0[ic++];
+                secondBytes[i] = bytes[next++];
             }
-            string str1 = Encoding.Default.GetString(uu1);
-            string str2 = Encoding.Default.GetString(uu2);
+            string firstLine = Encoding.Default.GetString(firstBytes);
+            string secondLine = Encoding.Default.GetString(secondBytes);
             PointF point;
             // The two lines sit 1.5 units apart and are centred on the row that a single line
             // would use.
-            point = getPoint(81.3f, x - 0.1f);
-            e.Graphics.DrawString(str1, SmallFont, brush, point);
-            point = getPoint(81.3f, x + 1.4f);
-            e.Graphics.DrawString(str2, SmallFont, brush, point);
+            point = getPoint(81.3f, y - 0.1f);
+            e.Graphics.DrawString(firstLine, SmallFont, brush, point);
+            point = getPoint(81.3f, y + 1.4f);
+            e.Graphics.DrawString(secondLine, SmallFont, brush, point);
         }
         else if (length > 6)
         {
-            PointF point = getPoint(81.3f, x + 0.55f);
+            PointF point = getPoint(81.3f, y + 0.55f);
             e.Graphics.DrawString(content, SmallFont, brush, point);
         }
         else
         {
-            PointF point = getPoint(81.3f, x);
+            PointF point = getPoint(81.3f, y);
             e.Graphics.DrawString(content, TableFont, brush, point);
         }
     }
-    private void modelFix(PrintPageEventArgs e, string content, float x)
+    private void modelFix(PrintPageEventArgs e, string content, float y)
     {
         // Same wrapping as unitFix, for the model column: up to 13 bytes in the table font, 14 to
         // 18 bytes at 6pt, more than 18 on two lines.
-        byte[] unit0 = Encoding.Default.GetBytes(content);
-        int length = unit0.Length;
+        byte[] bytes = Encoding.Default.GetBytes(content);
+        int length = bytes.Length;
         if (length > 18)
         {
             bool flag = true;
             for (int i = 0; i < 18; ++i)
             {
-                if (!flag || unit0[i] > 128)
+                if (!flag || bytes[i] > 128)
                     flag = !flag;
             }
             // A false flag means the cut would split a double-byte character, so it backs off one
             // byte.
             int cut = flag ? 18 : 17;
-            byte[] uu1 = new byte[cut];
-            byte[] uu2 = new byte[length-cut];
-            Array.Copy(unit0, uu1, cut);
-            int ic = cut;
-            if(cut<unit0.Length)
-            for (int i = 0; i < unit0.Length - cut; ++i)
+            byte[] firstBytes = new byte[cut];
+            byte[] secondBytes = new byte[length-cut];
+            Array.Copy(bytes, firstBytes, cut);
+            int next = cut;
+            if(cut<bytes.Length)
+            for (int i = 0; i < bytes.Length - cut; ++i)
             {
-                uu2[i] = unit0[ic++];
+                secondBytes[i] = bytes[next++];
             }
-            string str1 = Encoding.Default.GetString(uu1);
-            string str2 = Encoding.Default.GetString(uu2);
+            string firstLine = Encoding.Default.GetString(firstBytes);
+            string secondLine = Encoding.Default.GetString(secondBytes);
             PointF point;
-            point = getPoint(62.6f, x - 0.1f);
-            e.Graphics.DrawString(str1, SmallFont, brush, point);
-            point = getPoint(62.6f, x + 1.4f);
-            e.Graphics.DrawString(str2, SmallFont, brush, point);
+            point = getPoint(62.6f, y - 0.1f);
+            e.Graphics.DrawString(firstLine, SmallFont, brush, point);
+            point = getPoint(62.6f, y + 1.4f);
+            e.Graphics.DrawString(secondLine, SmallFont, brush, point);
         }
         else if (length > 13)
         {
-            PointF point = getPoint(62.6f, x + 0.55f);
+            PointF point = getPoint(62.6f, y + 0.55f);
             e.Graphics.DrawString(content, SmallFont, brush, point);
         }
         else
         {
-            PointF point = getPoint(62.6f, x);
+            PointF point = getPoint(62.6f, y);
             e.Graphics.DrawString(content, TableFont, brush, point);
         }
     }
-    private void nameFix(PrintPageEventArgs e, string content, float x)
+    private void nameFix(PrintPageEventArgs e, string content, float y)
     {
         // Same wrapping for the name column: up to 30 bytes in the table font, 31 to 42 bytes at
         // 6pt, more than 42 on two lines.
-        byte[] unit0 = Encoding.Default.GetBytes(content);
-        int length = unit0.Length;
+        byte[] bytes = Encoding.Default.GetBytes(content);
+        int length = bytes.Length;
         if (length > 42)
         {
             bool flag = true;
             for (int i = 0; i < 42; ++i)
             {
-                if (!flag || unit0[i] > 128)
+                if (!flag || bytes[i] > 128)
                     flag = !flag;
             }
             // As above, backs off to 41 when byte 42 would be the first half of a character.
             int cut = flag ? 42 : 41;
-            byte[] uu1 = new byte[cut];
-            byte[] uu2 = new byte[length - cut];
-            Array.Copy(unit0, uu1, cut);
-            int ic = cut;
-            if(cut<unit0.Length)
-            for (int i = 0; i < unit0.Length - cut; ++i)
+            byte[] firstBytes = new byte[cut];
+            byte[] secondBytes = new byte[length - cut];
+            Array.Copy(bytes, firstBytes, cut);
+            int next = cut;
+            if(cut<bytes.Length)
+            for (int i = 0; i < bytes.Length - cut; ++i)
             {
-                uu2[i] = unit0[ic++];
+                secondBytes[i] = bytes[next++];
             }
-            string str1 = Encoding.Default.GetString(uu1);
-            string str2 = Encoding.Default.GetString(uu2);
+            string firstLine = Encoding.Default.GetString(firstBytes);
+            string secondLine = Encoding.Default.GetString(secondBytes);
             PointF point;
-            point = getPoint(21.5f, x - 0.1f);
-            e.Graphics.DrawString(str1, SmallFont, brush, point);
-            point = getPoint(21.5f, x + 1.4f);
-            e.Graphics.DrawString(str2, SmallFont, brush, point);
+            point = getPoint(21.5f, y - 0.1f);
+            e.Graphics.DrawString(firstLine, SmallFont, brush, point);
+            point = getPoint(21.5f, y + 1.4f);
+            e.Graphics.DrawString(secondLine, SmallFont, brush, point);
         }
         else if (length > 30)
         {
-            PointF point = getPoint(21.5f, x + 0.55f);
+            PointF point = getPoint(21.5f, y + 0.55f);
             e.Graphics.DrawString(content, SmallFont, brush, point);
         }
         else
         {
-            PointF point = getPoint(21.5f, x);
+            PointF point = getPoint(21.5f, y);
             e.Graphics.DrawString(content, TableFont, brush, point);
         }
     }

@@ -62,10 +62,10 @@ partial class InvoicePrinter
             Text(e, "(详见销货清单)", 10, 49);
         else
             PrintMX(e, p.details);
-        Text(e, "¥" + smethod(p.sumPriceExTax), 165, 87, 9, right);
-        Text(e, "¥" + smethod(p.sumPriceTax), 203, 87, 9, right);
+        Text(e, "¥" + formatAmount(p.sumPriceExTax), 165, 87, 9, right);
+        Text(e, "¥" + formatAmount(p.sumPriceTax), 203, 87, 9, right);
         Text(e, MoneyToUpper(p.sumPrice), 60, 93);
-        Text(e, "¥" + smethod(p.sumPrice), 170, 93);
+        Text(e, "¥" + formatAmount(p.sumPrice), 170, 93);
         Text(e, p.sellName, 30, 100, getSize(p.sellName));
         Text(e, p.sellTaxNo, 30, 104);
         Text(e, p.sellAddressTelephone, 30, 108, getSize(p.sellAddressTelephone, 50, 70, 0));

@@ -23,8 +23,7 @@ partial class InvoicePrinter : Printer
     /// </summary>
     private PointF getPoint(float x, float y)
     {
-        PointF point = new PointF(xfix + x, yfix + y);
-        return point;
+        return new PointF(xfix + x, yfix + y);
     }
     /// <summary>
     /// Picks 9, 7 or 5 point from the Encoding.Default byte length. Example: a 60-byte string with
@@ -48,7 +47,7 @@ partial class InvoicePrinter : Printer
             return 7;
         else return 5;
     }
-    private static string smethod(string str)
+    private static string formatAmount(string str)
     {
         double num = Convert.ToDouble(str);
         if (num >= 0)
@@ -66,44 +65,37 @@ partial class InvoicePrinter : Printer
     /// </summary>
     private static List<string> getLineList(string str, int num)
     {
-        List<byte> arr = new List<byte>(Encoding.Default.GetBytes(str));
-        List<byte> arr2 = new List<byte>();
-        List<string> strs = new List<string>();
+        List<byte> bytes = new List<byte>(Encoding.Default.GetBytes(str));
+        List<byte> line = new List<byte>();
+        List<string> lines = new List<string>();
 
         int flag = 1;
-        for (int i = 0; i < arr.Count; ++i)
+        for (int i = 0; i < bytes.Count; ++i)
         {
-            arr2.Add(arr[i]);
+            line.Add(bytes[i]);
             // A byte above 128 at a character's start is a lead byte; the byte after it ends the
             // character, whatever its value.
-            if (flag < 0 || arr[i] > 128)
+            if (flag < 0 || bytes[i] > 128)
                 flag = -flag;
-            if (arr2.Count == num)
+            if (line.Count == num)
             {
                 if (flag > 0)
                 {
-                    byte[] t1 = arr2.ToArray();
-                    string s1 = Encoding.Default.GetString(t1);
-                    strs.Add(s1);
-                    arr2.Clear();
+                    lines.Add(Encoding.Default.GetString(line.ToArray()));
+                    line.Clear();
                 }
                 else
                 {
-                    byte vv = arr[i];
-                    arr2.RemoveAt(arr2.Count - 1);
-                    byte[] t1 = arr2.ToArray();
-                    string s1 = Encoding.Default.GetString(t1);
-                    strs.Add(s1);
-                    arr2.Clear();
-                    arr2.Add(vv);
+                    line.RemoveAt(line.Count - 1);
+                    lines.Add(Encoding.Default.GetString(line.ToArray()));
+                    line.Clear();
+                    line.Add(bytes[i]);
                 }
             }
         }
-        byte[] t = arr2.ToArray();
-        string s = Encoding.Default.GetString(t);
-        if (t.Length > 0 || strs.Count == 0)
-            strs.Add(s);
-        return strs;
+        if (line.Count > 0 || lines.Count == 0)
+            lines.Add(Encoding.Default.GetString(line.ToArray()));
+        return lines;
     }
     private static string MoneyToUpper(string LowerMoney)
     {
@@ -291,68 +283,34 @@ partial class InvoicePrinter : Printer
         {
             if (dr == null || dr.productName == null || dr.productName=="")
                 break;
-            string star = "*";
             // The name is printed as "*taxSortName*productName" and wrapped at 27 bytes per row.
-            List<string> content = new List<string>(getLineList(star + dr.taxSortName + star + dr.productName, 27));
+            List<string> content = getLineList("*" + dr.taxSortName + "*" + dr.productName, 27);
             if (content.Count + height > 8)
                 break;
             for (int i = 0; i < content.Count; ++i)
             {
-                float ep = EP;
                 // Rows are 4.5 units apart starting at 49, scaled by EP. Example: after a two-row
                 // item, height is 2, so the next item starts at EP * 58.
-                PointF point = getPoint(ep * 10 - 7, ep * (4.5f * (i + height) + 49));
-                e.Graphics.DrawString(content[i], font, brush, point);
+                e.Graphics.DrawString(content[i], font, brush, getPoint(EP * 10 - 7, EP * (4.5f * (i + height) + 49)));
             }
             // An empty amount throws here. Otherwise this rewrites dr.amount itself, moving a
             // leading minus to the end, so the detail is changed after printing.
             if (dr.amount[0] == '-')
             {
-                string str = dr.amount.Replace("-", "");
-                dr.amount = str;
-                dr.amount = str + "-";
+                dr.amount = dr.amount.Replace("-", "") + "-";
             }
             // The other columns are drawn only on the item's first row.
             float rp = 4.5f * height + 49;
-            {
-                float ep = EP;
-                PointF point = getPoint(ep * 61, ep * (rp));
-                e.Graphics.DrawString(dr.model, font, brush, point);
-            }
-            {
-                float ep = EP;
-                PointF point = getPoint(ep * 87, ep * rp);
-                e.Graphics.DrawString(dr.unit, font, brush, point);
-            }
-            {
-                float ep = EP;
-                PointF point = getPoint(ep * 112, ep * rp);
-                // With Far alignment the point marks the right edge, so the numbers line up on
-                // their last digit.
-                e.Graphics.DrawString(dr.amount, font, brush, point, right);
-            }
-            {
-                float ep = EP;
-                PointF point = getPoint(ep * 135, ep * rp);
-                e.Graphics.DrawString(smethod(dr.priceExTax), font, brush, point, right);
-            }
-            {
-                float ep = EP;
-                PointF point = getPoint(ep * 165, ep * rp);
-                e.Graphics.DrawString(smethod(dr.sumExTax), font, brush, point, right);
-            }
-            {
-                float ep = EP;
-                PointF point = getPoint(ep * 168, ep * rp);
-                // The rate is a fraction; "0.13" prints as "13%".
-                double atx = Convert.ToDouble(dr.taxRate) * 100;
-                e.Graphics.DrawString(atx.ToString("0") + "%", font, brush, point);
-            }
-            {
-                float ep = EP;
-                PointF point = getPoint(ep * 203, ep * rp);
-                e.Graphics.DrawString(smethod(dr.taxAmount), font, brush, point, right);
-            }
+            e.Graphics.DrawString(dr.model, font, brush, getPoint(EP * 61, EP * rp));
+            e.Graphics.DrawString(dr.unit, font, brush, getPoint(EP * 87, EP * rp));
+            // With Far alignment the point marks the right edge, so the numbers line up on
+            // their last digit.
+            e.Graphics.DrawString(dr.amount, font, brush, getPoint(EP * 112, EP * rp), right);
+            e.Graphics.DrawString(formatAmount(dr.priceExTax), font, brush, getPoint(EP * 135, EP * rp), right);
+            e.Graphics.DrawString(formatAmount(dr.sumExTax), font, brush, getPoint(EP * 165, EP * rp), right);
+            // The rate is a fraction; "0.13" prints as "13%".
+            e.Graphics.DrawString((Convert.ToDouble(dr.taxRate) * 100).ToString("0") + "%", font, brush, getPoint(EP * 168, EP * rp));
+            e.Graphics.DrawString(formatAmount(dr.taxAmount), font, brush, getPoint(EP * 203, EP * rp), right);
             height += content.Count;
         }
     }
@@ -385,10 +343,8 @@ partial class InvoicePrinter : Printer
     /// </summary>
     public override void setPosition(float x, float y)
     {
-        float ep = EP;
-
-        xfix = xfix + ep * x;
-        yfix = yfix + ep * y;
+        xfix = xfix + EP * x;
+        yfix = yfix + EP * y;
     }
 
     public string getErrorMessage()

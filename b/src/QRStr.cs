@@ -33,7 +33,6 @@ class QRStr
     public static string GetCRC(string s)
     {
         // A failure (no GB18030, no text) goes to the caller rather than into the QR content.
-        string w;
         int iCRC_Accum = GetCRCValue(Encoding.GetEncoding("GB18030").GetBytes(s));
         string CRCStr = "";
         // Writes the value as uppercase hex with no leading zeros. Example: 0x0A3F becomes
@@ -55,12 +54,10 @@ class QRStr
                 CRCStr = "E" + CRCStr;
             else if (i == 15)
                 CRCStr = "F" + CRCStr;
-            iCRC_Accum = (int)(iCRC_Accum / 16);
+            iCRC_Accum = iCRC_Accum / 16;
         }
 
-        w= (CRCStr);
-
-        return w;
+        return CRCStr;
     }
     /// <summary>
     /// 生成校验码
@@ -71,13 +68,11 @@ class QRStr
     {
         byte chr2;
         byte chr1;
-        int length;
-        int num2 = crc_data.Length;
-        length = num2;
-        byte[] b = new byte[num2 + 2];
+        int length = crc_data.Length;
+        byte[] b = new byte[length + 2];
         crc_data.CopyTo(b, 0);
         chr1 = b[0];
-        num2 = 2;
+        int next = 2;
         chr2 = b[1];
         b[length] = 0;
         b[length + 1] = 0;
@@ -86,12 +81,11 @@ class QRStr
         // pad bytes.
         while (length >= 0)
         {
-            byte chr3 = (byte)b[num2++];
+            byte chr3 = b[next++];
             for (uint j = 8; j > 0; j--)
             {
                 if ((chr1 & 0x80) != 0)
                 {
-                    byte num5;
                     chr1 = (byte)(chr1 << 1);
                     if ((chr2 & 0x80) != 0)
                     {
@@ -104,8 +98,7 @@ class QRStr
                     }
                     chr3 = (byte)(chr3 << 1);
                     chr1 = (byte)(chr1 ^ 0x80);
-                    num5 = (byte)(chr2);
-                    chr2 = (byte)(num5 ^ 5);
+                    chr2 = (byte)(chr2 ^ 5);
                 }
                 else
                 {
@@ -124,6 +117,6 @@ class QRStr
             }
             length--;
         }
-        return ((((((int)chr1) << 8) | chr2) & 0xffff));
+        return ((chr1 << 8) | chr2) & 0xffff;
     }
 }

@@ -1,11 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using System.Runtime.ConstrainedExecution;
 using System.Security;
-using System.Security.Permissions;
-using System.Runtime.Versioning;
-using Json;
-using System.Drawing.Printing;
 
 namespace b
 {
@@ -36,10 +31,10 @@ namespace b
     {
       object[] args = new object[4]
       {
-        (object) this.GetType(),
-        (object) (this.Message ?? string.Empty),
-        (object) ((this.InnerException != null ? this.InnerException.ToString() : (string) null) ?? string.Empty),
-        (object) ((this.NestedException != null ? this.NestedException.ToString() : (string) null) ?? string.Empty)
+        this.GetType(),
+        this.Message ?? string.Empty,
+        this.InnerException != null ? this.InnerException.ToString() : string.Empty,
+        this.NestedException != null ? this.NestedException.ToString() : string.Empty
       };
       return string.Format(formatString, args);
     }
@@ -49,7 +44,7 @@ namespace b
     {
       base.GetObjectData(info, context);
       // Stored under the key the serialization constructor reads back.
-      info.AddValue("NestedException", (object) this.NestedException, typeof (System.Exception));
+      info.AddValue("NestedException", this.NestedException, typeof (System.Exception));
     }
   }
 }
