@@ -53,7 +53,7 @@ namespace ClassLibrary1
             MakerJson mk = ser<MakerJson>(jsonStr);
             // Rewrites each line's name field in place. Both zyspmc and every spmc read the
             // rewritten value, so this must run first.
-            mk.details = Toolclass.因为畸形的需求导致了这个方法名称变成了反人类的名字(mk.details);
+            mk.details = Toolclass.setFullProductNames(mk.details);
             XmlDocument xmldoc = new XmlDocument();
             XmlElement businessElement = xmldoc.CreateElement("business");
             xmldoc.AppendChild(businessElement);
@@ -131,7 +131,7 @@ namespace ClassLibrary1
             inputElement.AppendChild(kprElm);//怀疑是开票人
 
             XmlElement zyspmcElm = xmldoc.CreateElement("zyspmc");
-            zyspmcElm.InnerText = mk.details[0].因为畸形的需求导致了这个变量名称变成了反人类的名字;
+            zyspmcElm.InnerText = mk.details[0].fullProductName;
             inputElement.AppendChild(zyspmcElm);
 
             XmlElement qdbzElm = xmldoc.CreateElement("qdbz");
@@ -177,7 +177,7 @@ namespace ClassLibrary1
 
 
                 XmlElement spmcElm = xmldoc.CreateElement("spmc");
-                spmcElm.InnerText = rd.因为畸形的需求导致了这个变量名称变成了反人类的名字;
+                spmcElm.InnerText = rd.fullProductName;
                 groupElm.AppendChild(spmcElm);
                 
                 XmlElement dwElm = xmldoc.CreateElement("dw");

@@ -581,7 +581,7 @@ namespace ClassLibrary1
         public string policies { get; set; }
         public string zeroRate { get; set; }
         public string specialManage { get; set; }
-        internal string 因为畸形的需求导致了这个变量名称变成了反人类的名字;
+        internal string fullProductName;
     }
     public class ReturnFatherJson
     {

@@ -101,7 +101,7 @@ namespace ClassLibrary1
                 return "开票日期格式错误";
             }
             //发票检查
-            returnString = taxCard.QueryInvInfo(fp.fpdm, Convert.ToInt32(fp.fphm), (string)null, (string)null, DateTime.Parse(fp.kprq), out item, taxCard.Machine);
+            returnString = taxCard.QueryInvInfo(fp.fpdm, Convert.ToInt32(fp.fphm), null, null, DateTime.Parse(fp.kprq), out item, taxCard.Machine);
             if (ToolUtil.GetReturnErrCode(returnString) != 0)
             {
                 return "发票核对接口调用错误";
@@ -624,7 +624,7 @@ namespace ClassLibrary1
                 createErrorJson(errorInfo, 2);
                 return 1;
             }
-            ups.details = Toolclass.因为畸形的需求导致了这个方法名称变成了反人类的名字(ups.details);//处理detail
+            ups.details = Toolclass.setFullProductNames(ups.details);//处理detail
 
 
             //formate将json转换为fapiao格式
@@ -667,7 +667,7 @@ namespace ClassLibrary1
             for (int i = 0; i < details.Count; i++)
             {
                 Dictionary<Alritec.Fwkp.BusinessObject.SPXX, string> qdxxmx = new Dictionary<Alritec.Fwkp.BusinessObject.SPXX, string>(11);
-                qdxxmx[SPXX.ProName] = details[i].因为畸形的需求导致了这个变量名称变成了反人类的名字;
+                qdxxmx[SPXX.ProName] = details[i].fullProductName;
                 try
                 {
                     qdxxmx[SPXX.ProModel] = "0" + details[i].productCode.Substring(details[i].productCode.Length - 2);
@@ -713,7 +713,7 @@ namespace ClassLibrary1
             fp.xfsh = ups.sellTaxNo;
             fp.yshwxx = Convert.ToBase64String(Encoding.GetEncoding("GBK").GetBytes(ProductName.innerVersion));
             fp.zyfpLx = 0;
-            fp.zyspmc = details[0].因为畸形的需求导致了这个变量名称变成了反人类的名字;
+            fp.zyspmc = details[0].fullProductName;
             fp.sLv = details[0].taxRate;
             if (taxRateFlag==1) {
                 fp.sLv = "";
@@ -854,15 +854,15 @@ namespace ClassLibrary1
                     }
                 }
 
-                cClass4 formateciBie = new cClass4();
+                InvoiceUploadMessages uploadMessages = new InvoiceUploadMessages();
 
                 List<Fpxx> fplist = new List<Fpxx>();
                 fplist.Add(fp);
                 XmlDocument sendingxml;
-                sendingxml = formateciBie.method_0(fplist);
+                sendingxml = uploadMessages.BuildUploadRequest(fplist);
                 if (sendingxml == null)
                 {
-                    errorInfo = formateciBie.errormsg;
+                    errorInfo = uploadMessages.errormsg;
                     createErrorJson(errorInfo, 2);
                     return 1;
                 }
@@ -903,10 +903,10 @@ namespace ClassLibrary1
                     {
 
 
-                        int returnValue = formateciBie.method_9(TempDownLoad.xmldocdata5, TempDownLoad.xmldocdata3);
+                        int returnValue = uploadMessages.ReadUploadResult(TempDownLoad.xmldocdata5, TempDownLoad.xmldocdata3);
                         if (returnValue == 1)
                         {
-                            errorInfo = formateciBie.errormsg;
+                            errorInfo = uploadMessages.errormsg;
                             Logger.LogAlways(errorInfo);
                             TempDownLoad.xmldocdata5 = null;
                             createErrorJson(errorInfo, 2);
@@ -1003,7 +1003,7 @@ namespace ClassLibrary1
 
             } catch (Exception e) {
             }
-            spoil_json.details = Toolclass.因为畸形的需求导致了这个方法名称变成了反人类的名字(spoil_json.details);
+            spoil_json.details = Toolclass.setFullProductNames(spoil_json.details);
             if (!errorInfo.Equals(""))
             {
                 Logger.LogAlways(errorInfo);
@@ -1070,7 +1070,7 @@ namespace ClassLibrary1
                 for (int j = 0; j < details.Count; j++)
                 {
                     Dictionary<Alritec.Fwkp.BusinessObject.SPXX, string> qdxxmx = new Dictionary<Alritec.Fwkp.BusinessObject.SPXX, string>(11);
-                    qdxxmx[SPXX.ProName] = details[j].因为畸形的需求导致了这个变量名称变成了反人类的名字;
+                    qdxxmx[SPXX.ProName] = details[j].fullProductName;
                     try
                     {
                         qdxxmx[SPXX.ProModel] = "0" + details[j].productCode.Substring(details[j].productCode.Length - 2);
@@ -1115,7 +1115,7 @@ namespace ClassLibrary1
                 fp.yshwxx = Convert.ToBase64String(Encoding.GetEncoding("GBK").GetBytes(ProductName.innerVersion));
                 fp.zfbz = false;
                 fp.zyfpLx = 0;
-                fp.zyspmc = details[0].因为畸形的需求导致了这个变量名称变成了反人类的名字;
+                fp.zyspmc = details[0].fullProductName;
                 fp.yddk = "0";
                 fp.dkbdbs = "0";
                 fp.kprq = spoil_json.invoiceDate;

@@ -81,17 +81,16 @@ namespace ClassLibrary1
         }
 
         /// <summary>
-        /// Builds the upload request in a fixed element order. networkSetting maps its arguments as
-        /// tax number to NSRSBH, machine to KPJH, control number to SBBH, compress code to FXSH,
-        /// hash code to HSSH and Base64 company data to SQXX. SPBM is always sent empty.
+        /// Builds the upload request in a fixed element order: NSRSBH, KPJH, SBBH, FXSH, HSSH and
+        /// SQXX from the arguments, then SPBMBBH. SPBM is always sent empty.
         /// </summary>
         private static string createUploadXml(
-            String str1,
-            String str2,
-            String str3,
-            String str4,
-            String str5,
-            String str6)
+            String taxCode,
+            String machine,
+            String controlNum,
+            String compressCode,
+            String hashCode,
+            String companyData)
         {
             XmlDocument xmlDoc = new XmlDocument();
             try
@@ -107,27 +106,27 @@ namespace ClassLibrary1
                 root.AppendChild(node2);
 
                 XmlElement elen1 = xmlDoc.CreateElement("NSRSBH");
-                elen1.InnerText = str1;
+                elen1.InnerText = taxCode;
                 node2.AppendChild(elen1);
 
                 XmlElement elen2 = xmlDoc.CreateElement("KPJH");
-                elen2.InnerText = str2;
+                elen2.InnerText = machine;
                 node2.AppendChild(elen2);
 
                 XmlElement elen3 = xmlDoc.CreateElement("SBBH");
-                elen3.InnerText = str3;
+                elen3.InnerText = controlNum;
                 node2.AppendChild(elen3);
 
                 XmlElement elen4 = xmlDoc.CreateElement("FXSH");
-                elen4.InnerText = str4;
+                elen4.InnerText = compressCode;
                 node2.AppendChild(elen4);
 
                 XmlElement elen5 = xmlDoc.CreateElement("HSSH");
-                elen5.InnerText = str5;
+                elen5.InnerText = hashCode;
                 node2.AppendChild(elen5);
 
                 XmlElement elen7 = xmlDoc.CreateElement("SQXX");
-                elen7.InnerText = str6;
+                elen7.InnerText = companyData;
                 node2.AppendChild(elen7);
 
                 XmlElement elen10 = xmlDoc.CreateElement("SPBMBBH");

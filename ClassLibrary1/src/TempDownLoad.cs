@@ -25,10 +25,10 @@ namespace ClassLibrary1
         [DllImport("uniAcceptFramework.dll", EntryPoint = "alritec_communityFramework_call")]
         private static extern int alritec_communityFramework_call(byte[] buffer1, int length1, byte[] buffer2, int length2, byte[] buffer3, ref int length3, byte[] buffer4);
         //生成d4报文参数
-        public static string createparamd4(string str1, string str2, string str3, string str4 ,string sid)
+        public static string createparamd4(string taxCode, string machine, string controlNum, string compressCode ,string sid)
         {
-            // Builds FPXT/INPUT holding NSRSBH, KPJH, SBBH, FXSH and SLXLH from str1 to str4 and
-            // sid, in that order. InnerXml is a string, so GBK in the declaration is only a label.
+            // Builds FPXT/INPUT holding NSRSBH, KPJH, SBBH, FXSH and SLXLH from the arguments, in
+            // that order. InnerXml is a string, so GBK in the declaration is only a label.
             // The result is also kept in paramd4.
             XmlDocument xmlDoc = new XmlDocument();
             XmlDeclaration xmldecl;
@@ -43,19 +43,19 @@ namespace ClassLibrary1
 
 
             XmlElement nsrsbh = xmlDoc.CreateElement("NSRSBH");
-            nsrsbh.InnerText = str1;
+            nsrsbh.InnerText = taxCode;
             contentnode.AppendChild(nsrsbh);
 
             XmlElement kpjh = xmlDoc.CreateElement("KPJH");
-            kpjh.InnerText = str2;
+            kpjh.InnerText = machine;
             contentnode.AppendChild(kpjh);
 
             XmlElement sbbh = xmlDoc.CreateElement("SBBH");
-            sbbh.InnerText = str3;
+            sbbh.InnerText = controlNum;
             contentnode.AppendChild(sbbh);
 
             XmlElement fxsh = xmlDoc.CreateElement("FXSH");
-            fxsh.InnerText = str4;
+            fxsh.InnerText = compressCode;
             contentnode.AppendChild(fxsh);
 
             XmlElement slxlh = xmlDoc.CreateElement("SLXLH");

@@ -137,13 +137,13 @@ namespace ClassLibrary1
         }
 
         //下面的方法用于组装一般接口中的商品名称，从rd.productname变为宏观税种“+”+细分类”+“+ 商品名
-        internal static List<ReceiptDetail> 因为畸形的需求导致了这个方法名称变成了反人类的名字(List<ReceiptDetail> lrd)
+        internal static List<ReceiptDetail> setFullProductNames(List<ReceiptDetail> lrd)
         {
             // Changes the list in place and returns the same list. For example, taxSortName "A"
             // with productName "B" gives "*A*B".
             foreach (ReceiptDetail rd in lrd)
             {
-                rd.因为畸形的需求导致了这个变量名称变成了反人类的名字 = "*" + rd.taxSortName + "*" + rd.productName;
+                rd.fullProductName = "*" + rd.taxSortName + "*" + rd.productName;
             }
             return lrd;
         }

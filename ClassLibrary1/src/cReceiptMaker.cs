@@ -190,12 +190,12 @@ namespace ClassLibrary1
                 // The first 32 bytes of TypeByte are the AES key and the next 16 the IV, so
                 // TypeByte needs at least 48 bytes or Array.Copy throws.
                 byte[] typeByte = Invoice.TypeByte;
-                byte[] array = new byte[32];
-                Array.Copy(typeByte, 0, array, 0, 32);
+                byte[] key = new byte[32];
+                Array.Copy(typeByte, 0, key, 0, 32);
 
-                byte[] array2 = new byte[16];
-                Array.Copy(typeByte, 32, array2, 0, 16);
-                byte[] encryptedTag = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("KP" + DateTime.Now.ToString("F")), array, array2);
+                byte[] iv = new byte[16];
+                Array.Copy(typeByte, 32, iv, 0, 16);
+                byte[] encryptedTag = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("KP" + DateTime.Now.ToString("F")), key, iv);
                 // This field is static, so the reset applies to every Invoice in the process, not
                 // only this one.
                 Invoice.IsGfSqdFp_Static = false;
@@ -269,7 +269,7 @@ namespace ClassLibrary1
                     {
                         throw new Exception("zhsl不能为空，zhsl为空时isMutiRate必须为1，此时发票为多税率发票");
                     }
-                    this.fpxx = cClass27.smethod_0(xmlDocument, fpdm_kucun, fphm_kucun, sh, corname, lx, hsbs, FPLX.ZYFP);
+                    this.fpxx = InvoiceRequestReader.ReadInvoice(xmlDocument, fpdm_kucun, fphm_kucun, sh, corname, lx, hsbs, FPLX.ZYFP);
                 }
                 else if (invoiceType == InvoiceType.common)
                 {
@@ -300,7 +300,7 @@ namespace ClassLibrary1
                     {
                         throw new Exception("zhsl不能为空，zhsl为空时isMutiRate必须为1，此时发票为多税率发票");
                     }
-                    this.fpxx = cClass27.smethod_0(xmlDocument, fpdm_kucun, fphm_kucun, sh, corname, lx, hsbs, FPLX.PTFP);
+                    this.fpxx = InvoiceRequestReader.ReadInvoice(xmlDocument, fpdm_kucun, fphm_kucun, sh, corname, lx, hsbs, FPLX.PTFP);
                 }
                 else if (invoiceType == InvoiceType.Electronic)
                 {
@@ -331,7 +331,7 @@ namespace ClassLibrary1
                     {
                         throw new Exception("zhsl不能为空，zhsl为空时isMutiRate必须为1，此时发票为多税率发票");
                     }
-                    this.fpxx = cClass27.smethod_0(xmlDocument, fpdm_kucun, fphm_kucun, sh, corname, lx, hsbs, FPLX.ELE_PTFP);
+                    this.fpxx = InvoiceRequestReader.ReadInvoice(xmlDocument, fpdm_kucun, fphm_kucun, sh, corname, lx, hsbs, FPLX.ELE_PTFP);
                 }
                 else {
                     throw new Exception("暂不支持此发票类型");
@@ -614,12 +614,12 @@ namespace ClassLibrary1
         private string EncryptBuyerName(string invoiceCode, string invoiceNumber, string buyerName)
         {
             byte[] bytes = Encoding.Unicode.GetBytes(MD5_Crypt.GetHashStr("Alritec.Fwkp.Invoice" + invoiceCode + invoiceNumber));
-            byte[] array = new byte[32];
-            Array.Copy(bytes, 0, array, 0, 32);
-            byte[] array2 = new byte[16];
-            Array.Copy(bytes, 32, array2, 0, 16);
-            byte[] timeCipher = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(DateTime.Now.ToString("F")), array, array2);
-            return Convert.ToBase64String(AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(Convert.ToBase64String(timeCipher) + ";" + buyerName), array, array2));
+            byte[] key = new byte[32];
+            Array.Copy(bytes, 0, key, 0, 32);
+            byte[] iv = new byte[16];
+            Array.Copy(bytes, 32, iv, 0, 16);
+            byte[] timeCipher = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(DateTime.Now.ToString("F")), key, iv);
+            return Convert.ToBase64String(AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(Convert.ToBase64String(timeCipher) + ";" + buyerName), key, iv));
         }
 
 }

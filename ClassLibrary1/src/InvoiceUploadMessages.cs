@@ -8,17 +8,17 @@ using Alritec.Fwkp.BusinessObject;
 namespace ClassLibrary1
 {
     /// <summary>
-    /// The invoice upload messages: method_0 builds the 0003/0031 request from invoice records,
-    /// method_9 reads the 0004 result and writes it back to the card.
+    /// The invoice upload messages: BuildUploadRequest builds the 0003/0031 request from invoice
+    /// records, ReadUploadResult reads the 0004 result and writes it back to the card.
     /// </summary>
-    internal class cClass4
+    internal class InvoiceUploadMessages
     {
         public string errormsg = "";
 
         private static readonly SPXX[] LineKeys = (SPXX[])Enum.GetValues(typeof(SPXX));
 
         /// <summary>The upload request of the invoices, or null (with errormsg) when one is incomplete.</summary>
-        public XmlDocument method_0(List<Fpxx> invoices)
+        public XmlDocument BuildUploadRequest(List<Fpxx> invoices)
         {
             if (invoices == null || invoices.Count == 0)
             {
@@ -89,7 +89,7 @@ namespace ClassLibrary1
         /// (errormsg says why), 2 while the platform has not finished. The result of each
         /// invoice is written to its upload flag on the card.
         /// </summary>
-        public int method_9(XmlDocument result, XmlDocument uploadReply)
+        public int ReadUploadResult(XmlDocument result, XmlDocument uploadReply)
         {
             XmlNode code = result.SelectSingleNode("//OUTPUT/CODE");
             if (code == null || code.InnerText != "0000")

@@ -10,7 +10,7 @@ namespace ClassLibrary1
     /// Reads the issuing request (/business/body/input, as JsonTool.KJjsonToXml writes it) into
     /// an invoice record.
     /// </summary>
-    internal static class cClass27
+    internal static class InvoiceRequestReader
     {
         private static string Text(XmlNode parent, string name)
         {
@@ -28,7 +28,7 @@ namespace ClassLibrary1
         /// tax-inclusive when hsslbs is "1"; the record's je and se are the totals without tax and
         /// of tax, negative for a red invoice. lx is the special ticket kind.
         /// </summary>
-        public static Fpxx smethod_0(XmlDocument doc, string fpdm, string fphm, string xfsh, string xfmc, int lx, string hsslbs, FPLX kind)
+        public static Fpxx ReadInvoice(XmlDocument doc, string fpdm, string fphm, string xfsh, string xfmc, int lx, string hsslbs, FPLX kind)
         {
             XmlNode input = doc.SelectSingleNode("/business/body/input");
             Fpxx fpxx = new Fpxx();
