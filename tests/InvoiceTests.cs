@@ -63,7 +63,7 @@ public class InvoiceTests
         Assert.Equal(was.PlusInvoiceNum + 1, now0.PlusInvoiceNum);
         Assert.Equal(was.PlusInvWasteNum + 1, now0.PlusInvWasteNum);
         Assert.Equal(was.NegativeInvoiceNum + 1, now0.NegativeInvoiceNum);
-        Assert.Equal(was.AmountTax_2.ActualSalesAmount - 200, now0.AmountTax_2.ActualSalesAmount, 2);
+        Assert.Equal(was.TaxClass13.ActualSalesAmount - 200, now0.TaxClass13.ActualSalesAmount, 2);
         Assert.Equal(negativeBefore + 200, card.AcqTaxHistStaticsInfo(now.Month, now.Year).InvTypeStatData(0).Total.XXFSJE, 2);
     }
 

@@ -70,7 +70,7 @@ namespace Alritec.FTaxBase
 		}
 
 		/// <summary>The electronic invoice flag.</summary>
-		public static string smethod_2()
+		public static string GetDzfpFlag()
 		{
 			return GetSetting("DZFP", "");
 		}

@@ -180,12 +180,12 @@ namespace Alritec.FTaxBase
 		public string HYSQ;
 		public string ZGJGDMMC;
 		public string DJKHZC;
-		public string string_0;
-		public string string_1;
-		public string string_2;
-		public string string_3;
-		public string string_4;
-		public string string_5;
+		public string PZHYSQ;
+		public string SGQYBZ;
+		public string DZFPQYBZ;
+		public string DXQYBS;
+		public string XGMKZPBZ;
+		public string ZPPSQ;
 		public string FXBZ;
 		public string DHYBZ;
 		public string NSRXZ;
@@ -198,22 +198,22 @@ namespace Alritec.FTaxBase
 		public string CPYJZSJ;
 		public string CPYBMDQYSJ;
 		public string CPYBMDJZSJ;
-		public bool bool_0;
-		public bool bool_1;
+		public bool ISTDQY;
+		public bool ISTLQY;
 		public byte LXSSQ;
 		public uint LXKPTIME;
 
 		/// <summary>
 		/// The authorisation of the invoice kind with this card code ("0", "2", ...), or null.
 		/// </summary>
-		public PZSQType method_0(string invTypeCode)
+		public PZSQType GetPZSQType(string invTypeCode)
 		{
 			return PZSQType.Find(p => ((int)p.invType).ToString() == invTypeCode);
 		}
 
 		public PZSQType this[InvoiceType invType]
 		{
-			get { return method_0(((int)invType).ToString()); }
+			get { return GetPZSQType(((int)invType).ToString()); }
 		}
 	}
 
@@ -255,11 +255,11 @@ namespace Alritec.FTaxBase
 		public ulong PlusInvWasteNum;
 		public ulong NegativeInvoiceNum;
 		public ulong NegativeInvWasteNum;
-		public AmountTax AmountTax_0 = new AmountTax();
-		public AmountTax AmountTax_1 = new AmountTax();
-		public AmountTax AmountTax_2 = new AmountTax();
-		public AmountTax AmountTax_3 = new AmountTax();
-		public AmountTax AmountTax_4 = new AmountTax();
+		public AmountTax TaxClass17 = new AmountTax();
+		public AmountTax TaxClass16 = new AmountTax();
+		public AmountTax TaxClass13 = new AmountTax();
+		public AmountTax TaxClass11 = new AmountTax();
+		public AmountTax TaxClass10 = new AmountTax();
 		public AmountTax TaxClass3 = new AmountTax();
 		public AmountTax TaxClass4 = new AmountTax();
 		public AmountTax TaxClass6 = new AmountTax();

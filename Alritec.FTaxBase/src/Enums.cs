@@ -27,8 +27,7 @@ namespace Alritec.FTaxBase
 		ectNewBulky,
 		ECTVATTaxCard,
 		CTYPE_MEMORY,
-		ECT_None = ectDefault,
-		const_2 = ectSK
+		ECT_None = ectDefault
 	}
 
 	public enum DrvState

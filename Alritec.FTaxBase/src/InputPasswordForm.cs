@@ -31,17 +31,17 @@ namespace Alritec.FTaxBase
 			CancelButton = cancel;
 		}
 
-		public void method_1(string text)
+		public void SetCaption(string text)
 		{
 			caption.Text = text;
 		}
 
-		public string method_2()
+		public string GetPassword()
 		{
 			return password.Text;
 		}
 
-		public void method_3(string text)
+		public void SetPassword(string text)
 		{
 			password.Text = text;
 		}

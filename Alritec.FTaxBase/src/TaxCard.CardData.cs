@@ -487,9 +487,9 @@ namespace Alritec.FTaxBase
 								}));
                     }
                 }
-                var goodinfo = _stateInfo.method_0(InvoiceType.transportation);
+                var goodinfo = _stateInfo.GetInvTypeInfo(InvoiceType.transportation);
                 LogHub.TaxCardLogger.Debug(string.Format("货运开卡状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", goodinfo.LastRepDate, goodinfo.NextRepDate, goodinfo.LockedDate));
-                var carinfo = _stateInfo.method_0(InvoiceType.vehiclesales);
+                var carinfo = _stateInfo.GetInvTypeInfo(InvoiceType.vehiclesales);
                 LogHub.TaxCardLogger.Debug(string.Format("机动车开卡状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", carinfo.LastRepDate, carinfo.NextRepDate, carinfo.LockedDate));
 
                 var text13 = text3;
@@ -573,8 +573,8 @@ namespace Alritec.FTaxBase
                 this._sqInfo.HYSQ = text4;
                 this._sqInfo.ZGJGDMMC = text5;
                 this._sqInfo.DJKHZC = text6;
-                this._sqInfo.string_0 = text7;
-                this._sqInfo.string_5 = text8;
+                this._sqInfo.PZHYSQ = text7;
+                this._sqInfo.ZPPSQ = text8;
                 this._sqInfo.FXBZ = s3;
                 this._sqInfo.DHYBZ = s4;
             }
@@ -582,29 +582,29 @@ namespace Alritec.FTaxBase
             this._sqInfo.HYLX = Encoding.ASCII.GetString(data, 4339, 10);
             if (Encoding.ASCII.GetString(data, 4339, 1) == "1")
             {
-                this._sqInfo.bool_0 = true;
+                this._sqInfo.ISTDQY = true;
             }
             else
             {
-                this._sqInfo.bool_0 = false;
+                this._sqInfo.ISTDQY = false;
             }
 
-            this._sqInfo.string_1 = Encoding.ASCII.GetString(data, 4340, 1);
-            if (this._sqInfo.string_1 == "2")
+            this._sqInfo.SGQYBZ = Encoding.ASCII.GetString(data, 4340, 1);
+            if (this._sqInfo.SGQYBZ == "2")
             {
-                this._sqInfo.string_1 = "0";
+                this._sqInfo.SGQYBZ = "0";
             }
-            else if (this._sqInfo.string_1 == "3")
+            else if (this._sqInfo.SGQYBZ == "3")
             {
-                this._sqInfo.string_1 = "1";
+                this._sqInfo.SGQYBZ = "1";
             }
 
-            LogHub.TaxCardLogger.Debug("收购企业标志：" + this._sqInfo.string_1);
-            this._sqInfo.string_2 = Encoding.ASCII.GetString(data, 4341, 1);
-            this._sqInfo.string_3 = Encoding.ASCII.GetString(data, 4342, 1);
-            LogHub.TaxCardLogger.Debug("电信企业标识:" + this._sqInfo.string_3.ToString());
-            this._sqInfo.string_4 = Encoding.ASCII.GetString(data, 4343, 1);
-            LogHub.TaxCardLogger.Debug("小规模开专票标志:" + this._sqInfo.string_4.ToString());
+            LogHub.TaxCardLogger.Debug("收购企业标志：" + this._sqInfo.SGQYBZ);
+            this._sqInfo.DZFPQYBZ = Encoding.ASCII.GetString(data, 4341, 1);
+            this._sqInfo.DXQYBS = Encoding.ASCII.GetString(data, 4342, 1);
+            LogHub.TaxCardLogger.Debug("电信企业标识:" + this._sqInfo.DXQYBS.ToString());
+            this._sqInfo.XGMKZPBZ = Encoding.ASCII.GetString(data, 4343, 1);
+            LogHub.TaxCardLogger.Debug("小规模开专票标志:" + this._sqInfo.XGMKZPBZ.ToString());
             this._sqInfo.ESCHYLX = Encoding.ASCII.GetString(data, 4344, 1);
             LogHub.TaxCardLogger.Debug("二手车行业类型标识:" + this._sqInfo.ESCHYLX.ToString());
             this._sqInfo.CPYBZ = Encoding.ASCII.GetString(data, 4345, 1);
@@ -614,11 +614,11 @@ namespace Alritec.FTaxBase
             this._sqInfo.TLQYBS = Encoding.ASCII.GetString(data, 4349, 1);
             if ((!(Encoding.ASCII.GetString(data, 4349, 1) == "1")) && (!(Encoding.ASCII.GetString(data, 4349, 1) == "2")))
             {
-                this._sqInfo.bool_1 = false;
+                this._sqInfo.ISTLQY = false;
             }
             else
             {
-                this._sqInfo.bool_1 = true;
+                this._sqInfo.ISTLQY = true;
             }
             this._sqInfo.LXSSQ = data[4350];
             this._sqInfo.LXKPTIME = BitConverter.ToUInt32(data, 4351);
@@ -630,7 +630,7 @@ namespace Alritec.FTaxBase
                 do
                 {
                     invStr = Convert.ToString(data[4355 + j]);
-                    PZSQType pzsq_data = _sqInfo.method_0(invStr);
+                    PZSQType pzsq_data = _sqInfo.GetPZSQType(invStr);
                     bool flag2 = false;
                     if (pzsq_data == null)
                     {
@@ -703,13 +703,13 @@ namespace Alritec.FTaxBase
             {
                 ushort num20 = Convert.ToUInt16(data[4357 + auth_length]);
                 LogHub.TaxCardLogger.Debug(string.Format("税率授权数据长度：{0} ,所处位置{1}", num20, 4357 + auth_length));
-                byte[] array_1 = CommonTool.GetSubArray(data, 4357 + auth_length, data.Length - 4096 - 229 - 32 - auth_length);
-                string date_auth_string = GetSortedTenthsString(array_1);
-                LogHub.TaxCardLogger.Info("普票不含税税率授权：" + date_auth_string);
-                string[] array_2 = date_auth_string.Split(',');
+                byte[] rateAuthData = CommonTool.GetSubArray(data, 4357 + auth_length, data.Length - 4096 - 229 - 32 - auth_length);
+                string rateAuthString = GetSortedTenthsString(rateAuthData);
+                LogHub.TaxCardLogger.Info("普票不含税税率授权：" + rateAuthString);
+                string[] rateAuths = rateAuthString.Split(',');
                 secondaryRateAuthorize.TaxRateNoTax.Clear();
                 secondaryRateAuthorize.TaxRateTax.Clear();
-                foreach (string text in array_2)
+                foreach (string text in rateAuths)
                 {
                     double num6 = 0d;
                     if (double.TryParse(text, out num6))
@@ -753,11 +753,11 @@ namespace Alritec.FTaxBase
 
 
 
-            if (this._sqInfo.method_0("0") != null)
+            if (this._sqInfo.GetPZSQType("0") != null)
             {
                 if (this.primaryRateAuthorize.TaxRateNoTax.Count > 0)
                 {
-                    this._sqInfo.method_0("0").TaxRate.Clear();
+                    this._sqInfo.GetPZSQType("0").TaxRate.Clear();
                     foreach (double rate in this.primaryRateAuthorize.TaxRateNoTax)
                     {
                         double num22 = (double)rate;
@@ -766,12 +766,12 @@ namespace Alritec.FTaxBase
                         {
                             Rate = num23
                         };
-                        this._sqInfo.method_0("0").TaxRate.Add(taxRate);
+                        this._sqInfo.GetPZSQType("0").TaxRate.Add(taxRate);
                     }
                 }
                 if (this.primaryRateAuthorize.TaxRateTax.Count > 0)
                 {
-                    this._sqInfo.method_0("0").TaxRate2.Clear();
+                    this._sqInfo.GetPZSQType("0").TaxRate2.Clear();
                     foreach (double rate2 in this.primaryRateAuthorize.TaxRateTax)
                     {
                         double num24 = (double)rate2;
@@ -780,15 +780,15 @@ namespace Alritec.FTaxBase
                         {
                             Rate = num25
                         };
-                        this._sqInfo.method_0("0").TaxRate2.Add(taxRate2);
+                        this._sqInfo.GetPZSQType("0").TaxRate2.Add(taxRate2);
                     }
                 }
             }
-            if (this._sqInfo.method_0("2") != null)
+            if (this._sqInfo.GetPZSQType("2") != null)
             {
                 if (this.secondaryRateAuthorize.TaxRateNoTax.Count > 0)
                 {
-                    this._sqInfo.method_0("2").TaxRate.Clear();
+                    this._sqInfo.GetPZSQType("2").TaxRate.Clear();
                     foreach (double rate3 in this.secondaryRateAuthorize.TaxRateNoTax)
                     {
                         double num26 = (double)rate3;
@@ -797,12 +797,12 @@ namespace Alritec.FTaxBase
                         {
                             Rate = num27
                         };
-                        this._sqInfo.method_0("2").TaxRate.Add(taxRate3);
+                        this._sqInfo.GetPZSQType("2").TaxRate.Add(taxRate3);
                     }
                 }
                 if (this.secondaryRateAuthorize.TaxRateTax.Count > 0)
                 {
-                    this._sqInfo.method_0("2").TaxRate2.Clear();
+                    this._sqInfo.GetPZSQType("2").TaxRate2.Clear();
                     foreach (double rate4 in this.secondaryRateAuthorize.TaxRateTax)
                     {
                         double num28 = (double)rate4;
@@ -811,7 +811,7 @@ namespace Alritec.FTaxBase
                         {
                             Rate = num29
                         };
-                        this._sqInfo.method_0("2").TaxRate2.Add(taxRate4);
+                        this._sqInfo.GetPZSQType("2").TaxRate2.Add(taxRate4);
                     }
                 }
             }

@@ -216,8 +216,8 @@ namespace Alritec.FTaxBase
 			// Repair belongs to the card just opened, not to one opened before it.
 			IsRepairSupported = false;
 			if (ECardType == default(ECardType) && StateInfo.CompanyType > 0) {
-				_cardHelper = TaxCardHelper.smethod_0(this);
-				if (!_cardHelper.method_9()) {
+				_cardHelper = TaxCardHelper.Create(this);
+				if (!_cardHelper.HasCard()) {
 					TaxCardClose();
 					result = false;
 					_cardHelper = null;
@@ -225,7 +225,7 @@ namespace Alritec.FTaxBase
 				} else {
 					IsRepairSupported = true;
 				}
-			} else if (StateInfo.CompanyType > 0 && (_ecardType == ECardType.const_2 || _ecardType == ECardType.ectNewBulky)) {
+			} else if (StateInfo.CompanyType > 0 && (_ecardType == ECardType.ectSK || _ecardType == ECardType.ectNewBulky)) {
 				isBulkyCard = true;
 			}
 
@@ -502,7 +502,7 @@ namespace Alritec.FTaxBase
 			}
 
 			array[length] = 0;
-			if (TaxCardLogger.bool_1) {
+			if (TaxCardLogger.TraceCommands) {
 				TaxCardLogger.Debug(string.Format("InPara={0} ", stringBuilder));
 			}
 

@@ -91,10 +91,10 @@ namespace Alritec.FTaxBase
 			switch (taxClass)
 			{
 				case 0:
-					bucket = stat.AmountTax_0;
+					bucket = stat.TaxClass17;
 					break;
 				case 1:
-					bucket = stat.AmountTax_2;
+					bucket = stat.TaxClass13;
 					break;
 				case 2:
 					bucket = stat.TaxClass6;

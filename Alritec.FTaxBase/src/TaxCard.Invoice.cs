@@ -15,7 +15,7 @@ namespace Alritec.FTaxBase
 			// Small-scale taxpayers whose authorisation flag is "0" cannot issue original
 			// invoices. The call stops here with code 1999 and an empty result, and nothing is
 			// sent to the card.
-			if (QYLX.ISXGM && _sqInfo.string_4 == "0" && invoiceType == InvoiceType.special)
+			if (QYLX.ISXGM && _sqInfo.XGMKZPBZ == "0" && invoiceType == InvoiceType.special)
 			{
 				_retCode = 1999;
 				return result;
@@ -273,7 +273,7 @@ namespace Alritec.FTaxBase
 					uint num6 = BitConverter.ToUInt32(responseBuffer, index2 + 10);
 					result.InvSeqNo = num6.ToString();
 				}
-				TaxCardLogger.Debug(string.Format("金税设备开具发票成功：开票日期{0},剩余发票是否为空{1},已到抄税期{2},已到锁死期{3}，密文{4}，校验码{5}", result.InvDate.ToLongTimeString(), _stateInfo.IsInvEmpty, (invoiceType == InvoiceType.transportation || invoiceType == InvoiceType.vehiclesales) ? _stateInfo.method_0(invoiceType).IsRepTime : _stateInfo.IsRepReached, (invoiceType == InvoiceType.transportation || invoiceType == InvoiceType.vehiclesales) ? _stateInfo.method_0(invoiceType).IsLockTime : _stateInfo.IsLockReached, result.InvCipher, result.InvVerify));
+				TaxCardLogger.Debug(string.Format("金税设备开具发票成功：开票日期{0},剩余发票是否为空{1},已到抄税期{2},已到锁死期{3}，密文{4}，校验码{5}", result.InvDate.ToLongTimeString(), _stateInfo.IsInvEmpty, (invoiceType == InvoiceType.transportation || invoiceType == InvoiceType.vehiclesales) ? _stateInfo.GetInvTypeInfo(invoiceType).IsRepTime : _stateInfo.IsRepReached, (invoiceType == InvoiceType.transportation || invoiceType == InvoiceType.vehiclesales) ? _stateInfo.GetInvTypeInfo(invoiceType).IsLockTime : _stateInfo.IsLockReached, result.InvCipher, result.InvVerify));
 				break;
 			}
 			}
@@ -505,8 +505,8 @@ namespace Alritec.FTaxBase
 				DateTime monthStart = (month <= 0) ? new DateTime(SysYear - 1, 12 + month, 1) : new DateTime(SysYear, month, 1);
 				ulong timeIndex = 0uL;
 				int num = 0;
-				long num2 = _cardHelper.method_20(monthStart, IndexOffset, ref timeIndex, ref num);
-				_cardHelper.long_0 = num2;
+				long num2 = _cardHelper.FindMonthStart(monthStart, IndexOffset, ref timeIndex, ref num);
+				_cardHelper.MonthStartIndex = num2;
 			}
 		}
 
@@ -515,9 +515,9 @@ namespace Alritec.FTaxBase
 			if (IsRepairSupported && UseNewRepairRules)
 			{
 				// Resets the helper state that RepairOpen set.
-				_cardHelper.method_21();
-				_cardHelper.long_0 = 0L;
-				_cardHelper.int_2 = 0;
+				_cardHelper.Reset();
+				_cardHelper.MonthStartIndex = 0L;
+				_cardHelper.MonthInvCount = 0;
 			}
 			TaxCardLogger.Debug("发票修复结束");
 		}
@@ -655,11 +655,11 @@ namespace Alritec.FTaxBase
 					// invoice date.
 					if (UseNewRepairRules)
 					{
-						invDetail.OldTypeCode = _cardHelper.method_19(index, invDetail.TypeCode, invDetail.InvNo.ToString("00000000"), ref invDetail.KeyFlagNo, ref invDetail.InvQryNo);
+						invDetail.OldTypeCode = _cardHelper.RebuildByIndex(index, invDetail.TypeCode, invDetail.InvNo.ToString("00000000"), ref invDetail.KeyFlagNo, ref invDetail.InvQryNo);
 					}
 					else
 					{
-						invDetail.OldTypeCode = _cardHelper.method_16(invDetail.Date, invDetail.TypeCode, invDetail.InvNo.ToString("00000000"), ref invDetail.KeyFlagNo, ref invDetail.InvQryNo);
+						invDetail.OldTypeCode = _cardHelper.RebuildByDate(invDetail.Date, invDetail.TypeCode, invDetail.InvNo.ToString("00000000"), ref invDetail.KeyFlagNo, ref invDetail.InvQryNo);
 					}
 				}
 				GC.Collect();

@@ -201,19 +201,19 @@ namespace Alritec.FTaxBase
 																this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass6, double.Parse(fields[1]), double.Parse(fields[2]));
 																break;
 															case 100:
-																this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_4, double.Parse(fields[1]), double.Parse(fields[2]));
+																this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass10, double.Parse(fields[1]), double.Parse(fields[2]));
 																break;
 															case 110:
-																this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_3, double.Parse(fields[1]), double.Parse(fields[2]));
+																this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass11, double.Parse(fields[1]), double.Parse(fields[2]));
 																break;
 															case 130:
-																this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_2, double.Parse(fields[1]), double.Parse(fields[2]));
+																this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass13, double.Parse(fields[1]), double.Parse(fields[2]));
 																break;
 															case 160:
-																this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_1, double.Parse(fields[1]), double.Parse(fields[2]));
+																this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass16, double.Parse(fields[1]), double.Parse(fields[2]));
 																break;
 															case 170:
-																this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_0, double.Parse(fields[1]), double.Parse(fields[2]));
+																this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass17, double.Parse(fields[1]), double.Parse(fields[2]));
 																break;
 															default:
 																this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClassOther, double.Parse(fields[1]), double.Parse(fields[2]));
@@ -244,29 +244,29 @@ namespace Alritec.FTaxBase
 											// must stay the same set as the switch targets. If a
 											// bucket is added, this sum and the log block below
 											// need it too.
-											invAmountTaxStati.Total.ActualSalesAmount = invAmountTaxStati.AmountTax_0.ActualSalesAmount + invAmountTaxStati.AmountTax_1.ActualSalesAmount + invAmountTaxStati.AmountTax_2.ActualSalesAmount + invAmountTaxStati.AmountTax_3.ActualSalesAmount + invAmountTaxStati.AmountTax_4.ActualSalesAmount + invAmountTaxStati.TaxClass6.ActualSalesAmount + invAmountTaxStati.TaxClass4.ActualSalesAmount + invAmountTaxStati.TaxClass3.ActualSalesAmount + invAmountTaxStati.TaxClassOther.ActualSalesAmount;
-											invAmountTaxStati.Total.ActualSalesTax = invAmountTaxStati.AmountTax_0.ActualSalesTax + invAmountTaxStati.AmountTax_1.ActualSalesTax + invAmountTaxStati.AmountTax_2.ActualSalesTax + invAmountTaxStati.AmountTax_3.ActualSalesTax + invAmountTaxStati.AmountTax_4.ActualSalesTax + invAmountTaxStati.TaxClass6.ActualSalesTax + invAmountTaxStati.TaxClass4.ActualSalesTax + invAmountTaxStati.TaxClass3.ActualSalesTax + invAmountTaxStati.TaxClassOther.ActualSalesTax;
-											invAmountTaxStati.Total.PurchaseVoidAmount = invAmountTaxStati.AmountTax_0.PurchaseVoidAmount + invAmountTaxStati.AmountTax_1.PurchaseVoidAmount + invAmountTaxStati.AmountTax_2.PurchaseVoidAmount + invAmountTaxStati.AmountTax_3.PurchaseVoidAmount + invAmountTaxStati.AmountTax_4.PurchaseVoidAmount + invAmountTaxStati.TaxClass6.PurchaseVoidAmount + invAmountTaxStati.TaxClass4.PurchaseVoidAmount + invAmountTaxStati.TaxClass3.PurchaseVoidAmount + invAmountTaxStati.TaxClassOther.PurchaseVoidAmount;
-											invAmountTaxStati.Total.PurchaseVoidTax = invAmountTaxStati.AmountTax_0.PurchaseVoidTax + invAmountTaxStati.AmountTax_1.PurchaseVoidTax + invAmountTaxStati.AmountTax_2.PurchaseVoidTax + invAmountTaxStati.AmountTax_3.PurchaseVoidTax + invAmountTaxStati.AmountTax_4.PurchaseVoidTax + invAmountTaxStati.TaxClass6.PurchaseVoidTax + invAmountTaxStati.TaxClass4.PurchaseVoidTax + invAmountTaxStati.TaxClass3.PurchaseVoidTax + invAmountTaxStati.TaxClassOther.PurchaseVoidTax;
-											invAmountTaxStati.Total.PurchasePositiveAmount = invAmountTaxStati.AmountTax_0.PurchasePositiveAmount + invAmountTaxStati.AmountTax_1.PurchasePositiveAmount + invAmountTaxStati.AmountTax_2.PurchasePositiveAmount + invAmountTaxStati.AmountTax_3.PurchasePositiveAmount + invAmountTaxStati.AmountTax_4.PurchasePositiveAmount + invAmountTaxStati.TaxClass6.PurchasePositiveAmount + invAmountTaxStati.TaxClass4.PurchasePositiveAmount + invAmountTaxStati.TaxClass3.PurchasePositiveAmount + invAmountTaxStati.TaxClassOther.PurchasePositiveAmount;
-											invAmountTaxStati.Total.PurchasePositiveTax = invAmountTaxStati.AmountTax_0.PurchasePositiveTax + invAmountTaxStati.AmountTax_1.PurchasePositiveTax + invAmountTaxStati.AmountTax_2.PurchasePositiveTax + invAmountTaxStati.AmountTax_3.PurchasePositiveTax + invAmountTaxStati.AmountTax_4.PurchasePositiveTax + invAmountTaxStati.TaxClass6.PurchasePositiveTax + invAmountTaxStati.TaxClass4.PurchasePositiveTax + invAmountTaxStati.TaxClass3.PurchasePositiveTax + invAmountTaxStati.TaxClassOther.PurchasePositiveTax;
-											invAmountTaxStati.Total.SalesVoidAmount = invAmountTaxStati.AmountTax_0.SalesVoidAmount + invAmountTaxStati.AmountTax_1.SalesVoidAmount + invAmountTaxStati.AmountTax_2.SalesVoidAmount + invAmountTaxStati.AmountTax_3.SalesVoidAmount + invAmountTaxStati.AmountTax_4.SalesVoidAmount + invAmountTaxStati.TaxClass6.SalesVoidAmount + invAmountTaxStati.TaxClass4.SalesVoidAmount + invAmountTaxStati.TaxClass3.SalesVoidAmount + invAmountTaxStati.TaxClassOther.SalesVoidAmount;
-											invAmountTaxStati.Total.SalesVoidTax = invAmountTaxStati.AmountTax_0.SalesVoidTax + invAmountTaxStati.AmountTax_1.SalesVoidTax + invAmountTaxStati.AmountTax_2.SalesVoidTax + invAmountTaxStati.AmountTax_3.SalesVoidTax + invAmountTaxStati.AmountTax_4.SalesVoidTax + invAmountTaxStati.TaxClass6.SalesVoidTax + invAmountTaxStati.TaxClass4.SalesVoidTax + invAmountTaxStati.TaxClass3.SalesVoidTax + invAmountTaxStati.TaxClassOther.SalesVoidTax;
-											invAmountTaxStati.Total.SalesPositiveAmount = invAmountTaxStati.AmountTax_0.SalesPositiveAmount + invAmountTaxStati.AmountTax_1.SalesPositiveAmount + invAmountTaxStati.AmountTax_2.SalesPositiveAmount + invAmountTaxStati.AmountTax_3.SalesPositiveAmount + invAmountTaxStati.AmountTax_4.SalesPositiveAmount + invAmountTaxStati.TaxClass6.SalesPositiveAmount + invAmountTaxStati.TaxClass4.SalesPositiveAmount + invAmountTaxStati.TaxClass3.SalesPositiveAmount + invAmountTaxStati.TaxClassOther.SalesPositiveAmount;
-											invAmountTaxStati.Total.SalesPositiveTax = invAmountTaxStati.AmountTax_0.SalesPositiveTax + invAmountTaxStati.AmountTax_1.SalesPositiveTax + invAmountTaxStati.AmountTax_2.SalesPositiveTax + invAmountTaxStati.AmountTax_3.SalesPositiveTax + invAmountTaxStati.AmountTax_4.SalesPositiveTax + invAmountTaxStati.TaxClass6.SalesPositiveTax + invAmountTaxStati.TaxClass4.SalesPositiveTax + invAmountTaxStati.TaxClass3.SalesPositiveTax + invAmountTaxStati.TaxClassOther.SalesPositiveTax;
+											invAmountTaxStati.Total.ActualSalesAmount = invAmountTaxStati.TaxClass17.ActualSalesAmount + invAmountTaxStati.TaxClass16.ActualSalesAmount + invAmountTaxStati.TaxClass13.ActualSalesAmount + invAmountTaxStati.TaxClass11.ActualSalesAmount + invAmountTaxStati.TaxClass10.ActualSalesAmount + invAmountTaxStati.TaxClass6.ActualSalesAmount + invAmountTaxStati.TaxClass4.ActualSalesAmount + invAmountTaxStati.TaxClass3.ActualSalesAmount + invAmountTaxStati.TaxClassOther.ActualSalesAmount;
+											invAmountTaxStati.Total.ActualSalesTax = invAmountTaxStati.TaxClass17.ActualSalesTax + invAmountTaxStati.TaxClass16.ActualSalesTax + invAmountTaxStati.TaxClass13.ActualSalesTax + invAmountTaxStati.TaxClass11.ActualSalesTax + invAmountTaxStati.TaxClass10.ActualSalesTax + invAmountTaxStati.TaxClass6.ActualSalesTax + invAmountTaxStati.TaxClass4.ActualSalesTax + invAmountTaxStati.TaxClass3.ActualSalesTax + invAmountTaxStati.TaxClassOther.ActualSalesTax;
+											invAmountTaxStati.Total.PurchaseVoidAmount = invAmountTaxStati.TaxClass17.PurchaseVoidAmount + invAmountTaxStati.TaxClass16.PurchaseVoidAmount + invAmountTaxStati.TaxClass13.PurchaseVoidAmount + invAmountTaxStati.TaxClass11.PurchaseVoidAmount + invAmountTaxStati.TaxClass10.PurchaseVoidAmount + invAmountTaxStati.TaxClass6.PurchaseVoidAmount + invAmountTaxStati.TaxClass4.PurchaseVoidAmount + invAmountTaxStati.TaxClass3.PurchaseVoidAmount + invAmountTaxStati.TaxClassOther.PurchaseVoidAmount;
+											invAmountTaxStati.Total.PurchaseVoidTax = invAmountTaxStati.TaxClass17.PurchaseVoidTax + invAmountTaxStati.TaxClass16.PurchaseVoidTax + invAmountTaxStati.TaxClass13.PurchaseVoidTax + invAmountTaxStati.TaxClass11.PurchaseVoidTax + invAmountTaxStati.TaxClass10.PurchaseVoidTax + invAmountTaxStati.TaxClass6.PurchaseVoidTax + invAmountTaxStati.TaxClass4.PurchaseVoidTax + invAmountTaxStati.TaxClass3.PurchaseVoidTax + invAmountTaxStati.TaxClassOther.PurchaseVoidTax;
+											invAmountTaxStati.Total.PurchasePositiveAmount = invAmountTaxStati.TaxClass17.PurchasePositiveAmount + invAmountTaxStati.TaxClass16.PurchasePositiveAmount + invAmountTaxStati.TaxClass13.PurchasePositiveAmount + invAmountTaxStati.TaxClass11.PurchasePositiveAmount + invAmountTaxStati.TaxClass10.PurchasePositiveAmount + invAmountTaxStati.TaxClass6.PurchasePositiveAmount + invAmountTaxStati.TaxClass4.PurchasePositiveAmount + invAmountTaxStati.TaxClass3.PurchasePositiveAmount + invAmountTaxStati.TaxClassOther.PurchasePositiveAmount;
+											invAmountTaxStati.Total.PurchasePositiveTax = invAmountTaxStati.TaxClass17.PurchasePositiveTax + invAmountTaxStati.TaxClass16.PurchasePositiveTax + invAmountTaxStati.TaxClass13.PurchasePositiveTax + invAmountTaxStati.TaxClass11.PurchasePositiveTax + invAmountTaxStati.TaxClass10.PurchasePositiveTax + invAmountTaxStati.TaxClass6.PurchasePositiveTax + invAmountTaxStati.TaxClass4.PurchasePositiveTax + invAmountTaxStati.TaxClass3.PurchasePositiveTax + invAmountTaxStati.TaxClassOther.PurchasePositiveTax;
+											invAmountTaxStati.Total.SalesVoidAmount = invAmountTaxStati.TaxClass17.SalesVoidAmount + invAmountTaxStati.TaxClass16.SalesVoidAmount + invAmountTaxStati.TaxClass13.SalesVoidAmount + invAmountTaxStati.TaxClass11.SalesVoidAmount + invAmountTaxStati.TaxClass10.SalesVoidAmount + invAmountTaxStati.TaxClass6.SalesVoidAmount + invAmountTaxStati.TaxClass4.SalesVoidAmount + invAmountTaxStati.TaxClass3.SalesVoidAmount + invAmountTaxStati.TaxClassOther.SalesVoidAmount;
+											invAmountTaxStati.Total.SalesVoidTax = invAmountTaxStati.TaxClass17.SalesVoidTax + invAmountTaxStati.TaxClass16.SalesVoidTax + invAmountTaxStati.TaxClass13.SalesVoidTax + invAmountTaxStati.TaxClass11.SalesVoidTax + invAmountTaxStati.TaxClass10.SalesVoidTax + invAmountTaxStati.TaxClass6.SalesVoidTax + invAmountTaxStati.TaxClass4.SalesVoidTax + invAmountTaxStati.TaxClass3.SalesVoidTax + invAmountTaxStati.TaxClassOther.SalesVoidTax;
+											invAmountTaxStati.Total.SalesPositiveAmount = invAmountTaxStati.TaxClass17.SalesPositiveAmount + invAmountTaxStati.TaxClass16.SalesPositiveAmount + invAmountTaxStati.TaxClass13.SalesPositiveAmount + invAmountTaxStati.TaxClass11.SalesPositiveAmount + invAmountTaxStati.TaxClass10.SalesPositiveAmount + invAmountTaxStati.TaxClass6.SalesPositiveAmount + invAmountTaxStati.TaxClass4.SalesPositiveAmount + invAmountTaxStati.TaxClass3.SalesPositiveAmount + invAmountTaxStati.TaxClassOther.SalesPositiveAmount;
+											invAmountTaxStati.Total.SalesPositiveTax = invAmountTaxStati.TaxClass17.SalesPositiveTax + invAmountTaxStati.TaxClass16.SalesPositiveTax + invAmountTaxStati.TaxClass13.SalesPositiveTax + invAmountTaxStati.TaxClass11.SalesPositiveTax + invAmountTaxStati.TaxClass10.SalesPositiveTax + invAmountTaxStati.TaxClass6.SalesPositiveTax + invAmountTaxStati.TaxClass4.SalesPositiveTax + invAmountTaxStati.TaxClass3.SalesPositiveTax + invAmountTaxStati.TaxClassOther.SalesPositiveTax;
 										}
 									}
 								}
 							}
 							// This sits inside the block loop, so after each block it logs the
 							// totals gathered so far, not per-block figures. The labels pair
-							// AmountTax_0 with 17, AmountTax_1 with 16, AmountTax_2 with 13,
-							// AmountTax_3 with 11 and AmountTax_4 with 10, as the switch does.
+							// TaxClass17 with 17, TaxClass16 with 16, TaxClass13 with 13,
+							// TaxClass11 with 11 and TaxClass10 with 10, as the switch does.
 							for (int typeIndex = 0; typeIndex < taxStatisData.Count; typeIndex++)
 							{
 								InvAmountTaxStati invAmountTaxStati = taxStatisData[typeIndex];
 								TaxCardLogger.Error("票种：" + invAmountTaxStati.InvTypeStr + "的统计情况===============================");
-								AmountTax amountTax = invAmountTaxStati.AmountTax_0;
+								AmountTax amountTax = invAmountTaxStati.TaxClass17;
 								TaxCardLogger.Error(string.Format("TaxClass17：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 								{
 									amountTax.SalesPositiveAmount,
@@ -280,7 +280,7 @@ namespace Alritec.FTaxBase
 									amountTax.ActualSalesAmount,
 									amountTax.ActualSalesTax
 								}));
-								amountTax = invAmountTaxStati.AmountTax_1;
+								amountTax = invAmountTaxStati.TaxClass16;
 								TaxCardLogger.Error(string.Format("TaxClass16：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 								{
 									amountTax.SalesPositiveAmount,
@@ -294,7 +294,7 @@ namespace Alritec.FTaxBase
 									amountTax.ActualSalesAmount,
 									amountTax.ActualSalesTax
 								}));
-								amountTax = invAmountTaxStati.AmountTax_2;
+								amountTax = invAmountTaxStati.TaxClass13;
 								TaxCardLogger.Error(string.Format("TaxClass13：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 								{
 									amountTax.SalesPositiveAmount,
@@ -308,7 +308,7 @@ namespace Alritec.FTaxBase
 									amountTax.ActualSalesAmount,
 									amountTax.ActualSalesTax
 								}));
-								amountTax = invAmountTaxStati.AmountTax_3;
+								amountTax = invAmountTaxStati.TaxClass11;
 								TaxCardLogger.Error(string.Format("TaxClass11：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 								{
 									amountTax.SalesPositiveAmount,
@@ -322,7 +322,7 @@ namespace Alritec.FTaxBase
 									amountTax.ActualSalesAmount,
 									amountTax.ActualSalesTax
 								}));
-								amountTax = invAmountTaxStati.AmountTax_4;
+								amountTax = invAmountTaxStati.TaxClass10;
 								TaxCardLogger.Error(string.Format("TaxClass10：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 								{
 									amountTax.SalesPositiveAmount,
@@ -517,7 +517,7 @@ namespace Alritec.FTaxBase
 														rate = System.Convert.ToDouble(fields[0]);
 													}
 													// Same rounding rule as the large-storage path: 0.13
-													// gives key 130 and goes to AmountTax_2.
+													// gives key 130 and goes to TaxClass13.
 													int rateKey = System.Convert.ToInt32(rate * 1000.0);
 													switch (rateKey)
 													{
@@ -532,21 +532,21 @@ namespace Alritec.FTaxBase
 														break;
 													case 100:
 														TaxCardLogger.Info(">>>>>0.10税档：" + System.Text.Encoding.GetEncoding("GBK").GetString(invInStore.OldTypeCode).Substring(0, 100));
-														this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_4, double.Parse(fields[1]), double.Parse(fields[2]));
+														this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass10, double.Parse(fields[1]), double.Parse(fields[2]));
 														break;
 													case 110:
 														TaxCardLogger.Info(">>>>>0.11税档：" + System.Text.Encoding.GetEncoding("GBK").GetString(invInStore.OldTypeCode).Substring(0, 100));
-														this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_3, double.Parse(fields[1]), double.Parse(fields[2]));
+														this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass11, double.Parse(fields[1]), double.Parse(fields[2]));
 														break;
 													case 130:
 														TaxCardLogger.Info(">>>>>0.13税档：" + System.Text.Encoding.GetEncoding("GBK").GetString(invInStore.OldTypeCode).Substring(0, 100));
-														this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_2, double.Parse(fields[1]), double.Parse(fields[2]));
+														this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass13, double.Parse(fields[1]), double.Parse(fields[2]));
 														break;
 													case 160:
-														this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_1, double.Parse(fields[1]), double.Parse(fields[2]));
+														this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass16, double.Parse(fields[1]), double.Parse(fields[2]));
 														break;
 													case 170:
-														this.AccumulateAmounts(invInStore, invAmountTaxStati.AmountTax_0, double.Parse(fields[1]), double.Parse(fields[2]));
+														this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClass17, double.Parse(fields[1]), double.Parse(fields[2]));
 														break;
 													default:
 														this.AccumulateAmounts(invInStore, invAmountTaxStati.TaxClassOther, double.Parse(fields[1]), double.Parse(fields[2]));
@@ -574,16 +574,16 @@ namespace Alritec.FTaxBase
 									// Running totals are reassigned after each invoice, as in the
 									// large-storage path, and use the same nine buckets as the
 									// switch.
-									invAmountTaxStati.Total.ActualSalesAmount = invAmountTaxStati.AmountTax_0.ActualSalesAmount + invAmountTaxStati.AmountTax_1.ActualSalesAmount + invAmountTaxStati.AmountTax_2.ActualSalesAmount + invAmountTaxStati.AmountTax_3.ActualSalesAmount + invAmountTaxStati.AmountTax_4.ActualSalesAmount + invAmountTaxStati.TaxClass6.ActualSalesAmount + invAmountTaxStati.TaxClass4.ActualSalesAmount + invAmountTaxStati.TaxClass3.ActualSalesAmount + invAmountTaxStati.TaxClassOther.ActualSalesAmount;
-									invAmountTaxStati.Total.ActualSalesTax = invAmountTaxStati.AmountTax_0.ActualSalesTax + invAmountTaxStati.AmountTax_1.ActualSalesTax + invAmountTaxStati.AmountTax_2.ActualSalesTax + invAmountTaxStati.AmountTax_3.ActualSalesTax + invAmountTaxStati.AmountTax_4.ActualSalesTax + invAmountTaxStati.TaxClass6.ActualSalesTax + invAmountTaxStati.TaxClass4.ActualSalesTax + invAmountTaxStati.TaxClass3.ActualSalesTax + invAmountTaxStati.TaxClassOther.ActualSalesTax;
-									invAmountTaxStati.Total.PurchaseVoidAmount = invAmountTaxStati.AmountTax_0.PurchaseVoidAmount + invAmountTaxStati.AmountTax_1.PurchaseVoidAmount + invAmountTaxStati.AmountTax_2.PurchaseVoidAmount + invAmountTaxStati.AmountTax_3.PurchaseVoidAmount + invAmountTaxStati.AmountTax_4.PurchaseVoidAmount + invAmountTaxStati.TaxClass6.PurchaseVoidAmount + invAmountTaxStati.TaxClass4.PurchaseVoidAmount + invAmountTaxStati.TaxClass3.PurchaseVoidAmount + invAmountTaxStati.TaxClassOther.PurchaseVoidAmount;
-									invAmountTaxStati.Total.PurchaseVoidTax = invAmountTaxStati.AmountTax_0.PurchaseVoidTax + invAmountTaxStati.AmountTax_1.PurchaseVoidTax + invAmountTaxStati.AmountTax_2.PurchaseVoidTax + invAmountTaxStati.AmountTax_3.PurchaseVoidTax + invAmountTaxStati.AmountTax_4.PurchaseVoidTax + invAmountTaxStati.TaxClass6.PurchaseVoidTax + invAmountTaxStati.TaxClass4.PurchaseVoidTax + invAmountTaxStati.TaxClass3.PurchaseVoidTax + invAmountTaxStati.TaxClassOther.PurchaseVoidTax;
-									invAmountTaxStati.Total.PurchasePositiveAmount = invAmountTaxStati.AmountTax_0.PurchasePositiveAmount + invAmountTaxStati.AmountTax_1.PurchasePositiveAmount + invAmountTaxStati.AmountTax_2.PurchasePositiveAmount + invAmountTaxStati.AmountTax_3.PurchasePositiveAmount + invAmountTaxStati.AmountTax_4.PurchasePositiveAmount + invAmountTaxStati.TaxClass6.PurchasePositiveAmount + invAmountTaxStati.TaxClass4.PurchasePositiveAmount + invAmountTaxStati.TaxClass3.PurchasePositiveAmount + invAmountTaxStati.TaxClassOther.PurchasePositiveAmount;
-									invAmountTaxStati.Total.PurchasePositiveTax = invAmountTaxStati.AmountTax_0.PurchasePositiveTax + invAmountTaxStati.AmountTax_1.PurchasePositiveTax + invAmountTaxStati.AmountTax_2.PurchasePositiveTax + invAmountTaxStati.AmountTax_3.PurchasePositiveTax + invAmountTaxStati.AmountTax_4.PurchasePositiveTax + invAmountTaxStati.TaxClass6.PurchasePositiveTax + invAmountTaxStati.TaxClass4.PurchasePositiveTax + invAmountTaxStati.TaxClass3.PurchasePositiveTax + invAmountTaxStati.TaxClassOther.PurchasePositiveTax;
-									invAmountTaxStati.Total.SalesVoidAmount = invAmountTaxStati.AmountTax_0.SalesVoidAmount + invAmountTaxStati.AmountTax_1.SalesVoidAmount + invAmountTaxStati.AmountTax_2.SalesVoidAmount + invAmountTaxStati.AmountTax_3.SalesVoidAmount + invAmountTaxStati.AmountTax_4.SalesVoidAmount + invAmountTaxStati.TaxClass6.SalesVoidAmount + invAmountTaxStati.TaxClass4.SalesVoidAmount + invAmountTaxStati.TaxClass3.SalesVoidAmount + invAmountTaxStati.TaxClassOther.SalesVoidAmount;
-									invAmountTaxStati.Total.SalesVoidTax = invAmountTaxStati.AmountTax_0.SalesVoidTax + invAmountTaxStati.AmountTax_1.SalesVoidTax + invAmountTaxStati.AmountTax_2.SalesVoidTax + invAmountTaxStati.AmountTax_3.SalesVoidTax + invAmountTaxStati.AmountTax_4.SalesVoidTax + invAmountTaxStati.TaxClass6.SalesVoidTax + invAmountTaxStati.TaxClass4.SalesVoidTax + invAmountTaxStati.TaxClass3.SalesVoidTax + invAmountTaxStati.TaxClassOther.SalesVoidTax;
-									invAmountTaxStati.Total.SalesPositiveAmount = invAmountTaxStati.AmountTax_0.SalesPositiveAmount + invAmountTaxStati.AmountTax_1.SalesPositiveAmount + invAmountTaxStati.AmountTax_2.SalesPositiveAmount + invAmountTaxStati.AmountTax_3.SalesPositiveAmount + invAmountTaxStati.AmountTax_4.SalesPositiveAmount + invAmountTaxStati.TaxClass6.SalesPositiveAmount + invAmountTaxStati.TaxClass4.SalesPositiveAmount + invAmountTaxStati.TaxClass3.SalesPositiveAmount + invAmountTaxStati.TaxClassOther.SalesPositiveAmount;
-									invAmountTaxStati.Total.SalesPositiveTax = invAmountTaxStati.AmountTax_0.SalesPositiveTax + invAmountTaxStati.AmountTax_1.SalesPositiveTax + invAmountTaxStati.AmountTax_2.SalesPositiveTax + invAmountTaxStati.AmountTax_3.SalesPositiveTax + invAmountTaxStati.AmountTax_4.SalesPositiveTax + invAmountTaxStati.TaxClass6.SalesPositiveTax + invAmountTaxStati.TaxClass4.SalesPositiveTax + invAmountTaxStati.TaxClass3.SalesPositiveTax + invAmountTaxStati.TaxClassOther.SalesPositiveTax;
+									invAmountTaxStati.Total.ActualSalesAmount = invAmountTaxStati.TaxClass17.ActualSalesAmount + invAmountTaxStati.TaxClass16.ActualSalesAmount + invAmountTaxStati.TaxClass13.ActualSalesAmount + invAmountTaxStati.TaxClass11.ActualSalesAmount + invAmountTaxStati.TaxClass10.ActualSalesAmount + invAmountTaxStati.TaxClass6.ActualSalesAmount + invAmountTaxStati.TaxClass4.ActualSalesAmount + invAmountTaxStati.TaxClass3.ActualSalesAmount + invAmountTaxStati.TaxClassOther.ActualSalesAmount;
+									invAmountTaxStati.Total.ActualSalesTax = invAmountTaxStati.TaxClass17.ActualSalesTax + invAmountTaxStati.TaxClass16.ActualSalesTax + invAmountTaxStati.TaxClass13.ActualSalesTax + invAmountTaxStati.TaxClass11.ActualSalesTax + invAmountTaxStati.TaxClass10.ActualSalesTax + invAmountTaxStati.TaxClass6.ActualSalesTax + invAmountTaxStati.TaxClass4.ActualSalesTax + invAmountTaxStati.TaxClass3.ActualSalesTax + invAmountTaxStati.TaxClassOther.ActualSalesTax;
+									invAmountTaxStati.Total.PurchaseVoidAmount = invAmountTaxStati.TaxClass17.PurchaseVoidAmount + invAmountTaxStati.TaxClass16.PurchaseVoidAmount + invAmountTaxStati.TaxClass13.PurchaseVoidAmount + invAmountTaxStati.TaxClass11.PurchaseVoidAmount + invAmountTaxStati.TaxClass10.PurchaseVoidAmount + invAmountTaxStati.TaxClass6.PurchaseVoidAmount + invAmountTaxStati.TaxClass4.PurchaseVoidAmount + invAmountTaxStati.TaxClass3.PurchaseVoidAmount + invAmountTaxStati.TaxClassOther.PurchaseVoidAmount;
+									invAmountTaxStati.Total.PurchaseVoidTax = invAmountTaxStati.TaxClass17.PurchaseVoidTax + invAmountTaxStati.TaxClass16.PurchaseVoidTax + invAmountTaxStati.TaxClass13.PurchaseVoidTax + invAmountTaxStati.TaxClass11.PurchaseVoidTax + invAmountTaxStati.TaxClass10.PurchaseVoidTax + invAmountTaxStati.TaxClass6.PurchaseVoidTax + invAmountTaxStati.TaxClass4.PurchaseVoidTax + invAmountTaxStati.TaxClass3.PurchaseVoidTax + invAmountTaxStati.TaxClassOther.PurchaseVoidTax;
+									invAmountTaxStati.Total.PurchasePositiveAmount = invAmountTaxStati.TaxClass17.PurchasePositiveAmount + invAmountTaxStati.TaxClass16.PurchasePositiveAmount + invAmountTaxStati.TaxClass13.PurchasePositiveAmount + invAmountTaxStati.TaxClass11.PurchasePositiveAmount + invAmountTaxStati.TaxClass10.PurchasePositiveAmount + invAmountTaxStati.TaxClass6.PurchasePositiveAmount + invAmountTaxStati.TaxClass4.PurchasePositiveAmount + invAmountTaxStati.TaxClass3.PurchasePositiveAmount + invAmountTaxStati.TaxClassOther.PurchasePositiveAmount;
+									invAmountTaxStati.Total.PurchasePositiveTax = invAmountTaxStati.TaxClass17.PurchasePositiveTax + invAmountTaxStati.TaxClass16.PurchasePositiveTax + invAmountTaxStati.TaxClass13.PurchasePositiveTax + invAmountTaxStati.TaxClass11.PurchasePositiveTax + invAmountTaxStati.TaxClass10.PurchasePositiveTax + invAmountTaxStati.TaxClass6.PurchasePositiveTax + invAmountTaxStati.TaxClass4.PurchasePositiveTax + invAmountTaxStati.TaxClass3.PurchasePositiveTax + invAmountTaxStati.TaxClassOther.PurchasePositiveTax;
+									invAmountTaxStati.Total.SalesVoidAmount = invAmountTaxStati.TaxClass17.SalesVoidAmount + invAmountTaxStati.TaxClass16.SalesVoidAmount + invAmountTaxStati.TaxClass13.SalesVoidAmount + invAmountTaxStati.TaxClass11.SalesVoidAmount + invAmountTaxStati.TaxClass10.SalesVoidAmount + invAmountTaxStati.TaxClass6.SalesVoidAmount + invAmountTaxStati.TaxClass4.SalesVoidAmount + invAmountTaxStati.TaxClass3.SalesVoidAmount + invAmountTaxStati.TaxClassOther.SalesVoidAmount;
+									invAmountTaxStati.Total.SalesVoidTax = invAmountTaxStati.TaxClass17.SalesVoidTax + invAmountTaxStati.TaxClass16.SalesVoidTax + invAmountTaxStati.TaxClass13.SalesVoidTax + invAmountTaxStati.TaxClass11.SalesVoidTax + invAmountTaxStati.TaxClass10.SalesVoidTax + invAmountTaxStati.TaxClass6.SalesVoidTax + invAmountTaxStati.TaxClass4.SalesVoidTax + invAmountTaxStati.TaxClass3.SalesVoidTax + invAmountTaxStati.TaxClassOther.SalesVoidTax;
+									invAmountTaxStati.Total.SalesPositiveAmount = invAmountTaxStati.TaxClass17.SalesPositiveAmount + invAmountTaxStati.TaxClass16.SalesPositiveAmount + invAmountTaxStati.TaxClass13.SalesPositiveAmount + invAmountTaxStati.TaxClass11.SalesPositiveAmount + invAmountTaxStati.TaxClass10.SalesPositiveAmount + invAmountTaxStati.TaxClass6.SalesPositiveAmount + invAmountTaxStati.TaxClass4.SalesPositiveAmount + invAmountTaxStati.TaxClass3.SalesPositiveAmount + invAmountTaxStati.TaxClassOther.SalesPositiveAmount;
+									invAmountTaxStati.Total.SalesPositiveTax = invAmountTaxStati.TaxClass17.SalesPositiveTax + invAmountTaxStati.TaxClass16.SalesPositiveTax + invAmountTaxStati.TaxClass13.SalesPositiveTax + invAmountTaxStati.TaxClass11.SalesPositiveTax + invAmountTaxStati.TaxClass10.SalesPositiveTax + invAmountTaxStati.TaxClass6.SalesPositiveTax + invAmountTaxStati.TaxClass4.SalesPositiveTax + invAmountTaxStati.TaxClass3.SalesPositiveTax + invAmountTaxStati.TaxClassOther.SalesPositiveTax;
 								}
 							}
 						}
@@ -593,7 +593,7 @@ namespace Alritec.FTaxBase
 					{
 						InvAmountTaxStati invAmountTaxStati = taxStatisData[i];
 						TaxCardLogger.Info("票种：" + invAmountTaxStati.InvTypeStr + "的统计情况===============================");
-						AmountTax amountTax = invAmountTaxStati.AmountTax_0;
+						AmountTax amountTax = invAmountTaxStati.TaxClass17;
 						TaxCardLogger.Info(string.Format("TaxClass17：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 						{
 							amountTax.SalesPositiveAmount,
@@ -607,7 +607,7 @@ namespace Alritec.FTaxBase
 							amountTax.ActualSalesAmount,
 							amountTax.ActualSalesTax
 						}));
-						amountTax = invAmountTaxStati.AmountTax_1;
+						amountTax = invAmountTaxStati.TaxClass16;
 						TaxCardLogger.Info(string.Format("TaxClass16：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 						{
 							amountTax.SalesPositiveAmount,
@@ -621,7 +621,7 @@ namespace Alritec.FTaxBase
 							amountTax.ActualSalesAmount,
 							amountTax.ActualSalesTax
 						}));
-						amountTax = invAmountTaxStati.AmountTax_2;
+						amountTax = invAmountTaxStati.TaxClass13;
 						TaxCardLogger.Info(string.Format("TaxClass13：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 						{
 							amountTax.SalesPositiveAmount,
@@ -635,7 +635,7 @@ namespace Alritec.FTaxBase
 							amountTax.ActualSalesAmount,
 							amountTax.ActualSalesTax
 						}));
-						amountTax = invAmountTaxStati.AmountTax_3;
+						amountTax = invAmountTaxStati.TaxClass11;
 						TaxCardLogger.Info(string.Format("TaxClass11：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 						{
 							amountTax.SalesPositiveAmount,
@@ -649,7 +649,7 @@ namespace Alritec.FTaxBase
 							amountTax.ActualSalesAmount,
 							amountTax.ActualSalesTax
 						}));
-						amountTax = invAmountTaxStati.AmountTax_4;
+						amountTax = invAmountTaxStati.TaxClass10;
 						TaxCardLogger.Info(string.Format("TaxClass10：正数金额{0},正废金额{1},负数金额{2}，负废金额{3},正数税额{4},正废税额{5},负数税额{6}，负废税额{7},实际销售金额{8}，实际销售税额{9}", new object[]
 						{
 							amountTax.SalesPositiveAmount,

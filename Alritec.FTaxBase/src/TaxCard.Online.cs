@@ -93,7 +93,7 @@ namespace Alritec.FTaxBase
             TaxCardLogger.Debug("写入网上购票局端确认结果,调用CallTax结束...");
             if (_retCode == 0)
             {
-                GetStateInfo2();
+                ReadStateInfo();
             }
         }
 
@@ -336,7 +336,7 @@ namespace Alritec.FTaxBase
             // was on failure.
             if (_retCode == 0)
             {
-                GetStateInfo2();
+                ReadStateInfo();
             }
         }
 
@@ -409,7 +409,7 @@ namespace Alritec.FTaxBase
             TaxCardLogger.Debug(">>>>>>>>>>>>>写入主机网络收回发票确认结果--开始>>>>>>>>");
             if (_retCode == 0)
             {
-                GetStateInfo2();
+                ReadStateInfo();
             }
         }
 
@@ -874,11 +874,11 @@ namespace Alritec.FTaxBase
             if (!string.IsNullOrEmpty(this.corpAgentName) && this.corpAgentName.Length > 10)
             {
                 string str = this.corpAgentName.Substring(0, 10);
-                if (SpecialTaxCodes.string_1.Equals(str) || SpecialTaxCodes.string_3.Equals(str) || SpecialTaxCodes.string_2.Equals(str))
+                if (SpecialTaxCodes.XTQY1.Equals(str) || SpecialTaxCodes.XTQY3.Equals(str) || SpecialTaxCodes.XTQY2.Equals(str))
                 {
                     this._sqxxlist.ISXT = true;
                 }
-                if (str.Equals(SpecialTaxCodes.string_0))
+                if (str.Equals(SpecialTaxCodes.SNYQY))
                 {
                     this._sqxxlist.ISSNY = true;
                 }
@@ -928,17 +928,17 @@ namespace Alritec.FTaxBase
             this._sqxxlist.ISNCPXS = false;
             // "1" sets ISNCPSG, "2" sets ISNCPXS, "3" sets both; any other value leaves both
             // false.
-            if (!string.IsNullOrEmpty(this._sqInfo.string_1))
+            if (!string.IsNullOrEmpty(this._sqInfo.SGQYBZ))
             {
-                if (this._sqInfo.string_1 == "1")
+                if (this._sqInfo.SGQYBZ == "1")
                 {
                     this._sqxxlist.ISNCPSG = true;
                 }
-                else if (this._sqInfo.string_1 == "2")
+                else if (this._sqInfo.SGQYBZ == "2")
                 {
                     this._sqxxlist.ISNCPXS = true;
                 }
-                else if (this._sqInfo.string_1 == "3")
+                else if (this._sqInfo.SGQYBZ == "3")
                 {
                     this._sqxxlist.ISNCPSG = true;
                     this._sqxxlist.ISNCPXS = true;
@@ -958,22 +958,22 @@ namespace Alritec.FTaxBase
                     this._sqxxlist.ISXGM = true;
                 }
             }
-            this._sqxxlist.ISTDQY = this._sqInfo.bool_0;
-            this._sqxxlist.ISTLQY = this._sqInfo.bool_1;
+            this._sqxxlist.ISTDQY = this._sqInfo.ISTDQY;
+            this._sqxxlist.ISTLQY = this._sqInfo.ISTLQY;
             // Values other than "1" or "0" leave ISDZFPQY at the default of the new SQXXLIST.
-            if (this._sqInfo.string_2 == "1")
+            if (this._sqInfo.DZFPQYBZ == "1")
             {
                 this._sqxxlist.ISDZFPQY = true;
             }
-            else if (this._sqInfo.string_2 == "0")
+            else if (this._sqInfo.DZFPQYBZ == "0")
             {
                 this._sqxxlist.ISDZFPQY = false;
             }
-            if (this._sqInfo.string_3 == "1")
+            if (this._sqInfo.DXQYBS == "1")
             {
                 this._sqxxlist.ISDXQY = true;
             }
-            else if (this._sqInfo.string_3 == "0")
+            else if (this._sqInfo.DXQYBS == "0")
             {
                 this._sqxxlist.ISDXQY = false;
             }

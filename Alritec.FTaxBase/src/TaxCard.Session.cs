@@ -38,13 +38,13 @@ namespace Alritec.FTaxBase
 				}
 				string text;
 				// An empty entry is replaced by a fixed default password rather than sent empty.
-				if (inputPasswordForm.method_2().Length == 0)
+				if (inputPasswordForm.GetPassword().Length == 0)
 				{
 					text = "23456789";
 				}
 				else
 				{
-					text = inputPasswordForm.method_2();
+					text = inputPasswordForm.GetPassword();
 				}
 				int num = this.RunCardCommand(1, text);
 				if (num == 0)
@@ -67,7 +67,7 @@ namespace Alritec.FTaxBase
 				if (num == 16 || num == 235)
 				{
 					MessageShow.PromptDlg("金税设备口令长度不正确，请重新输入", "口令错误");
-					inputPasswordForm.method_3("");
+					inputPasswordForm.SetPassword("");
 					continue;
 				}
 				// Any code other than 522 ends the loop as a failure.
@@ -80,7 +80,7 @@ namespace Alritec.FTaxBase
 					this._retCode = 11114;
 					return true;
 				}
-				inputPasswordForm.method_3("");
+				inputPasswordForm.SetPassword("");
 			}
 		}
 		/// <summary>
@@ -91,11 +91,11 @@ namespace Alritec.FTaxBase
 		private bool VerifyLevelTwoPassword()
 		{
 			InputPasswordForm inputPasswordForm = new InputPasswordForm();
-			inputPasswordForm.method_1("输入金税设备二级口令");
+			inputPasswordForm.SetCaption("输入金税设备二级口令");
 			bool result;
 			while (inputPasswordForm.ShowDialog() == DialogResult.OK)
 			{
-				this._retCode = this.RunCardCommand(2, inputPasswordForm.method_2());
+				this._retCode = this.RunCardCommand(2, inputPasswordForm.GetPassword());
 				if (this.RetCode == 0)
 				{
 					MessageShow.PromptDlg("二级口令已正确输入，金税设备\n已成功重置一级口令。", "口令正确");
@@ -108,7 +108,7 @@ namespace Alritec.FTaxBase
 					result = true;
 					return result;
 				}
-				inputPasswordForm.method_3("");
+				inputPasswordForm.SetPassword("");
 			}
 			this._retCode = 11114;
 			result = true;
@@ -699,7 +699,7 @@ namespace Alritec.FTaxBase
 			InvCodeNum result;
 			// With this taxpayer and authorisation state, special invoices are refused with 1999
 			// before the card is contacted.
-			if (this.QYLX.ISXGM && this._sqInfo.string_4 == "0" && invoiceType == InvoiceType.special)
+			if (this.QYLX.ISXGM && this._sqInfo.XGMKZPBZ == "0" && invoiceType == InvoiceType.special)
 			{
 				this._retCode = 1999;
 				result = default(InvCodeNum);
@@ -820,7 +820,7 @@ namespace Alritec.FTaxBase
 		public string CreateInvCipher(string buyerTaxCode, double amount, double taxRate, double taxAmount, string detail, string redNoticeNo, byte[] encryptData, InvoiceType invoiceType, object[] extendInfo, object[] reserveInfo)
 		{
 			string result;
-			if (this.QYLX.ISXGM && this._sqInfo.string_4 == "0" && invoiceType == InvoiceType.special)
+			if (this.QYLX.ISXGM && this._sqInfo.XGMKZPBZ == "0" && invoiceType == InvoiceType.special)
 			{
 				this._retCode = 1999;
 				result = "";

@@ -7,7 +7,7 @@ namespace Alritec.FTaxBase
 {
     public partial class TaxCard 
     {
-        private TaxStateInfo GetStateInfo2()
+        private TaxStateInfo ReadStateInfo()
         {
             // Nothing is read unless the drive is open. Otherwise the state from the previous call
             // is returned unchanged.
@@ -156,24 +156,24 @@ namespace Alritec.FTaxBase
             }
             // This logging runs even when the card was not open or the read failed. In that case
             // the values shown are the ones already held in _stateInfo.
-            InvTypeInfo invTypeInfo2 = this._stateInfo.method_0(Alritec.FTaxBase.InvoiceType.transportation);
+            InvTypeInfo invTypeInfo2 = this._stateInfo.GetInvTypeInfo(Alritec.FTaxBase.InvoiceType.transportation);
             TaxCardLogger.Debug(string.Format("货运刷新状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", invTypeInfo2.LastRepDate, invTypeInfo2.NextRepDate, invTypeInfo2.LockedDate));
-            InvTypeInfo invTypeInfo3 = this._stateInfo.method_0(Alritec.FTaxBase.InvoiceType.vehiclesales);
+            InvTypeInfo invTypeInfo3 = this._stateInfo.GetInvTypeInfo(Alritec.FTaxBase.InvoiceType.vehiclesales);
             TaxCardLogger.Debug(string.Format("机动车刷新状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", invTypeInfo3.LastRepDate, invTypeInfo3.NextRepDate, invTypeInfo3.LockedDate));
             return this._stateInfo;
         }
 
-        private List<TaxRepCommInfo> GetMonthRepCommList(int int_7, int int_8)
+        private List<TaxRepCommInfo> GetMonthRepCommList(int month, int year)
         {
             List<TaxRepCommInfo> list = new List<TaxRepCommInfo>();
             int num = this._taxClock.Month;
             int num2 = this._taxClock.Year;
-            int_7 = ((int_7 == 0) ? num : int_7);
-            int_8 = ((int_8 == 0) ? num2 : int_8);
+            month = ((month == 0) ? num : month);
+            year = ((year == 0) ? num2 : year);
             List<string> list2 = new List<string>();
             // The period is sent as year × 100 + month, so May 2024 becomes "202405". A zero month
             // or year falls back to the tax clock.
-            string item = (int_8 * 100 + int_7).ToString();
+            string item = (year * 100 + month).ToString();
             list2.Add(item);
             byte[] array = this.BuildCommandBuffer(7, 0, list2);
             this._retCode = this.ReadTaxCardIntoBuffer(array, this.responseBuffer);
@@ -219,13 +219,13 @@ namespace Alritec.FTaxBase
             return list;
         }
 
-        public List<int> GetMonthStatPeriod(int int_7)
+        public List<int> GetMonthStatPeriod(int year)
         {
             List<int> list = new List<int>();
             list.Clear();
             for (int i = 1; i < 13; i++)
             {
-                int num = this.QueryTaxPeriodStatus(i, int_7);
+                int num = this.QueryTaxPeriodStatus(i, year);
                 if (num == 0)
                 {
                     list.Add(i);
@@ -241,15 +241,15 @@ namespace Alritec.FTaxBase
             return list;
         }
 
-        public string GetPeriodCount(int int_7, out List<int> list_1, int int_8 = 0)
+        public string GetPeriodCount(int extraByte, out List<int> periods, int reserved = 0)
         {
-            list_1 = this.GetPeriodCount(int_7);
+            periods = this.GetPeriodCount(extraByte);
             // The returned tag has the form "TCD_<return code>_<card sequence>", so a failed read
             // still yields a tag.
             return "TCD_" + this._retCode + "_" + this.CardSequence;
         }
 
-        public List<int> GetPeriodCount(int int_7)
+        public List<int> GetPeriodCount(int extraByte)
         {
             List<int> list = new List<int>();
             byte p = 21;
@@ -262,7 +262,7 @@ namespace Alritec.FTaxBase
             {
                 // The value goes into byte 1000 of the command only for DHYBZ "Z" or "Y".
                 // Convert.ToByte throws if it is negative or above 255.
-                array[1000] = Convert.ToByte(int_7);
+                array[1000] = Convert.ToByte(extraByte);
             }
             this._retCode = this.ReadTaxCardIntoBuffer(array, this.responseBuffer);
             int num = 0;
@@ -284,16 +284,15 @@ namespace Alritec.FTaxBase
             return list;
         }
 
-        public string AcqMonthTax(int int_7, int int_8)
+        public string AcqMonthTax(int year, int month)
         {
             string result = "";
             double num = 0.0;
             double num2 = 0.0;
             try
             {
-                // The arguments are passed in swapped order: int_8 is the month and int_7 the
-                // year, matching the error log below.
-                List<TaxRepCommInfo> list = this.GetMonthRepCommList(int_8, int_7);
+                // GetMonthRepCommList takes the month first.
+                List<TaxRepCommInfo> list = this.GetMonthRepCommList(month, year);
                 if (list.Count > 0)
                 {
                     foreach (TaxRepCommInfo current in list)
@@ -313,7 +312,7 @@ namespace Alritec.FTaxBase
             }
             catch (Exception ex)
             {
-                TaxCardLogger.Error(string.Format("Month ={0}, Year ={1};{2}", int_8, int_7, ex));
+                TaxCardLogger.Error(string.Format("Month ={0}, Year ={1};{2}", month, year, ex));
             }
             return result;
         }
@@ -322,20 +321,20 @@ namespace Alritec.FTaxBase
         /// This returns the raw code without setting _retCode. It leaves the reply in
         /// responseBuffer, so callers must parse that buffer before any other command reuses it.
         /// </summary>
-        private int QueryTaxPeriodStatus(int int_7, int int_8)
+        private int QueryTaxPeriodStatus(int month, int year)
         {
             int num = this._taxClock.Month;
             int num2 = this._taxClock.Year;
             TaxCardLogger.Debug("_ftaxClock.Month：" + num.ToString());
             TaxCardLogger.Debug("_ftaxClock.Year：" + num2.ToString());
-            TaxCardLogger.Debug("input Month：" + int_7.ToString());
-            TaxCardLogger.Debug("input Year：" + int_8.ToString());
-            int_7 = ((int_7 == 0) ? num : int_7);
-            int_8 = ((int_8 == 0) ? num2 : int_8);
-            TaxCardLogger.Debug("result Month：" + int_7.ToString());
-            TaxCardLogger.Debug("result Year：" + int_8.ToString());
+            TaxCardLogger.Debug("input Month：" + month.ToString());
+            TaxCardLogger.Debug("input Year：" + year.ToString());
+            month = ((month == 0) ? num : month);
+            year = ((year == 0) ? num2 : year);
+            TaxCardLogger.Debug("result Month：" + month.ToString());
+            TaxCardLogger.Debug("result Year：" + year.ToString());
             List<string> list = new List<string>();
-            string item = (int_8 * 100 + int_7).ToString();
+            string item = (year * 100 + month).ToString();
             list.Add(item);
             byte[] array = this.BuildCommandBuffer(8, 0, list);
             TaxCardLogger.Debug("功能号8调用，参数：" + item);
@@ -345,10 +344,10 @@ namespace Alritec.FTaxBase
             return result;
         }
 
-        public TaxStatisData AcqTaxHistStaticsInfo(int int_7, int int_8)
+        public TaxStatisData AcqTaxHistStaticsInfo(int month, int year)
         {
             TaxStatisData taxStatisData = new TaxStatisData();
-            this.RetCode = this.QueryTaxPeriodStatus(int_7, int_8);
+            this.RetCode = this.QueryTaxPeriodStatus(month, year);
             // Statistics are parsed only for card type 5 or above. Otherwise the returned object
             // keeps its initial values.
             if (this.RetCode == 0 && (int)this.cardType >= 5)

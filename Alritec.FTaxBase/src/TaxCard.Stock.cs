@@ -583,7 +583,7 @@ namespace Alritec.FTaxBase
 				switch (RetCode)
 				{
 					case 0:
-						GetStateInfo2();
+						ReadStateInfo();
 						ReadRepDates(lasttimeflag);
 						pendingDeviceState = -1;
 						invoiceVolumeIndex = -1;
@@ -728,7 +728,7 @@ namespace Alritec.FTaxBase
 							}
 						}
 					}
-					GetStateInfo2();
+					ReadStateInfo();
 				}
 				invReadReValue.ReadNewInvStock = list2;
 				return invReadReValue;
@@ -840,7 +840,7 @@ namespace Alritec.FTaxBase
 							}
 						}
 					}
-					GetStateInfo2();
+					ReadStateInfo();
 				}
 				return list2;
 			}
@@ -909,7 +909,7 @@ namespace Alritec.FTaxBase
 							}
 						}
 					}
-					GetStateInfo2();
+					ReadStateInfo();
 				}
 				list = list3;
 			}

@@ -579,7 +579,7 @@ namespace Alritec.FTaxBase
                 // CheckConfirmBSP.
                 this.responseBuffer = new byte[0x400000];
                 this._sqInfo = new InvSQInfo();
-                this._dzfpFlag = CommonTool.smethod_2();
+                this._dzfpFlag = CommonTool.GetDzfpFlag();
                 this.extandParams = new Dictionary<string, string>();
                 // A 15-character code with "DK" at positions 8 and 9 gets FLBMV; every other code
                 // gets FLBM.
@@ -594,7 +594,7 @@ namespace Alritec.FTaxBase
                 this.extandParams.Add("UPLOADTYPE", "CARD");
                 if (CommonTool.GetLogCfg() == "WRITELOG")
                 {
-                    TaxCardLogger.bool_0 = true;
+                    TaxCardLogger.WriteLog = true;
                 }
             }
             catch (Exception exception)

@@ -11,22 +11,22 @@ namespace Alritec.FTaxBase
 		private readonly TaxCard card;
 
 		/// <summary>Storage index of the first invoice of the month being repaired.</summary>
-		public long long_0;
+		public long MonthStartIndex;
 
 		/// <summary>Number of invoices of that month.</summary>
-		public int int_2;
+		public int MonthInvCount;
 
 		private TaxCardHelper(TaxCard card)
 		{
 			this.card = card;
 		}
 
-		public static TaxCardHelper smethod_0(TaxCard card)
+		public static TaxCardHelper Create(TaxCard card)
 		{
 			return new TaxCardHelper(card);
 		}
 
-		public bool method_9()
+		public bool HasCard()
 		{
 			return card != null;
 		}
@@ -35,7 +35,7 @@ namespace Alritec.FTaxBase
 		/// Finds the first storage index at or after indexOffset of an invoice issued in the month
 		/// of monthStart; timeIndex gets that month as yyyyMM and count the invoices of it.
 		/// </summary>
-		public long method_20(DateTime monthStart, long indexOffset, ref ulong timeIndex, ref int count)
+		public long FindMonthStart(DateTime monthStart, long indexOffset, ref ulong timeIndex, ref int count)
 		{
 			timeIndex = (ulong)(monthStart.Year * 100 + monthStart.Month);
 			count = 0;
@@ -56,22 +56,22 @@ namespace Alritec.FTaxBase
 					count++;
 				}
 			}
-			int_2 = count;
+			MonthInvCount = count;
 			return first;
 		}
 
-		public void method_21()
+		public void Reset()
 		{
-			long_0 = 0L;
-			int_2 = 0;
+			MonthStartIndex = 0L;
+			MonthInvCount = 0;
 		}
 
-		public byte[] method_16(DateTime date, string typeCode, string invNo, ref string keyFlagNo, ref string invQryNo)
+		public byte[] RebuildByDate(DateTime date, string typeCode, string invNo, ref string keyFlagNo, ref string invQryNo)
 		{
 			return Rebuild(typeCode, invNo, ref keyFlagNo, ref invQryNo);
 		}
 
-		public byte[] method_19(long index, string typeCode, string invNo, ref string keyFlagNo, ref string invQryNo)
+		public byte[] RebuildByIndex(long index, string typeCode, string invNo, ref string keyFlagNo, ref string invQryNo)
 		{
 			return Rebuild(typeCode, invNo, ref keyFlagNo, ref invQryNo);
 		}

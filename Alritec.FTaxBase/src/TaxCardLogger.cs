@@ -1,23 +1,23 @@
 namespace Alritec.FTaxBase
 {
 	/// <summary>
-	/// The card's log, written through Logger when the log configuration asks for it (bool_0);
-	/// Record lines always. Command traces only when bool_1 is set.
+	/// The card's log, written through Logger when the log configuration asks for it (WriteLog);
+	/// Record lines always. Command traces only when TraceCommands is set.
 	/// </summary>
 	public static class TaxCardLogger
 	{
-		public static bool bool_0;
+		public static bool WriteLog;
 
-		public static bool bool_1;
+		public static bool TraceCommands;
 
 		public static void Initialize()
 		{
-			bool_1 = bool_0;
+			TraceCommands = WriteLog;
 		}
 
 		public static void Debug(string message)
 		{
-			if (bool_0)
+			if (WriteLog)
 			{
 				Logger.Log(message);
 			}

@@ -45,7 +45,7 @@ namespace Alritec.FTaxBase
 		/// <summary>
 		/// The state of one invoice kind, or an empty record when the card holds none.
 		/// </summary>
-		public InvTypeInfo method_0(InvoiceType invType)
+		public InvTypeInfo GetInvTypeInfo(InvoiceType invType)
 		{
 			return InvTypeInfo.Find(i => i.InvType == (int)invType);
 		}

@@ -8,24 +8,24 @@ namespace Alritec.FTaxBase
 {
 	public class TaxStatisData
 	{
-		private List<InvAmountTaxStati> list_0;
+		private List<InvAmountTaxStati> stats;
 
 		internal TaxStatisData() {
-			list_0 = new List<InvAmountTaxStati>();
+			stats = new List<InvAmountTaxStati>();
 			InvAmountTaxStati invAmountTaxStati = new InvAmountTaxStati(0);
-			list_0.Add(invAmountTaxStati);
+			stats.Add(invAmountTaxStati);
 			invAmountTaxStati = new InvAmountTaxStati(2);
-			list_0.Add(invAmountTaxStati);
+			stats.Add(invAmountTaxStati);
 			invAmountTaxStati = new InvAmountTaxStati(11);
-			list_0.Add(invAmountTaxStati);
+			stats.Add(invAmountTaxStati);
 			invAmountTaxStati = new InvAmountTaxStati(12);
-			list_0.Add(invAmountTaxStati);
+			stats.Add(invAmountTaxStati);
 			invAmountTaxStati = new InvAmountTaxStati(51);
-			list_0.Add(invAmountTaxStati);
+			stats.Add(invAmountTaxStati);
 			invAmountTaxStati = new InvAmountTaxStati(41);
-			list_0.Add(invAmountTaxStati);
+			stats.Add(invAmountTaxStati);
 			invAmountTaxStati = new InvAmountTaxStati(42);
-			list_0.Add(invAmountTaxStati);
+			stats.Add(invAmountTaxStati);
 		}
 
 		internal InvAmountTaxStati GetStatByInvoiceType(InvoiceType invoiceType)
@@ -72,11 +72,11 @@ namespace Alritec.FTaxBase
 				return null;
 			}
 
-			return list_0[num];
+			return stats[num];
 		}
 
-		public InvAmountTaxStati this[int index] => list_0[index];
+		public InvAmountTaxStati this[int index] => stats[index];
 
-		public int Count => list_0.Count;
+		public int Count => stats.Count;
 	}
 }
