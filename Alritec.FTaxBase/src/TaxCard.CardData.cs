@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using Alritec.Fwkp.Fplx;
-using Alritec.Fwkp.Log4Nets;
 
 namespace Alritec.FTaxBase
 {
@@ -12,14 +11,14 @@ namespace Alritec.FTaxBase
         {
             _oldTaxCode = "";
             int num = data[0] - 46;
-            LogHub.TaxCardLogger.Info("jxkkcsh _stateInfo.InvLimit oragion:" + num.ToString());
+            TaxCardLogger.Info("jxkkcsh _stateInfo.InvLimit oragion:" + num.ToString());
             _stateInfo.InvLimit = CommonTool.ToPow10(num);
-            LogHub.TaxCardLogger.Info("jxkkcsh _stateInfo.InvLimit:" + BitConverter.ToString(data, 0, 2));
+            TaxCardLogger.Info("jxkkcsh _stateInfo.InvLimit:" + BitConverter.ToString(data, 0, 2));
             if (data[2] > 32)
             {
                 _stateInfo.TaxCode = Encoding.GetEncoding("GBK").GetString(data, 2, 16);
             }
-            LogHub.TaxCardLogger.Debug("解析开卡串237-237+1000：" + BitConverter.ToString(data, 237, 1000));
+            TaxCardLogger.Debug("解析开卡串237-237+1000：" + BitConverter.ToString(data, 237, 1000));
             _taxClock = CommonTool.AcqTaxDateTime(data, 18, 7, 2);
             _repDate = CommonTool.AcqTaxDateTime(data, 32, 4, 2);
             _stateInfo.IsInvEmpty = data[40];
@@ -37,14 +36,14 @@ namespace Alritec.FTaxBase
             {
                 _machine = _stateInfo.MachineNumber;
             }
-            LogHub.TaxCardLogger.Debug(string.Format("开启金税设备：是否主机{0}，开票机号{1}，开票机数量{2}", _stateInfo.IsMainMachine, _machine, _stateInfo.MachineNumber));
+            TaxCardLogger.Debug(string.Format("开启金税设备：是否主机{0}，开票机号{1}，开票机数量{2}", _stateInfo.IsMainMachine, _machine, _stateInfo.MachineNumber));
 
             int num4 = data[46];
             if (num4 > 0)
             {
                 _corporation = Encoding.GetEncoding("GBK").GetString(data, 47, num4).Trim();
             }
-            LogHub.TaxCardLogger.Info(string.Format("Size：{0}，_corporation{1}", num4.ToString(), _corporation));
+            TaxCardLogger.Info(string.Format("Size：{0}，_corporation{1}", num4.ToString(), _corporation));
             _lastRepDate = CommonTool.AcqTaxDateTime(data[155], data[156], data[157], data[158], data[159], data[160], 0);
             _stateInfo.CompanyType = data[161];
             _stateInfo.TutorialFlag = data[162];
@@ -70,7 +69,7 @@ namespace Alritec.FTaxBase
             {
                 array = CommonTool.GetSubArray(data, 177, data.Length - 177);
                 a = GetSortedTenthsString(array);
-                LogHub.TaxCardLogger.Info("=====专票不含税税率授权：" + a);
+                TaxCardLogger.Info("=====专票不含税税率授权：" + a);
             }
             byte[] array2;
             if (data[207] != 0xFF)
@@ -78,7 +77,7 @@ namespace Alritec.FTaxBase
                 array2 = CommonTool.GetSubArray(data, 207, data.Length - 207);
                 b = GetSortedTenthsString(array2);
             }
-            LogHub.TaxCardLogger.Info("=====专票含税税率授权：" + b);
+            TaxCardLogger.Info("=====专票含税税率授权：" + b);
             primaryRateAuthorize.TaxRateNoTax.Clear();
             primaryRateAuthorize.TaxRateTax.Clear();
             string[] array3 = a.Split(',');
@@ -143,7 +142,7 @@ namespace Alritec.FTaxBase
                     {
                         case 6:
                             {
-                                LogHub.TaxCardLogger.Debug("========解析票种授权");
+                                TaxCardLogger.Debug("========解析票种授权");
                                 num9++;
                                 ushort num24 = BitConverter.ToUInt16(data, 237 + num9);
                                 num9 += 2;
@@ -234,7 +233,7 @@ namespace Alritec.FTaxBase
                             }
                         case 7:
                             {
-                                LogHub.TaxCardLogger.Debug("========解析行业授权，小规模使用");
+                                TaxCardLogger.Debug("========解析行业授权，小规模使用");
                                 ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
 
                                 if (num19 > 0)
@@ -268,7 +267,7 @@ namespace Alritec.FTaxBase
                                 {
                                     case 28:
                                         {
-                                            LogHub.TaxCardLogger.Debug("========解析主管机关代码、名称");
+                                            TaxCardLogger.Debug("========解析主管机关代码、名称");
                                             ushort num22 = BitConverter.ToUInt16(data, 238 + num9);
                                             ulong num23 = BitConverter.ToUInt64(data, 240 + num9);
                                             string oldValue2 = text5;
@@ -281,7 +280,7 @@ namespace Alritec.FTaxBase
                                         }
                                     case 29:
                                         {
-                                            LogHub.TaxCardLogger.Debug("========解析工商登记号、开户银行、开户帐号、注册地址");
+                                            TaxCardLogger.Debug("========解析工商登记号、开户银行、开户帐号、注册地址");
                                             ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
                                             text10 = Encoding.Default.GetString(data, 240 + num9, num19).Trim();
                                             text6 += text10;
@@ -290,7 +289,7 @@ namespace Alritec.FTaxBase
                                         }
                                     case 30:
                                         {
-                                            LogHub.TaxCardLogger.Debug("========解析票种行业授权，小规模使用");
+                                            TaxCardLogger.Debug("========解析票种行业授权，小规模使用");
                                             ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
                                             if (num19 > 0)
                                             {
@@ -330,7 +329,7 @@ namespace Alritec.FTaxBase
                                         }
                                     case 31:
                                         {
-                                            LogHub.TaxCardLogger.Debug("========解析增值税专普票授权");
+                                            TaxCardLogger.Debug("========解析增值税专普票授权");
                                             ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
                                             text10 = Encoding.Default.GetString(data, 240 + num9, data.Length - 240 - num9).Trim();
                                             text8 = text10.Substring(0, num19);
@@ -339,7 +338,7 @@ namespace Alritec.FTaxBase
                                         }
                                     case 33:
                                         {
-                                            LogHub.TaxCardLogger.Debug("========解析新增机动车发票、电子发票、增值税普通发票（卷式）发行时间（年月日）");
+                                            TaxCardLogger.Debug("========解析新增机动车发票、电子发票、增值税普通发票（卷式）发行时间（年月日）");
                                             num9++;
                                             ushort num13 = BitConverter.ToUInt16(data, 237 + num9);
                                             num9 += 2;
@@ -376,12 +375,12 @@ namespace Alritec.FTaxBase
                                                 }
                                             }
                                             num9 += num13;
-                                            LogHub.TaxCardLogger.Debug("机动车发票、电子发票、增值税普通发票（卷式）发行时间type21：" + text9 + "二手车：" + this._fxsjesc.ToString());
+                                            TaxCardLogger.Debug("机动车发票、电子发票、增值税普通发票（卷式）发行时间type21：" + text9 + "二手车：" + this._fxsjesc.ToString());
                                             continue;
                                         }
                                     case 34:
                                         {
-                                            LogHub.TaxCardLogger.Debug("========解析旧税号标志");
+                                            TaxCardLogger.Debug("========解析旧税号标志");
                                             ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
                                             text10 = Encoding.Default.GetString(data, 240 + num9, num19).Trim();
                                             _oldTaxCode = text10;
@@ -392,10 +391,10 @@ namespace Alritec.FTaxBase
                                         {
                                             ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
                                             text10 = Encoding.Default.GetString(data, 240 + num9, num19).Trim();
-                                            LogHub.TaxCardLogger.Debug("========成品油企业相关日期:" + text10);
+                                            TaxCardLogger.Debug("========成品油企业相关日期:" + text10);
                                             string s1 = "成品油日期中@数：";
                                             int count = System.Text.RegularExpressions.Regex.Matches(text10, "@").Count;
-                                            LogHub.TaxCardLogger.Debug(s1 + count.ToString());
+                                            TaxCardLogger.Debug(s1 + count.ToString());
                                             if (!string.IsNullOrWhiteSpace(text10) && System.Text.RegularExpressions.Regex.Matches(text10, "@").Count == 3)
                                             {
                                                 string[] temp = text10.Split('@');
@@ -411,19 +410,19 @@ namespace Alritec.FTaxBase
                                 ushort num15 = BitConverter.ToUInt16(data, 238 + num9);
                                 if (num15 == 0)
                                 {
-                                    LogHub.TaxCardLogger.Debug("========解析不识别的关键字,数据非法，跳出解析");
+                                    TaxCardLogger.Debug("========解析不识别的关键字,数据非法，跳出解析");
                                     flag = false;
                                 }
                                 else if (num9 + (int)num15 + 3 > 4096)
                                 {
-                                    LogHub.TaxCardLogger.Debug("========解析不识别的关键字,数据非法，跳出解析");
+                                    TaxCardLogger.Debug("========解析不识别的关键字,数据非法，跳出解析");
                                     flag = false;
                                 }
                                 else
                                 {
                                     string s2 = "========解析不识别的关键字,跳过长度：";
                                     int num16 = (int)(num15 + 3);
-                                    LogHub.TaxCardLogger.Debug(s2 + num16.ToString());
+                                    TaxCardLogger.Debug(s2 + num16.ToString());
                                     num9 = num9 + num15 + 3;
                                 }
                                 break;
@@ -450,18 +449,18 @@ namespace Alritec.FTaxBase
                 {
                     array5[num17] = data[num17 + 4101];
                 }
-                LogHub.TaxCardLogger.Debug("===========================26*8字节的货运票和机动车票的相关信息开始========================");
-                LogHub.TaxCardLogger.Debug(BitConverter.ToString(array5));
-                LogHub.TaxCardLogger.Debug("===========================26*8字节的货运票和机动车票的相关信息结束============================");
+                TaxCardLogger.Debug("===========================26*8字节的货运票和机动车票的相关信息开始========================");
+                TaxCardLogger.Debug(BitConverter.ToString(array5));
+                TaxCardLogger.Debug("===========================26*8字节的货运票和机动车票的相关信息结束============================");
                 this._stateInfo.InvTypeInfo.Clear();
-                LogHub.TaxCardLogger.Debug("清除26*8字节授权信息");
+                TaxCardLogger.Debug("清除26*8字节授权信息");
                 for (int num18 = 0; num18 < 8; num18++)
                 {
                     int num30 = num18 * 26;
                     int num31 = array5[num30];
                     if (num31 == 11 || num31 == 12 || num31 == 51 || num31 == 41 || num31 == 42)
                     {
-                        LogHub.TaxCardLogger.Debug("新加类型：" + num31.ToString());
+                        TaxCardLogger.Debug("新加类型：" + num31.ToString());
                         InvTypeInfo invTypeInfo = default(InvTypeInfo);
                         invTypeInfo.InvType = array5[num30];
                         invTypeInfo.IsRepTime = array5[num30 + 1];
@@ -479,7 +478,7 @@ namespace Alritec.FTaxBase
                         invTypeInfo.ushort_4 = (ushort)(array5[num30 + 8 + 6 + 4 + 4 + 1 + 1]);
                         invTypeInfo.ushort_5 = (ushort)(array5[num30 + 8 + 6 + 4 + 4 + 1 + 1 + 1]);
                         _stateInfo.InvTypeInfo.Add(invTypeInfo);
-                        LogHub.TaxCardLogger.Debug(string.Format("开卡状态：票种类别{0}，上个抄税日{1},下个抄税日{2}，锁死日{3}", new object[]{
+                        TaxCardLogger.Debug(string.Format("开卡状态：票种类别{0}，上个抄税日{1},下个抄税日{2}，锁死日{3}", new object[]{
 									num31,
 									invTypeInfo.LastRepDate,
 									invTypeInfo.NextRepDate,
@@ -488,12 +487,12 @@ namespace Alritec.FTaxBase
                     }
                 }
                 var goodinfo = _stateInfo.GetInvTypeInfo(InvoiceType.transportation);
-                LogHub.TaxCardLogger.Debug(string.Format("货运开卡状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", goodinfo.LastRepDate, goodinfo.NextRepDate, goodinfo.LockedDate));
+                TaxCardLogger.Debug(string.Format("货运开卡状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", goodinfo.LastRepDate, goodinfo.NextRepDate, goodinfo.LockedDate));
                 var carinfo = _stateInfo.GetInvTypeInfo(InvoiceType.vehiclesales);
-                LogHub.TaxCardLogger.Debug(string.Format("机动车开卡状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", carinfo.LastRepDate, carinfo.NextRepDate, carinfo.LockedDate));
+                TaxCardLogger.Debug(string.Format("机动车开卡状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", carinfo.LastRepDate, carinfo.NextRepDate, carinfo.LockedDate));
 
                 var text13 = text3;
-                LogHub.TaxCardLogger.Debug("票种授权type6：" + text3);
+                TaxCardLogger.Debug("票种授权type6：" + text3);
                 this._sqInfo.PZSQType.Clear();
                 if (!string.IsNullOrEmpty(text13))
                 {
@@ -550,9 +549,9 @@ namespace Alritec.FTaxBase
                                 taxRate.TaxItemName = arrValue[5 + i * 2];
                                 taxRate.Rate = Convert.ToDouble((Convert.ToDouble(arrValue[6 + i * 2]) / 100.00).ToString("F04"));
                                 pzsq.TaxRate.Add(taxRate);
-                                LogHub.TaxCardLogger.Debug(string.Format("=====票种授权，票种：{0}，税率：{1}", pzsq.invType, taxRate.Rate));
+                                TaxCardLogger.Debug(string.Format("=====票种授权，票种：{0}，税率：{1}", pzsq.invType, taxRate.Rate));
                             }
-                            LogHub.TaxCardLogger.Debug(string.Format("=====type6票种授权，票种：{0}，InvAmountLimit：{1}，MonthAmountLimit：{2}，ReturnAmountLimit：{3}", pzsq.invType, pzsq.InvAmountLimit, pzsq.MonthAmountLimit, pzsq.ReturnAmountLimit));
+                            TaxCardLogger.Debug(string.Format("=====type6票种授权，票种：{0}，InvAmountLimit：{1}，MonthAmountLimit：{2}，ReturnAmountLimit：{3}", pzsq.invType, pzsq.InvAmountLimit, pzsq.MonthAmountLimit, pzsq.ReturnAmountLimit));
                             if (pzsq.invType == InvoiceType.Electronic)
                             {
                                 var ts = _taxClock.Subtract(d2016_5_1);
@@ -599,18 +598,18 @@ namespace Alritec.FTaxBase
                 this._sqInfo.SGQYBZ = "1";
             }
 
-            LogHub.TaxCardLogger.Debug("收购企业标志：" + this._sqInfo.SGQYBZ);
+            TaxCardLogger.Debug("收购企业标志：" + this._sqInfo.SGQYBZ);
             this._sqInfo.DZFPQYBZ = Encoding.ASCII.GetString(data, 4341, 1);
             this._sqInfo.DXQYBS = Encoding.ASCII.GetString(data, 4342, 1);
-            LogHub.TaxCardLogger.Debug("电信企业标识:" + this._sqInfo.DXQYBS.ToString());
+            TaxCardLogger.Debug("电信企业标识:" + this._sqInfo.DXQYBS.ToString());
             this._sqInfo.XGMKZPBZ = Encoding.ASCII.GetString(data, 4343, 1);
-            LogHub.TaxCardLogger.Debug("小规模开专票标志:" + this._sqInfo.XGMKZPBZ.ToString());
+            TaxCardLogger.Debug("小规模开专票标志:" + this._sqInfo.XGMKZPBZ.ToString());
             this._sqInfo.ESCHYLX = Encoding.ASCII.GetString(data, 4344, 1);
-            LogHub.TaxCardLogger.Debug("二手车行业类型标识:" + this._sqInfo.ESCHYLX.ToString());
+            TaxCardLogger.Debug("二手车行业类型标识:" + this._sqInfo.ESCHYLX.ToString());
             this._sqInfo.CPYBZ = Encoding.ASCII.GetString(data, 4345, 1);
-            LogHub.TaxCardLogger.Debug("成品油企业类别:" + this._sqInfo.CPYBZ.ToString());
+            TaxCardLogger.Debug("成品油企业类别:" + this._sqInfo.CPYBZ.ToString());
             this._sqInfo.CPYBMDBZ = Encoding.ASCII.GetString(data, 4346, 1);
-            LogHub.TaxCardLogger.Debug("成品油消费税白名单企业:" + this._sqInfo.CPYBMDBZ.ToString());
+            TaxCardLogger.Debug("成品油消费税白名单企业:" + this._sqInfo.CPYBMDBZ.ToString());
             this._sqInfo.TLQYBS = Encoding.ASCII.GetString(data, 4349, 1);
             if ((!(Encoding.ASCII.GetString(data, 4349, 1) == "1")) && (!(Encoding.ASCII.GetString(data, 4349, 1) == "2")))
             {
@@ -690,7 +689,7 @@ namespace Alritec.FTaxBase
                     pzsq_data.OffLineAmoutLimit = Convert.ToDouble(text2.Substring(0, text2.Length - 2) + "." + text2.Substring(text2.Length - 2, 2));
 
                     byte length = data[4374 + j];
-                    LogHub.TaxCardLogger.Debug(string.Format("=====票种新增授权 4096 + 227 + 32，票种：{0}，InvAmountLimit：{1}，MonthAmountLimit：{2}，OffLineAmoutLimit：{3}", pzsq_data.invType, pzsq_data.InvAmountLimit, pzsq_data.MonthAmountLimit, pzsq_data.OffLineAmoutLimit));
+                    TaxCardLogger.Debug(string.Format("=====票种新增授权 4096 + 227 + 32，票种：{0}，InvAmountLimit：{1}，MonthAmountLimit：{2}，OffLineAmoutLimit：{3}", pzsq_data.invType, pzsq_data.InvAmountLimit, pzsq_data.MonthAmountLimit, pzsq_data.OffLineAmoutLimit));
                     if (flag2)
                     {
                         _sqInfo.PZSQType.Add(pzsq_data);
@@ -702,10 +701,10 @@ namespace Alritec.FTaxBase
             if (QYLX.ISPTFP && data[4357 + auth_length] != 0xFF)
             {
                 ushort num20 = Convert.ToUInt16(data[4357 + auth_length]);
-                LogHub.TaxCardLogger.Debug(string.Format("税率授权数据长度：{0} ,所处位置{1}", num20, 4357 + auth_length));
+                TaxCardLogger.Debug(string.Format("税率授权数据长度：{0} ,所处位置{1}", num20, 4357 + auth_length));
                 byte[] rateAuthData = CommonTool.GetSubArray(data, 4357 + auth_length, data.Length - 4096 - 229 - 32 - auth_length);
                 string rateAuthString = GetSortedTenthsString(rateAuthData);
-                LogHub.TaxCardLogger.Info("普票不含税税率授权：" + rateAuthString);
+                TaxCardLogger.Info("普票不含税税率授权：" + rateAuthString);
                 string[] rateAuths = rateAuthString.Split(',');
                 secondaryRateAuthorize.TaxRateNoTax.Clear();
                 secondaryRateAuthorize.TaxRateTax.Clear();
@@ -725,11 +724,11 @@ namespace Alritec.FTaxBase
                 }
             }
             this._cipherVersion = Convert.ToString(data[4357 + auth_length + 30]);
-            LogHub.TaxCardLogger.Debug(string.Format("加密版本号：{0} ,所处位置{1}", this._cipherVersion, 4357 + auth_length + 30));
+            TaxCardLogger.Debug(string.Format("加密版本号：{0} ,所处位置{1}", this._cipherVersion, 4357 + auth_length + 30));
             ushort num32 = BitConverter.ToUInt16(data, 4357 + auth_length + 30 + 1);
             ushort num33 = Convert.ToUInt16(data[4357 + auth_length + 30 + 3]);
             this._cardEffectDate = num32.ToString() + num33.ToString().PadLeft(2, '0');
-            LogHub.TaxCardLogger.Debug(string.Format("发行有效期：{0} ,所处位置{1}", this._cardEffectDate, 4357 + auth_length + 30 + 1));
+            TaxCardLogger.Debug(string.Format("发行有效期：{0} ,所处位置{1}", this._cardEffectDate, 4357 + auth_length + 30 + 1));
             string[] array7 = new string[10];
             array7[0] = ((char)data[4357 + auth_length + 30 + 3 + 1]).ToString();
             array7[1] = ((char)data[4357 + auth_length + 30 + 3 + 2]).ToString();
