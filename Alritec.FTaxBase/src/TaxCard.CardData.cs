@@ -10,9 +10,9 @@ namespace Alritec.FTaxBase
         private void ParseTaxCardData(byte[] data)
         {
             _oldTaxCode = "";
-            int num = data[0] - 46;
-            TaxCardLogger.Info("jxkkcsh _stateInfo.InvLimit oragion:" + num.ToString());
-            _stateInfo.InvLimit = CommonTool.ToPow10(num);
+            int limitDigits = data[0] - 46;
+            TaxCardLogger.Info("jxkkcsh _stateInfo.InvLimit oragion:" + limitDigits.ToString());
+            _stateInfo.InvLimit = CommonTool.ToPow10(limitDigits);
             TaxCardLogger.Info("jxkkcsh _stateInfo.InvLimit:" + BitConverter.ToString(data, 0, 2));
             if (data[2] > 32)
             {
@@ -26,8 +26,8 @@ namespace Alritec.FTaxBase
             _stateInfo.IsLockReached = data[42];
             _stateInfo.IsMainMachine = data[43];
             _stateInfo.IsWithChild = data[44];
-            ushort num2 = Convert.ToUInt16(data[1] * 256);
-            _stateInfo.MachineNumber = Convert.ToUInt16((data[45] + num2));
+            ushort machineHigh = Convert.ToUInt16(data[1] * 256);
+            _stateInfo.MachineNumber = Convert.ToUInt16((data[45] + machineHigh));
             if (_stateInfo.IsMainMachine > 0)
             {
                 _machine = 0;
@@ -38,12 +38,12 @@ namespace Alritec.FTaxBase
             }
             TaxCardLogger.Debug(string.Format("开启金税设备：是否主机{0}，开票机号{1}，开票机数量{2}", _stateInfo.IsMainMachine, _machine, _stateInfo.MachineNumber));
 
-            int num4 = data[46];
-            if (num4 > 0)
+            int corporationLength = data[46];
+            if (corporationLength > 0)
             {
-                _corporation = Encoding.GetEncoding("GBK").GetString(data, 47, num4).Trim();
+                _corporation = Encoding.GetEncoding("GBK").GetString(data, 47, corporationLength).Trim();
             }
-            TaxCardLogger.Info(string.Format("Size：{0}，_corporation{1}", num4.ToString(), _corporation));
+            TaxCardLogger.Info(string.Format("Size：{0}，_corporation{1}", corporationLength.ToString(), _corporation));
             _lastRepDate = CommonTool.AcqTaxDateTime(data[155], data[156], data[157], data[158], data[159], data[160], 0);
             _stateInfo.CompanyType = data[161];
             _stateInfo.TutorialFlag = data[162];
@@ -62,40 +62,40 @@ namespace Alritec.FTaxBase
                 this.corpAgentName = this.corpAgentName.PadRight(10, ' ') + ";";
             }
             _stateInfo.TaxCode = _taxCode;
-            string a = "";
-            string b = "";
-            byte[] array;
+            string noTaxRates = "";
+            string taxRates = "";
+            byte[] noTaxRateData;
             if (data[177] != 0xFF)
             {
-                array = CommonTool.GetSubArray(data, 177, data.Length - 177);
-                a = GetSortedTenthsString(array);
-                TaxCardLogger.Info("=====专票不含税税率授权：" + a);
+                noTaxRateData = CommonTool.GetSubArray(data, 177, data.Length - 177);
+                noTaxRates = GetSortedTenthsString(noTaxRateData);
+                TaxCardLogger.Info("=====专票不含税税率授权：" + noTaxRates);
             }
-            byte[] array2;
+            byte[] taxRateData;
             if (data[207] != 0xFF)
             {
-                array2 = CommonTool.GetSubArray(data, 207, data.Length - 207);
-                b = GetSortedTenthsString(array2);
+                taxRateData = CommonTool.GetSubArray(data, 207, data.Length - 207);
+                taxRates = GetSortedTenthsString(taxRateData);
             }
-            TaxCardLogger.Info("=====专票含税税率授权：" + b);
+            TaxCardLogger.Info("=====专票含税税率授权：" + taxRates);
             primaryRateAuthorize.TaxRateNoTax.Clear();
             primaryRateAuthorize.TaxRateTax.Clear();
-            string[] array3 = a.Split(',');
-            foreach (string text in array3)
+            string[] noTaxRateItems = noTaxRates.Split(',');
+            foreach (string text in noTaxRateItems)
             {
-                double num6 = 0d;
-                if (double.TryParse(text, out num6))
+                double rate = 0d;
+                if (double.TryParse(text, out rate))
                 {
-                    primaryRateAuthorize.TaxRateNoTax.Add(num6 / 100.0);
+                    primaryRateAuthorize.TaxRateNoTax.Add(rate / 100.0);
                 }
             }
-            string[] array4 = b.Split(',');
-            foreach (string text2 in array4)
+            string[] taxRateItems = taxRates.Split(',');
+            foreach (string text in taxRateItems)
             {
-                double num7 = 0d;
-                if (double.TryParse(text2, out num7))
+                double rate = 0d;
+                if (double.TryParse(text, out rate))
                 {
-                    primaryRateAuthorize.TaxRateTax.Add(num7 / 100.0);
+                    primaryRateAuthorize.TaxRateTax.Add(rate / 100.0);
                 }
             }
             double value = 0.05;
@@ -122,364 +122,337 @@ namespace Alritec.FTaxBase
             {
                 extandParams.Add("CEBTVisble", "0");
             }
-            int num9 = 0;
+            int offset = 0;
             if (data[237] == 170)//0xaa
             {
-                num9++;
-                string text3 = "";
-                string text4 = "";
-                string text5 = "";
-                string text6 = "";
-                string text7 = "";
-                string text8 = "Y";
-                string text9 = "";
-                bool flag = true;
-                while (flag)
+                offset++;
+                string pzsqText = "";
+                string hysq = "";
+                string zgjgdmmc = "";
+                string djkhzc = "";
+                string pzhysq = "";
+                string zppsq = "Y";
+                string fxsjText = "";
+                bool parsing = true;
+                while (parsing)
                 {
-                    string text10 = string.Empty;
-                    byte b2 = data[237 + num9];
-                    switch (b2)
+                    string tagText = string.Empty;
+                    byte tag = data[237 + offset];
+                    switch (tag)
                     {
                         case 6:
                             {
                                 TaxCardLogger.Debug("========解析票种授权");
-                                num9++;
-                                ushort num24 = BitConverter.ToUInt16(data, 237 + num9);
-                                num9 += 2;
-                                if (num24 > 0)
+                                offset++;
+                                ushort tagLength = BitConverter.ToUInt16(data, 237 + offset);
+                                offset += 2;
+                                if (tagLength > 0)
                                 {
-                                    byte b4 = 0;
-                                    for (int l = 0; l < num24 - 1; l++)
+                                    byte checksum = 0;
+                                    for (int l = 0; l < tagLength - 1; l++)
                                     {
-                                        b4 += data[237 + num9 + l];
+                                        checksum += data[237 + offset + l];
                                     }
-                                    if (b4 == data[237 + num9 + num24 - 1])
+                                    if (checksum == data[237 + offset + tagLength - 1])
                                     {
-                                        int num25 = 0;
+                                        int itemOffset = 0;
                                         do
                                         {
-                                            text3 = text3 + Convert.ToString(data[237 + num9 + num25]) + "-";
-                                            ulong num26 = BitConverter.ToUInt64(data, 238 + num9 + num25);
-                                            ulong num27 = num26 % 281474976710656uL;
-                                            string text11 = num27.ToString();
-                                            while (text11.Length < 3)
+                                            pzsqText = pzsqText + Convert.ToString(data[237 + offset + itemOffset]) + "-";
+                                            ulong raw = BitConverter.ToUInt64(data, 238 + offset + itemOffset);
+                                            ulong number = raw % 281474976710656uL;
+                                            string amountText = number.ToString();
+                                            while (amountText.Length < 3)
                                             {
-                                                text11 = "0" + text11;
+                                                amountText = "0" + amountText;
                                             }
-                                            string oldValue = text3;
-                                            string[] obj = new string[]{
-									oldValue,
-									text11.Substring(0, text11.Length - 2),
-									".",
-									text11.Substring(text11.Length - 2, 2),
-									"-"
-								};
-                                            text3 = string.Concat(obj);
-                                            num26 = BitConverter.ToUInt64(data, 244 + num9 + num25);
-                                            num27 = num26 % 281474976710656uL;
-                                            text11 = num27.ToString();
-                                            while (text11.Length < 3)
+                                            pzsqText = pzsqText + amountText.Substring(0, amountText.Length - 2) + "." + amountText.Substring(amountText.Length - 2, 2) + "-";
+                                            raw = BitConverter.ToUInt64(data, 244 + offset + itemOffset);
+                                            number = raw % 281474976710656uL;
+                                            amountText = number.ToString();
+                                            while (amountText.Length < 3)
                                             {
-                                                text11 = "0" + text11;
+                                                amountText = "0" + amountText;
                                             }
-                                            oldValue = text3;
-                                            string[] obj2 = new string[]{
-									oldValue,
-									text11.Substring(0, text11.Length - 2),
-									".",
-									text11.Substring(text11.Length - 2, 2),
-									"-"
-								};
-                                            text3 = string.Concat(obj2);
-                                            num26 = BitConverter.ToUInt64(data, 250 + num9 + num25);
-                                            num27 = num26 % 281474976710656uL;
-                                            text11 = num27.ToString();
-                                            while (text11.Length < 3)
+                                            pzsqText = pzsqText + amountText.Substring(0, amountText.Length - 2) + "." + amountText.Substring(amountText.Length - 2, 2) + "-";
+                                            raw = BitConverter.ToUInt64(data, 250 + offset + itemOffset);
+                                            number = raw % 281474976710656uL;
+                                            amountText = number.ToString();
+                                            while (amountText.Length < 3)
                                             {
-                                                text11 = "0" + text11;
+                                                amountText = "0" + amountText;
                                             }
-                                            oldValue = text3;
-                                            string[] obj3 = new string[]{
-									oldValue,
-									text11.Substring(0, text11.Length - 2),
-									".",
-									text11.Substring(text11.Length - 2, 2),
-									"-"
-								};
-                                            text3 = string.Concat(obj3);
-                                            byte b5 = data[256 + num9 + num25];
-                                            text3 = text3 + Convert.ToString(data[256 + num9 + num25]) + "-";
-                                            for (int m = 0; m < (int)b5; m++)
+                                            pzsqText = pzsqText + amountText.Substring(0, amountText.Length - 2) + "." + amountText.Substring(amountText.Length - 2, 2) + "-";
+                                            byte rateCount = data[256 + offset + itemOffset];
+                                            pzsqText = pzsqText + Convert.ToString(data[256 + offset + itemOffset]) + "-";
+                                            for (int m = 0; m < rateCount; m++)
                                             {
-                                                uint num28 = BitConverter.ToUInt32(data, 257 + num9 + num25 + m * 6);
-                                                string prefix = text3;
-                                                num27 = num28 % 16777216u;
-                                                text3 = prefix + PadLeft2(num27.ToString(), 6, '0') + "-";
-                                                num28 = BitConverter.ToUInt32(data, 257 + num9 + num25 + m * 6 + 3);
-                                                num28 %= 16777216u;
-                                                double num29 = (double)num28;
-                                                string prefix2 = text3;
-                                                num29 = num29 / 1000.0;
-                                                text3 = prefix2 + num29.ToString("0.00") + "-";
+                                                uint rawRate = BitConverter.ToUInt32(data, 257 + offset + itemOffset + m * 6);
+                                                number = rawRate % 16777216u;
+                                                pzsqText = pzsqText + PadLeft2(number.ToString(), 6, '0') + "-";
+                                                rawRate = BitConverter.ToUInt32(data, 257 + offset + itemOffset + m * 6 + 3);
+                                                rawRate %= 16777216u;
+                                                double rate = rawRate / 1000.0;
+                                                pzsqText = pzsqText + rate.ToString("0.00") + "-";
                                             }
-                                            text3 += ",";
-                                            num25 += 20 + 6 * (int)b5;
+                                            pzsqText += ",";
+                                            itemOffset += 20 + 6 * rateCount;
                                         }
-                                        while (num25 < num24 - 1);
+                                        while (itemOffset < tagLength - 1);
                                     }
-                                    num9 += num24;
+                                    offset += tagLength;
                                 }
                                 break;
                             }
                         case 7:
                             {
                                 TaxCardLogger.Debug("========解析行业授权，小规模使用");
-                                ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
+                                ushort tagLength = BitConverter.ToUInt16(data, 238 + offset);
 
-                                if (num19 > 0)
+                                if (tagLength > 0)
                                 {
-                                    byte b3 = 0;
-                                    for (int k = 0; k < num19 - 1; k++)
+                                    byte checksum = 0;
+                                    for (int k = 0; k < tagLength - 1; k++)
                                     {
-                                        b3 += data[240 + num9 + k];
+                                        checksum += data[240 + offset + k];
                                     }
-                                    if (b3 == data[240 + num9 + num19 - 1])
+                                    if (checksum == data[240 + offset + tagLength - 1])
                                     {
-                                        byte b6 = data[240 + num9];
-                                        int num20 = 0;
-                                        for (int n = 0; n < (int)b6; n++)
+                                        byte industryCount = data[240 + offset];
+                                        int itemOffset = 0;
+                                        for (int n = 0; n < industryCount; n++)
                                         {
-                                            uint num21 = BitConverter.ToUInt32(data, 241 + num9 + num20) % 16777216u;
-                                            text4 = text4 + PadLeft2(num21.ToString(), 6, '0') + ",";
-                                            byte b7 = data[244 + num9 + num20];
-                                            text4 = text4 + Encoding.Default.GetString(data, 245 + num9 + num20, b7) + ",";
-                                            num20 = num20 + 4 + b7;
+                                            uint industryCode = BitConverter.ToUInt32(data, 241 + offset + itemOffset) % 16777216u;
+                                            hysq = hysq + PadLeft2(industryCode.ToString(), 6, '0') + ",";
+                                            byte nameLength = data[244 + offset + itemOffset];
+                                            hysq = hysq + Encoding.Default.GetString(data, 245 + offset + itemOffset, nameLength) + ",";
+                                            itemOffset = itemOffset + 4 + nameLength;
                                         }
                                     }
                                 }
-                                num9 = num9 + num19 + 3;
+                                offset = offset + tagLength + 3;
                                 break;
                             }
                         default:
                             {
                                 
-                                switch (b2)
+                                switch (tag)
                                 {
                                     case 28:
                                         {
                                             TaxCardLogger.Debug("========解析主管机关代码、名称");
-                                            ushort num22 = BitConverter.ToUInt16(data, 238 + num9);
-                                            ulong num23 = BitConverter.ToUInt64(data, 240 + num9);
-                                            string oldValue2 = text5;
-                                            ulong num27 = num23 % 1099511627776uL;
-                                            text5 = oldValue2 + num27.ToString() + ",";
-                                            text10 = Encoding.Default.GetString(data, 245 + num9, num22 - 5).Trim();
-                                            text5 += text10;
-                                            num9 = num9 + num22 + 3;
+                                            ushort tagLength = BitConverter.ToUInt16(data, 238 + offset);
+                                            ulong rawCode = BitConverter.ToUInt64(data, 240 + offset);
+                                            string oldValue2 = zgjgdmmc;
+                                            ulong authorityCode = rawCode % 1099511627776uL;
+                                            zgjgdmmc = oldValue2 + authorityCode.ToString() + ",";
+                                            tagText = Encoding.Default.GetString(data, 245 + offset, tagLength - 5).Trim();
+                                            zgjgdmmc += tagText;
+                                            offset = offset + tagLength + 3;
                                             continue;
                                         }
                                     case 29:
                                         {
                                             TaxCardLogger.Debug("========解析工商登记号、开户银行、开户帐号、注册地址");
-                                            ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
-                                            text10 = Encoding.Default.GetString(data, 240 + num9, num19).Trim();
-                                            text6 += text10;
-                                            num9 = num9 + num19 + 3;
+                                            ushort tagLength = BitConverter.ToUInt16(data, 238 + offset);
+                                            tagText = Encoding.Default.GetString(data, 240 + offset, tagLength).Trim();
+                                            djkhzc += tagText;
+                                            offset = offset + tagLength + 3;
                                             continue;
                                         }
                                     case 30:
                                         {
                                             TaxCardLogger.Debug("========解析票种行业授权，小规模使用");
-                                            ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
-                                            if (num19 > 0)
+                                            ushort tagLength = BitConverter.ToUInt16(data, 238 + offset);
+                                            if (tagLength > 0)
                                             {
-                                                byte b8 = 0;
-                                                for (int num10 = 0; num10 < num19 - 1; num10++)
+                                                byte checksum = 0;
+                                                for (int k = 0; k < tagLength - 1; k++)
                                                 {
-                                                    b8 += data[240 + num9 + num10];
+                                                    checksum += data[240 + offset + k];
                                                 }
-                                                if (b8 == data[240 + num9 + num19 - 1])
+                                                if (checksum == data[240 + offset + tagLength - 1])
                                                 {
-                                                    int num11 = 0;
+                                                    int itemOffset = 0;
                                                     do
                                                     {
-                                                        text7 = text7 + data[240 + num9 + num11] + "-";
-                                                        num11++;
-                                                        byte b9 = data[240 + num9 + num11];
-                                                        text7 = text7 + b9 + "-";
-                                                        num11++;
-                                                        for (int num12 = 0; num12 < (int)b9; num12++)
+                                                        pzhysq = pzhysq + data[240 + offset + itemOffset] + "-";
+                                                        itemOffset++;
+                                                        byte pairCount = data[240 + offset + itemOffset];
+                                                        pzhysq = pzhysq + pairCount + "-";
+                                                        itemOffset++;
+                                                        for (int pair = 0; pair < (int)pairCount; pair++)
                                                         {
-                                                            byte b10 = data[240 + num9 + num11];
-                                                            num11++;
-                                                            text7 = text7 + Encoding.Default.GetString(data, 240 + num9 + num11, b10) + "-";
-                                                            num11 += b10;
-                                                            byte b11 = data[240 + num9 + num11];
-                                                            num11++;
-                                                            text7 = text7 + Encoding.Default.GetString(data, 240 + num9 + num11, b11) + "-";
-                                                            num11 += b11;
+                                                            byte codeLength = data[240 + offset + itemOffset];
+                                                            itemOffset++;
+                                                            pzhysq = pzhysq + Encoding.Default.GetString(data, 240 + offset + itemOffset, codeLength) + "-";
+                                                            itemOffset += codeLength;
+                                                            byte nameLength = data[240 + offset + itemOffset];
+                                                            itemOffset++;
+                                                            pzhysq = pzhysq + Encoding.Default.GetString(data, 240 + offset + itemOffset, nameLength) + "-";
+                                                            itemOffset += nameLength;
                                                         }
-                                                        text7 += ",";
+                                                        pzhysq += ",";
                                                     }
-                                                    while (num11 < num19 - 1);
+                                                    while (itemOffset < tagLength - 1);
                                                 }
                                             }
-                                            num9 = num9 + num19 + 3;
+                                            offset = offset + tagLength + 3;
                                             continue;
                                         }
                                     case 31:
                                         {
                                             TaxCardLogger.Debug("========解析增值税专普票授权");
-                                            ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
-                                            text10 = Encoding.Default.GetString(data, 240 + num9, data.Length - 240 - num9).Trim();
-                                            text8 = text10.Substring(0, num19);
-                                            num9 = num9 + num19 + 3;
+                                            ushort tagLength = BitConverter.ToUInt16(data, 238 + offset);
+                                            tagText = Encoding.Default.GetString(data, 240 + offset, data.Length - 240 - offset).Trim();
+                                            zppsq = tagText.Substring(0, tagLength);
+                                            offset = offset + tagLength + 3;
                                             continue;
                                         }
                                     case 33:
                                         {
                                             TaxCardLogger.Debug("========解析新增机动车发票、电子发票、增值税普通发票（卷式）发行时间（年月日）");
-                                            num9++;
-                                            ushort num13 = BitConverter.ToUInt16(data, 237 + num9);
-                                            num9 += 2;
-                                            if (num13 <= 0)
+                                            offset++;
+                                            ushort tagLength = BitConverter.ToUInt16(data, 237 + offset);
+                                            offset += 2;
+                                            if (tagLength <= 0)
                                             {
                                                 continue;
                                             }
-                                            for (int num14 = 0; num14 < 6; num14++)
+                                            for (int item = 0; item < 6; item++)
                                             {
-                                                if (num14 * 9 >= num13)
+                                                if (item * 9 >= tagLength)
                                                 {
                                                     break;
                                                 }
-                                                if (!string.Empty.Equals(text9))
+                                                if (!string.Empty.Equals(fxsjText))
                                                 {
-                                                    text9 += ";";
+                                                    fxsjText += ";";
                                                 }
-                                                text9 = text9 + data[237 + num9 + num14 * 9] + "-" + Encoding.GetEncoding("GBK").GetString(data, 237 + num9 + num14 * 9 + 1, 8);
-                                                if (data[237 + num9 + num14 * 9] == 12)
+                                                fxsjText = fxsjText + data[237 + offset + item * 9] + "-" + Encoding.GetEncoding("GBK").GetString(data, 237 + offset + item * 9 + 1, 8);
+                                                if (data[237 + offset + item * 9] == 12)
                                                 {
-                                                    this._fxsjjdc = Encoding.GetEncoding("GBK").GetString(data, 237 + num9 + num14 * 9 + 1, 8);
+                                                    this._fxsjjdc = Encoding.GetEncoding("GBK").GetString(data, 237 + offset + item * 9 + 1, 8);
                                                 }
-                                                if (data[237 + num9 + num14 * 9] == 51)
+                                                if (data[237 + offset + item * 9] == 51)
                                                 {
-                                                    this._fxsjdz = Encoding.GetEncoding("GBK").GetString(data, 237 + num9 + num14 * 9 + 1, 8);
+                                                    this._fxsjdz = Encoding.GetEncoding("GBK").GetString(data, 237 + offset + item * 9 + 1, 8);
                                                 }
-                                                if (data[237 + num9 + num14 * 9] == 41)
+                                                if (data[237 + offset + item * 9] == 41)
                                                 {
-                                                    this._fxsjjt = Encoding.GetEncoding("GBK").GetString(data, 237 + num9 + num14 * 9 + 1, 8);
+                                                    this._fxsjjt = Encoding.GetEncoding("GBK").GetString(data, 237 + offset + item * 9 + 1, 8);
                                                 }
-                                                if (data[237 + num9 + num14 * 9] == 42)
+                                                if (data[237 + offset + item * 9] == 42)
                                                 {
-                                                    this._fxsjesc = Encoding.GetEncoding("GBK").GetString(data, 237 + num9 + num14 * 9 + 1, 8);
+                                                    this._fxsjesc = Encoding.GetEncoding("GBK").GetString(data, 237 + offset + item * 9 + 1, 8);
                                                 }
                                             }
-                                            num9 += num13;
-                                            TaxCardLogger.Debug("机动车发票、电子发票、增值税普通发票（卷式）发行时间type21：" + text9 + "二手车：" + this._fxsjesc.ToString());
+                                            offset += tagLength;
+                                            TaxCardLogger.Debug("机动车发票、电子发票、增值税普通发票（卷式）发行时间type21：" + fxsjText + "二手车：" + this._fxsjesc.ToString());
                                             continue;
                                         }
                                     case 34:
                                         {
                                             TaxCardLogger.Debug("========解析旧税号标志");
-                                            ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
-                                            text10 = Encoding.Default.GetString(data, 240 + num9, num19).Trim();
-                                            _oldTaxCode = text10;
-                                            num9 = num9 + num19 + 3;
+                                            ushort tagLength = BitConverter.ToUInt16(data, 238 + offset);
+                                            tagText = Encoding.Default.GetString(data, 240 + offset, tagLength).Trim();
+                                            _oldTaxCode = tagText;
+                                            offset = offset + tagLength + 3;
                                             continue;
                                         }
                                     case 36:
                                         {
-                                            ushort num19 = BitConverter.ToUInt16(data, 238 + num9);
-                                            text10 = Encoding.Default.GetString(data, 240 + num9, num19).Trim();
-                                            TaxCardLogger.Debug("========成品油企业相关日期:" + text10);
+                                            ushort tagLength = BitConverter.ToUInt16(data, 238 + offset);
+                                            tagText = Encoding.Default.GetString(data, 240 + offset, tagLength).Trim();
+                                            TaxCardLogger.Debug("========成品油企业相关日期:" + tagText);
                                             string s1 = "成品油日期中@数：";
-                                            int count = System.Text.RegularExpressions.Regex.Matches(text10, "@").Count;
+                                            int count = System.Text.RegularExpressions.Regex.Matches(tagText, "@").Count;
                                             TaxCardLogger.Debug(s1 + count.ToString());
-                                            if (!string.IsNullOrWhiteSpace(text10) && System.Text.RegularExpressions.Regex.Matches(text10, "@").Count == 3)
+                                            if (!string.IsNullOrWhiteSpace(tagText) && System.Text.RegularExpressions.Regex.Matches(tagText, "@").Count == 3)
                                             {
-                                                string[] temp = text10.Split('@');
+                                                string[] temp = tagText.Split('@');
                                                 _sqInfo.CPYQYSJ = temp[0];
                                                 _sqInfo.CPYJZSJ = temp[1];
                                                 _sqInfo.CPYBMDQYSJ = temp[2];
                                                 _sqInfo.CPYBMDJZSJ = temp[3];
                                             }
-                                            num9 = num9 + num19 + 3;
+                                            offset = offset + tagLength + 3;
                                             continue;
                                         }
                                 }
-                                ushort num15 = BitConverter.ToUInt16(data, 238 + num9);
-                                if (num15 == 0)
+                                ushort unknownLength = BitConverter.ToUInt16(data, 238 + offset);
+                                if (unknownLength == 0)
                                 {
                                     TaxCardLogger.Debug("========解析不识别的关键字,数据非法，跳出解析");
-                                    flag = false;
+                                    parsing = false;
                                 }
-                                else if (num9 + (int)num15 + 3 > 4096)
+                                else if (offset + (int)unknownLength + 3 > 4096)
                                 {
                                     TaxCardLogger.Debug("========解析不识别的关键字,数据非法，跳出解析");
-                                    flag = false;
+                                    parsing = false;
                                 }
                                 else
                                 {
-                                    string s2 = "========解析不识别的关键字,跳过长度：";
-                                    int num16 = (int)(num15 + 3);
-                                    TaxCardLogger.Debug(s2 + num16.ToString());
-                                    num9 = num9 + num15 + 3;
+                                    string message = "========解析不识别的关键字,跳过长度：";
+                                    int skipLength = unknownLength + 3;
+                                    TaxCardLogger.Debug(message + skipLength.ToString());
+                                    offset = offset + unknownLength + 3;
                                 }
                                 break;
                             }
                     }
                 }
-                string s3 = Encoding.Default.GetString(data, 4096, 1);
-                string s4 = Encoding.Default.GetString(data, 4097, 1);
+                string fxbz = Encoding.Default.GetString(data, 4096, 1);
+                string dhybz = Encoding.Default.GetString(data, 4097, 1);
                 this._regionCode = Convert.ToString(data[4098], 16);
-                string text12 = Convert.ToString(data[4099], 16);
-                if (text12.Length == 1)
+                string regionPart = Convert.ToString(data[4099], 16);
+                if (regionPart.Length == 1)
                 {
-                    text12 = "0" + text12;
+                    regionPart = "0" + regionPart;
                 }
-                this._regionCode += text12;
-                text12 = Convert.ToString(data[4100], 16);
-                if (text12.Length == 1)
+                this._regionCode += regionPart;
+                regionPart = Convert.ToString(data[4100], 16);
+                if (regionPart.Length == 1)
                 {
-                    text12 = "0" + text12;
+                    regionPart = "0" + regionPart;
                 }
-                this._regionCode += text12;
-                byte[] array5 = new byte[208];
-                for (int num17 = 0; num17 < 208; num17++)
+                this._regionCode += regionPart;
+                byte[] invTypeData = new byte[208];
+                for (int index = 0; index < 208; index++)
                 {
-                    array5[num17] = data[num17 + 4101];
+                    invTypeData[index] = data[index + 4101];
                 }
                 TaxCardLogger.Debug("===========================26*8字节的货运票和机动车票的相关信息开始========================");
-                TaxCardLogger.Debug(BitConverter.ToString(array5));
+                TaxCardLogger.Debug(BitConverter.ToString(invTypeData));
                 TaxCardLogger.Debug("===========================26*8字节的货运票和机动车票的相关信息结束============================");
                 this._stateInfo.InvTypeInfo.Clear();
                 TaxCardLogger.Debug("清除26*8字节授权信息");
-                for (int num18 = 0; num18 < 8; num18++)
+                for (int record = 0; record < 8; record++)
                 {
-                    int num30 = num18 * 26;
-                    int num31 = array5[num30];
-                    if (num31 == 11 || num31 == 12 || num31 == 51 || num31 == 41 || num31 == 42)
+                    int recordOffset = record * 26;
+                    int recordType = invTypeData[recordOffset];
+                    if (recordType == 11 || recordType == 12 || recordType == 51 || recordType == 41 || recordType == 42)
                     {
-                        TaxCardLogger.Debug("新加类型：" + num31.ToString());
+                        TaxCardLogger.Debug("新加类型：" + recordType.ToString());
                         InvTypeInfo invTypeInfo = default(InvTypeInfo);
-                        invTypeInfo.InvType = array5[num30];
-                        invTypeInfo.IsRepTime = array5[num30 + 1];
-                        invTypeInfo.IsLockTime = array5[num30 + 2];
-                        invTypeInfo.ushort_0 = (ushort)(array5[num30 + 3]);
-                        invTypeInfo.ushort_1 = (ushort)(array5[num30 + 4]);
-                        invTypeInfo.ICBuyInv = array5[num30 + 5];
-                        invTypeInfo.ICRetInv = array5[num30 + 6];
-                        invTypeInfo.Reserve = array5[num30 + 7];
-                        invTypeInfo.LastRepDate = BitConverter.ToString(array5, num30 + 8, 1) + BitConverter.ToString(array5, num30 + 8 + 1, 1) + "-" + BitConverter.ToString(array5, num30 + 8 + 2, 1) + "-" + BitConverter.ToString(array5, num30 + 8 + 3, 1) + " " + BitConverter.ToString(array5, num30 + 8 + 4, 1) + ":" + BitConverter.ToString(array5, num30 + 8 + 5, 1);
-                        invTypeInfo.NextRepDate = BitConverter.ToString(array5, num30 + 8 + 6, 1) + BitConverter.ToString(array5, num30 + 8 + 6 + 1, 1) + "-" + BitConverter.ToString(array5, num30 + 8 + 6 + 2, 1) + "-" + BitConverter.ToString(array5, num30 + 8 + 6 + 3, 1);
-                        invTypeInfo.LockedDate = BitConverter.ToString(array5, num30 + 8 + 6 + 4, 1) + BitConverter.ToString(array5, num30 + 8 + 6 + 4 + 1, 1) + "-" + BitConverter.ToString(array5, num30 + 8 + 6 + 4 + 2, 1) + "-" + BitConverter.ToString(array5, num30 + 8 + 6 + 4 + 3, 1);
-                        invTypeInfo.ushort_2 = (ushort)(array5[num30 + 8 + 6 + 4 + 4]);
-                        invTypeInfo.ushort_3 = array5[num30 + 8 + 6 + 4 + 4 + 1];
-                        invTypeInfo.ushort_4 = (ushort)(array5[num30 + 8 + 6 + 4 + 4 + 1 + 1]);
-                        invTypeInfo.ushort_5 = (ushort)(array5[num30 + 8 + 6 + 4 + 4 + 1 + 1 + 1]);
+                        invTypeInfo.InvType = invTypeData[recordOffset];
+                        invTypeInfo.IsRepTime = invTypeData[recordOffset + 1];
+                        invTypeInfo.IsLockTime = invTypeData[recordOffset + 2];
+                        invTypeInfo.ushort_0 = invTypeData[recordOffset + 3];
+                        invTypeInfo.ushort_1 = invTypeData[recordOffset + 4];
+                        invTypeInfo.ICBuyInv = invTypeData[recordOffset + 5];
+                        invTypeInfo.ICRetInv = invTypeData[recordOffset + 6];
+                        invTypeInfo.Reserve = invTypeData[recordOffset + 7];
+                        invTypeInfo.LastRepDate = BitConverter.ToString(invTypeData, recordOffset + 8, 1) + BitConverter.ToString(invTypeData, recordOffset + 8 + 1, 1) + "-" + BitConverter.ToString(invTypeData, recordOffset + 8 + 2, 1) + "-" + BitConverter.ToString(invTypeData, recordOffset + 8 + 3, 1) + " " + BitConverter.ToString(invTypeData, recordOffset + 8 + 4, 1) + ":" + BitConverter.ToString(invTypeData, recordOffset + 8 + 5, 1);
+                        invTypeInfo.NextRepDate = BitConverter.ToString(invTypeData, recordOffset + 8 + 6, 1) + BitConverter.ToString(invTypeData, recordOffset + 8 + 6 + 1, 1) + "-" + BitConverter.ToString(invTypeData, recordOffset + 8 + 6 + 2, 1) + "-" + BitConverter.ToString(invTypeData, recordOffset + 8 + 6 + 3, 1);
+                        invTypeInfo.LockedDate = BitConverter.ToString(invTypeData, recordOffset + 8 + 6 + 4, 1) + BitConverter.ToString(invTypeData, recordOffset + 8 + 6 + 4 + 1, 1) + "-" + BitConverter.ToString(invTypeData, recordOffset + 8 + 6 + 4 + 2, 1) + "-" + BitConverter.ToString(invTypeData, recordOffset + 8 + 6 + 4 + 3, 1);
+                        invTypeInfo.ushort_2 = invTypeData[recordOffset + 8 + 6 + 4 + 4];
+                        invTypeInfo.ushort_3 = invTypeData[recordOffset + 8 + 6 + 4 + 4 + 1];
+                        invTypeInfo.ushort_4 = invTypeData[recordOffset + 8 + 6 + 4 + 4 + 1 + 1];
+                        invTypeInfo.ushort_5 = invTypeData[recordOffset + 8 + 6 + 4 + 4 + 1 + 1 + 1];
                         _stateInfo.InvTypeInfo.Add(invTypeInfo);
                         TaxCardLogger.Debug(string.Format("开卡状态：票种类别{0}，上个抄税日{1},下个抄税日{2}，锁死日{3}", new object[]{
-									num31,
+									recordType,
 									invTypeInfo.LastRepDate,
 									invTypeInfo.NextRepDate,
 									invTypeInfo.LockedDate
@@ -491,12 +464,11 @@ namespace Alritec.FTaxBase
                 var carinfo = _stateInfo.GetInvTypeInfo(InvoiceType.vehiclesales);
                 TaxCardLogger.Debug(string.Format("机动车开卡状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", carinfo.LastRepDate, carinfo.NextRepDate, carinfo.LockedDate));
 
-                var text13 = text3;
-                TaxCardLogger.Debug("票种授权type6：" + text3);
+                TaxCardLogger.Debug("票种授权type6：" + pzsqText);
                 this._sqInfo.PZSQType.Clear();
-                if (!string.IsNullOrEmpty(text13))
+                if (!string.IsNullOrEmpty(pzsqText))
                 {
-                    var splitstr = text13.Split(',');
+                    var splitstr = pzsqText.Split(',');
                     if (splitstr.Length > 0)
                     {
                         foreach (var item in splitstr)
@@ -569,13 +541,13 @@ namespace Alritec.FTaxBase
                     }
                 }
 
-                this._sqInfo.HYSQ = text4;
-                this._sqInfo.ZGJGDMMC = text5;
-                this._sqInfo.DJKHZC = text6;
-                this._sqInfo.PZHYSQ = text7;
-                this._sqInfo.ZPPSQ = text8;
-                this._sqInfo.FXBZ = s3;
-                this._sqInfo.DHYBZ = s4;
+                this._sqInfo.HYSQ = hysq;
+                this._sqInfo.ZGJGDMMC = zgjgdmmc;
+                this._sqInfo.DJKHZC = djkhzc;
+                this._sqInfo.PZHYSQ = pzhysq;
+                this._sqInfo.ZPPSQ = zppsq;
+                this._sqInfo.FXBZ = fxbz;
+                this._sqInfo.DHYBZ = dhybz;
             }
             this._sqInfo.NSRXZ = Convert.ToString(data[4338]);
             this._sqInfo.HYLX = Encoding.ASCII.GetString(data, 4339, 10);
@@ -630,37 +602,37 @@ namespace Alritec.FTaxBase
                 {
                     invStr = Convert.ToString(data[4355 + j]);
                     PZSQType pzsq_data = _sqInfo.GetPZSQType(invStr);
-                    bool flag2 = false;
+                    bool isNew = false;
                     if (pzsq_data == null)
                     {
-                        flag2 = true;
+                        isNew = true;
                         pzsq_data = new PZSQType();
-                        int num34 = Convert.ToInt32(invStr);
-                        if (num34 == 0)
+                        int invTypeCode = Convert.ToInt32(invStr);
+                        if (invTypeCode == 0)
                         {
                             pzsq_data.invType = InvoiceType.special;
                         }
-                        else if (num34 == 2)
+                        else if (invTypeCode == 2)
                         {
                             pzsq_data.invType = InvoiceType.common;
                         }
-                        else if (num34 == 11)
+                        else if (invTypeCode == 11)
                         {
                             pzsq_data.invType = InvoiceType.transportation;
                         }
-                        else if (num34 == 12)
+                        else if (invTypeCode == 12)
                         {
                             pzsq_data.invType = InvoiceType.vehiclesales;
                         }
-                        else if (num34 == 51)
+                        else if (invTypeCode == 51)
                         {
                             pzsq_data.invType = InvoiceType.Electronic;
                         }
-                        else if (num34 == 41)
+                        else if (invTypeCode == 41)
                         {
                             pzsq_data.invType = InvoiceType.volticket;
                         }
-                        else if (num34 == 42)
+                        else if (invTypeCode == 42)
                         {
                             pzsq_data.invType = InvoiceType.secondhandcar;
                         }
@@ -669,28 +641,28 @@ namespace Alritec.FTaxBase
                             pzsq_data.invType = InvoiceType.bk1;
                         }
                     }
-                    ulong num21 = BitConverter.ToUInt64(data, 4356 + j);
-                    ulong num22 = num21 % 281474976710656uL;
-                    string text2 = num22.ToString();
-                    while (text2.Length < 3)
+                    ulong raw = BitConverter.ToUInt64(data, 4356 + j);
+                    ulong limit = raw % 281474976710656uL;
+                    string limitText = limit.ToString();
+                    while (limitText.Length < 3)
                     {
-                        text2 = "0" + text2;
+                        limitText = "0" + limitText;
                     }
-                    pzsq_data.InvAmountLimit = Convert.ToDouble(text2.Substring(0, text2.Length - 2) + "." + text2.Substring(text2.Length - 2, 2));
+                    pzsq_data.InvAmountLimit = Convert.ToDouble(limitText.Substring(0, limitText.Length - 2) + "." + limitText.Substring(limitText.Length - 2, 2));
 
-                    num21 = BitConverter.ToUInt64(data, 4368 + j);
-                    num22 = num21 % 281474976710656uL;
-                    text2 = num22.ToString();
-                    while (text2.Length < 3)
+                    raw = BitConverter.ToUInt64(data, 4368 + j);
+                    limit = raw % 281474976710656uL;
+                    limitText = limit.ToString();
+                    while (limitText.Length < 3)
                     {
-                        text2 = "0" + text2;
+                        limitText = "0" + limitText;
                     }
 
-                    pzsq_data.OffLineAmoutLimit = Convert.ToDouble(text2.Substring(0, text2.Length - 2) + "." + text2.Substring(text2.Length - 2, 2));
+                    pzsq_data.OffLineAmoutLimit = Convert.ToDouble(limitText.Substring(0, limitText.Length - 2) + "." + limitText.Substring(limitText.Length - 2, 2));
 
                     byte length = data[4374 + j];
                     TaxCardLogger.Debug(string.Format("=====票种新增授权 4096 + 227 + 32，票种：{0}，InvAmountLimit：{1}，MonthAmountLimit：{2}，OffLineAmoutLimit：{3}", pzsq_data.invType, pzsq_data.InvAmountLimit, pzsq_data.MonthAmountLimit, pzsq_data.OffLineAmoutLimit));
-                    if (flag2)
+                    if (isNew)
                     {
                         _sqInfo.PZSQType.Add(pzsq_data);
                     }
@@ -700,8 +672,8 @@ namespace Alritec.FTaxBase
 
             if (QYLX.ISPTFP && data[4357 + auth_length] != 0xFF)
             {
-                ushort num20 = Convert.ToUInt16(data[4357 + auth_length]);
-                TaxCardLogger.Debug(string.Format("税率授权数据长度：{0} ,所处位置{1}", num20, 4357 + auth_length));
+                ushort rateAuthLength = Convert.ToUInt16(data[4357 + auth_length]);
+                TaxCardLogger.Debug(string.Format("税率授权数据长度：{0} ,所处位置{1}", rateAuthLength, 4357 + auth_length));
                 byte[] rateAuthData = CommonTool.GetSubArray(data, 4357 + auth_length, data.Length - 4096 - 229 - 32 - auth_length);
                 string rateAuthString = GetSortedTenthsString(rateAuthData);
                 TaxCardLogger.Info("普票不含税税率授权：" + rateAuthString);
@@ -710,10 +682,10 @@ namespace Alritec.FTaxBase
                 secondaryRateAuthorize.TaxRateTax.Clear();
                 foreach (string text in rateAuths)
                 {
-                    double num6 = 0d;
-                    if (double.TryParse(text, out num6))
+                    double rate = 0d;
+                    if (double.TryParse(text, out rate))
                     {
-                        secondaryRateAuthorize.TaxRateNoTax.Add(num6 / 100.0);
+                        secondaryRateAuthorize.TaxRateNoTax.Add(rate / 100.0);
                     }
                 }
                 var ts = _taxClock.Subtract(d2016_5_1);
@@ -725,29 +697,29 @@ namespace Alritec.FTaxBase
             }
             this._cipherVersion = Convert.ToString(data[4357 + auth_length + 30]);
             TaxCardLogger.Debug(string.Format("加密版本号：{0} ,所处位置{1}", this._cipherVersion, 4357 + auth_length + 30));
-            ushort num32 = BitConverter.ToUInt16(data, 4357 + auth_length + 30 + 1);
-            ushort num33 = Convert.ToUInt16(data[4357 + auth_length + 30 + 3]);
-            this._cardEffectDate = num32.ToString() + num33.ToString().PadLeft(2, '0');
+            ushort effectYear = BitConverter.ToUInt16(data, 4357 + auth_length + 30 + 1);
+            ushort effectMonth = Convert.ToUInt16(data[4357 + auth_length + 30 + 3]);
+            this._cardEffectDate = effectYear.ToString() + effectMonth.ToString().PadLeft(2, '0');
             TaxCardLogger.Debug(string.Format("发行有效期：{0} ,所处位置{1}", this._cardEffectDate, 4357 + auth_length + 30 + 1));
-            string[] array7 = new string[10];
-            array7[0] = ((char)data[4357 + auth_length + 30 + 3 + 1]).ToString();
-            array7[1] = ((char)data[4357 + auth_length + 30 + 3 + 2]).ToString();
-            array7[2] = ((char)data[4357 + auth_length + 30 + 3 + 3]).ToString();
-            array7[3] = ((char)data[4357 + auth_length + 30 + 3 + 4]).ToString();
-            array7[4] = "-";
-            array7[5] = ((char)data[4357 + auth_length + 30 + 3 + 5]).ToString();
-            array7[6] = ((char)data[4357 + auth_length + 30 + 3 + 6]).ToString();
-            array7[7] = "-";
-            array7[8] = ((char)data[4357 + auth_length + 30 + 3 + 7]).ToString();
-            array7[9] = ((char)data[4357 + auth_length + 30 + 3 + 8]).ToString();
-            string s5 = string.Concat(array7);
+            string[] beginDateChars = new string[10];
+            beginDateChars[0] = ((char)data[4357 + auth_length + 30 + 3 + 1]).ToString();
+            beginDateChars[1] = ((char)data[4357 + auth_length + 30 + 3 + 2]).ToString();
+            beginDateChars[2] = ((char)data[4357 + auth_length + 30 + 3 + 3]).ToString();
+            beginDateChars[3] = ((char)data[4357 + auth_length + 30 + 3 + 4]).ToString();
+            beginDateChars[4] = "-";
+            beginDateChars[5] = ((char)data[4357 + auth_length + 30 + 3 + 5]).ToString();
+            beginDateChars[6] = ((char)data[4357 + auth_length + 30 + 3 + 6]).ToString();
+            beginDateChars[7] = "-";
+            beginDateChars[8] = ((char)data[4357 + auth_length + 30 + 3 + 7]).ToString();
+            beginDateChars[9] = ((char)data[4357 + auth_length + 30 + 3 + 8]).ToString();
+            string beginDateText = string.Concat(beginDateChars);
             try
             {
-                this._cardBeginDate = DateTime.Parse(s5);
+                this._cardBeginDate = DateTime.Parse(beginDateText);
             }
             catch (Exception)
             {
-                this._cardBeginDate = new DateTime(num32, num33, 1);
+                this._cardBeginDate = new DateTime(effectYear, effectMonth, 1);
             }
 
 
@@ -759,11 +731,9 @@ namespace Alritec.FTaxBase
                     this._sqInfo.GetPZSQType("0").TaxRate.Clear();
                     foreach (double rate in this.primaryRateAuthorize.TaxRateNoTax)
                     {
-                        double num22 = (double)rate;
-                        double num23 = num22;
                         TaxRateType taxRate = new TaxRateType
                         {
-                            Rate = num23
+                            Rate = rate
                         };
                         this._sqInfo.GetPZSQType("0").TaxRate.Add(taxRate);
                     }
@@ -773,11 +743,9 @@ namespace Alritec.FTaxBase
                     this._sqInfo.GetPZSQType("0").TaxRate2.Clear();
                     foreach (double rate2 in this.primaryRateAuthorize.TaxRateTax)
                     {
-                        double num24 = (double)rate2;
-                        double num25 = num24;
                         TaxRateType taxRate2 = new TaxRateType
                         {
-                            Rate = num25
+                            Rate = rate2
                         };
                         this._sqInfo.GetPZSQType("0").TaxRate2.Add(taxRate2);
                     }
@@ -790,11 +758,9 @@ namespace Alritec.FTaxBase
                     this._sqInfo.GetPZSQType("2").TaxRate.Clear();
                     foreach (double rate3 in this.secondaryRateAuthorize.TaxRateNoTax)
                     {
-                        double num26 = (double)rate3;
-                        double num27 = num26;
                         TaxRateType taxRate3 = new TaxRateType
                         {
-                            Rate = num27
+                            Rate = rate3
                         };
                         this._sqInfo.GetPZSQType("2").TaxRate.Add(taxRate3);
                     }
@@ -804,11 +770,9 @@ namespace Alritec.FTaxBase
                     this._sqInfo.GetPZSQType("2").TaxRate2.Clear();
                     foreach (double rate4 in this.secondaryRateAuthorize.TaxRateTax)
                     {
-                        double num28 = (double)rate4;
-                        double num29 = num28;
                         TaxRateType taxRate4 = new TaxRateType
                         {
-                            Rate = num29
+                            Rate = rate4
                         };
                         this._sqInfo.GetPZSQType("2").TaxRate2.Add(taxRate4);
                     }
