@@ -14,9 +14,9 @@ namespace Alritec.FTaxBase
             if (this.ReadDriveState() == DrvState.dsOpen)
             {
                 this.PrepareDevice();
-                byte[] array = this.BuildCommandBuffer(16, 0, null);
+                byte[] command = this.BuildCommandBuffer(16, 0, null);
                 TaxCardLogger.Debug(">>>>>>>GetStateInfoBase>>>>>>>>1");
-                this._retCode = this.ReadTaxCardIntoBuffer(array, this.responseBuffer);
+                this._retCode = this.ReadTaxCardIntoBuffer(command, this.responseBuffer);
                 TaxCardLogger.Debug(">>>>>>>GetStateInfoBase>>>>>>>>2");
                 if (this.RetCode == 0)
                 {
@@ -34,11 +34,11 @@ namespace Alritec.FTaxBase
                     TaxCardLogger.Debug("卡对应开票机号:" + this._stateInfo.ICCardNo.ToString());
                     TaxCardLogger.Debug("本机开票机号：" + this.Machine.ToString());
                     this._stateInfo.ICBuyInv = this.responseBuffer[10];
-                    this._stateInfo.ushort_0 = (ushort)this.responseBuffer[11];
+                    this._stateInfo.ushort_0 = this.responseBuffer[11];
                     this._stateInfo.ICRetInv = this.responseBuffer[12];
-                    this._stateInfo.ushort_1 = (ushort)this.responseBuffer[13];
-                    this._stateInfo.ushort_2 = (ushort)this.responseBuffer[14];
-                    this._stateInfo.ushort_3 = (ushort)this.responseBuffer[15];
+                    this._stateInfo.ushort_1 = this.responseBuffer[13];
+                    this._stateInfo.ushort_2 = this.responseBuffer[14];
+                    this._stateInfo.ushort_3 = this.responseBuffer[15];
                     // When byte 33 is 254, the block at bytes 17 to 31 overwrites the flags just
                     // read from bytes 0 to 15. It also fills the TB card fields instead of the IC
                     // ones. The block at bytes 0 to 15 stays as read only when byte 33 has another
@@ -57,90 +57,90 @@ namespace Alritec.FTaxBase
                         this._stateInfo.LockedDays = this.responseBuffer[25];
                         this._stateInfo.TBCardNo = this.responseBuffer[26];
                         this._stateInfo.TBBuyInv = this.responseBuffer[27];
-                        this._stateInfo.ushort_7 = (ushort)this.responseBuffer[28];
+                        this._stateInfo.ushort_7 = this.responseBuffer[28];
                         this._stateInfo.TBRetInv = this.responseBuffer[29];
-                        this._stateInfo.ushort_8 = (ushort)this.responseBuffer[30];
-                        this._stateInfo.ushort_9 = (ushort)this.responseBuffer[31];
+                        this._stateInfo.ushort_8 = this.responseBuffer[30];
+                        this._stateInfo.ushort_9 = this.responseBuffer[31];
                         // Byte 32 is scaled by 128, so 3 gives 384. The field after it only
                         // records whether byte 32 is nonzero.
-                        this._stateInfo.ushort_5 = (ushort)((int)this.responseBuffer[32] * 128);
-                        this._stateInfo.ushort_6 = (ushort)(((int)this.responseBuffer[32] > 0) ? 1 : 0);
+                        this._stateInfo.ushort_5 = (ushort)(this.responseBuffer[32] * 128);
+                        this._stateInfo.ushort_6 = (ushort)((this.responseBuffer[32] > 0) ? 1 : 0);
                     }
                     // The 208 bytes at offsets 39 to 246 hold 8 records of 26 bytes each. Byte
                     // 247, read below, is the first byte after them.
-                    byte[] array2 = new byte[208];
+                    byte[] invTypeData = new byte[208];
                     for (int i = 0; i < 208; i++)
                     {
-                        array2[i] = this.responseBuffer[i + 39];
+                        invTypeData[i] = this.responseBuffer[i + 39];
                     }
-                    TaxCardLogger.Debug("取金税卡状态:" + BitConverter.ToString(array2));
+                    TaxCardLogger.Debug("取金税卡状态:" + BitConverter.ToString(invTypeData));
                     // The list is cleared before refilling so a record that has disappeared from
                     // the card does not linger. Only types 11, 12, 51, 41 and 42 are kept, and any
                     // other type byte skips its 26 bytes.
                     this._stateInfo.InvTypeInfo.Clear();
                     for (int j = 0; j < 8; j++)
                     {
-                        int num = j * 26;
+                        int recordOffset = j * 26;
                         InvTypeInfo invTypeInfo = default(InvTypeInfo);
-                        invTypeInfo.InvType = (int)array2[num];
+                        invTypeInfo.InvType = invTypeData[recordOffset];
                         if (invTypeInfo.InvType == 11 || invTypeInfo.InvType == 12 || invTypeInfo.InvType == 51 || invTypeInfo.InvType == 41 || invTypeInfo.InvType == 42)
                         {
                             TaxCardLogger.Debug("GetStateInfo:" + invTypeInfo.InvType.ToString());
-                            invTypeInfo.IsRepTime = (int)array2[num + 1];
-                            invTypeInfo.IsLockTime = (int)array2[num + 2];
-                            invTypeInfo.ushort_0 = (ushort)array2[num + 3];
-                            invTypeInfo.ushort_1 = (ushort)array2[num + 4];
+                            invTypeInfo.IsRepTime = invTypeData[recordOffset + 1];
+                            invTypeInfo.IsLockTime = invTypeData[recordOffset + 2];
+                            invTypeInfo.ushort_0 = invTypeData[recordOffset + 3];
+                            invTypeInfo.ushort_1 = invTypeData[recordOffset + 4];
                             TaxCardLogger.Debug(string.Format("货运机动车：已到报税期{0},已到锁死期{1}，票种{2}", invTypeInfo.IsRepTime, invTypeInfo.IsLockTime, invTypeInfo.InvType));
-                            invTypeInfo.ICBuyInv = (ushort)array2[num + 5];
-                            invTypeInfo.ICRetInv = (ushort)array2[num + 6];
-                            invTypeInfo.Reserve = (ushort)array2[num + 7];
-                            string[] array3 = new string[10];
+                            invTypeInfo.ICBuyInv = invTypeData[recordOffset + 5];
+                            invTypeInfo.ICRetInv = invTypeData[recordOffset + 6];
+                            invTypeInfo.Reserve = invTypeData[recordOffset + 7];
+                            string[] lastRepDate = new string[10];
                             // Each byte is printed as its two hex digits, so bytes 0x20 0x24 0x05
                             // 0x31 0x10 0x30 read as "2024-05-31 10:30". The later next-report and
                             // locked dates use only four bytes and carry no time.
-                            array3[0] = BitConverter.ToString(array2, num + 8, 1);
-                            array3[1] = BitConverter.ToString(array2, num + 8 + 1, 1);
-                            array3[2] = "-";
-                            array3[3] = BitConverter.ToString(array2, num + 8 + 2, 1);
-                            array3[4] = "-";
-                            array3[5] = BitConverter.ToString(array2, num + 8 + 3, 1);
-                            array3[6] = " ";
-                            array3[7] = BitConverter.ToString(array2, num + 8 + 4, 1);
-                            array3[8] = ":";
-                            array3[9] = BitConverter.ToString(array2, num + 8 + 5, 1);
-                            invTypeInfo.LastRepDate = string.Concat(array3);
-                            string[] array4 = new string[6];
-                            array4[0] = BitConverter.ToString(array2, num + 14, 1);
-                            array4[1] = BitConverter.ToString(array2, num + 14 + 1, 1);
-                            array4[2] = "-";
-                            array4[3] = BitConverter.ToString(array2, num + 14 + 2, 1);
-                            array4[4] = "-";
-                            array4[5] = BitConverter.ToString(array2, num + 14 + 3, 1);
-                            invTypeInfo.NextRepDate = string.Concat(array4);
-                            string[] array5 = new string[6];
-                            array5[0] = BitConverter.ToString(array2, num + 18, 1);
-                            array5[1] = BitConverter.ToString(array2, num + 18 + 1, 1);
-                            array5[2] = "-";
-                            array5[3] = BitConverter.ToString(array2, num + 18 + 2, 1);
-                            array5[4] = "-";
-                            array5[5] = BitConverter.ToString(array2, num + 18 + 3, 1);
-                            invTypeInfo.LockedDate = string.Concat(array5);
-                            invTypeInfo.ushort_2 = (ushort)array2[num + 22];
-                            invTypeInfo.ushort_3 = (ushort)array2[num + 23];
-                            invTypeInfo.ushort_4 = (ushort)array2[num + 24];
-                            invTypeInfo.ushort_5 = (ushort)array2[num + 25];
+                            lastRepDate[0] = BitConverter.ToString(invTypeData, recordOffset + 8, 1);
+                            lastRepDate[1] = BitConverter.ToString(invTypeData, recordOffset + 8 + 1, 1);
+                            lastRepDate[2] = "-";
+                            lastRepDate[3] = BitConverter.ToString(invTypeData, recordOffset + 8 + 2, 1);
+                            lastRepDate[4] = "-";
+                            lastRepDate[5] = BitConverter.ToString(invTypeData, recordOffset + 8 + 3, 1);
+                            lastRepDate[6] = " ";
+                            lastRepDate[7] = BitConverter.ToString(invTypeData, recordOffset + 8 + 4, 1);
+                            lastRepDate[8] = ":";
+                            lastRepDate[9] = BitConverter.ToString(invTypeData, recordOffset + 8 + 5, 1);
+                            invTypeInfo.LastRepDate = string.Concat(lastRepDate);
+                            string[] nextRepDate = new string[6];
+                            nextRepDate[0] = BitConverter.ToString(invTypeData, recordOffset + 14, 1);
+                            nextRepDate[1] = BitConverter.ToString(invTypeData, recordOffset + 14 + 1, 1);
+                            nextRepDate[2] = "-";
+                            nextRepDate[3] = BitConverter.ToString(invTypeData, recordOffset + 14 + 2, 1);
+                            nextRepDate[4] = "-";
+                            nextRepDate[5] = BitConverter.ToString(invTypeData, recordOffset + 14 + 3, 1);
+                            invTypeInfo.NextRepDate = string.Concat(nextRepDate);
+                            string[] lockedDate = new string[6];
+                            lockedDate[0] = BitConverter.ToString(invTypeData, recordOffset + 18, 1);
+                            lockedDate[1] = BitConverter.ToString(invTypeData, recordOffset + 18 + 1, 1);
+                            lockedDate[2] = "-";
+                            lockedDate[3] = BitConverter.ToString(invTypeData, recordOffset + 18 + 2, 1);
+                            lockedDate[4] = "-";
+                            lockedDate[5] = BitConverter.ToString(invTypeData, recordOffset + 18 + 3, 1);
+                            invTypeInfo.LockedDate = string.Concat(lockedDate);
+                            invTypeInfo.ushort_2 = invTypeData[recordOffset + 22];
+                            invTypeInfo.ushort_3 = invTypeData[recordOffset + 23];
+                            invTypeInfo.ushort_4 = invTypeData[recordOffset + 24];
+                            invTypeInfo.ushort_5 = invTypeData[recordOffset + 25];
                             this._stateInfo.InvTypeInfo.Add(invTypeInfo);
                         }
                     }
-                    this._stateInfo.ushort_4 = (ushort)this.responseBuffer[247];
+                    this._stateInfo.ushort_4 = this.responseBuffer[247];
                     // The machine number is 16 bits: the low byte was read earlier and the high
                     // byte sits at offset 1000. For example, byte 1000 = 1 and low byte 5 give 256
                     // + 5 = 261. The sum must come after the byte 33 branch, because that branch
                     // rewrites the low byte.
-                    ushort num2 = Convert.ToUInt16((int)this.responseBuffer[1000] * 256);
+                    ushort machineHigh = Convert.ToUInt16(this.responseBuffer[1000] * 256);
                     TaxCardLogger.Debug("1000bit value is:" + BitConverter.ToString(this.responseBuffer, 1000, 1));
-                    TaxCardLogger.Debug("hVal value is:" + num2.ToString());
-                    this._stateInfo.MachineNumber = Convert.ToUInt16((int)((ushort)this._stateInfo.MachineNumber + num2));
+                    TaxCardLogger.Debug("hVal value is:" + machineHigh.ToString());
+                    this._stateInfo.MachineNumber = Convert.ToUInt16(this._stateInfo.MachineNumber + machineHigh);
                     // A main machine always uses 0 as its own machine number. Other machines take
                     // the combined 16-bit value.
                     if (this._stateInfo.IsMainMachine != 0)
@@ -156,10 +156,10 @@ namespace Alritec.FTaxBase
             }
             // This logging runs even when the card was not open or the read failed. In that case
             // the values shown are the ones already held in _stateInfo.
-            InvTypeInfo invTypeInfo2 = this._stateInfo.GetInvTypeInfo(Alritec.FTaxBase.InvoiceType.transportation);
-            TaxCardLogger.Debug(string.Format("货运刷新状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", invTypeInfo2.LastRepDate, invTypeInfo2.NextRepDate, invTypeInfo2.LockedDate));
-            InvTypeInfo invTypeInfo3 = this._stateInfo.GetInvTypeInfo(Alritec.FTaxBase.InvoiceType.vehiclesales);
-            TaxCardLogger.Debug(string.Format("机动车刷新状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", invTypeInfo3.LastRepDate, invTypeInfo3.NextRepDate, invTypeInfo3.LockedDate));
+            InvTypeInfo transportationInfo = this._stateInfo.GetInvTypeInfo(Alritec.FTaxBase.InvoiceType.transportation);
+            TaxCardLogger.Debug(string.Format("货运刷新状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", transportationInfo.LastRepDate, transportationInfo.NextRepDate, transportationInfo.LockedDate));
+            InvTypeInfo vehicleSalesInfo = this._stateInfo.GetInvTypeInfo(Alritec.FTaxBase.InvoiceType.vehiclesales);
+            TaxCardLogger.Debug(string.Format("机动车刷新状态：上个抄税日{0},下个抄税日{1}，锁死日{2}", vehicleSalesInfo.LastRepDate, vehicleSalesInfo.NextRepDate, vehicleSalesInfo.LockedDate));
             return this._stateInfo;
         }
 
